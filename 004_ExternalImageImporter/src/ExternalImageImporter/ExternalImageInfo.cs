@@ -183,20 +183,20 @@ namespace ExternalImageImporter
                     switch (_bayerMode)
                     {
                         case -1:
-                            _format.format = ImageFormats.ImageType.GREY8;
+                            _format.format = ImageFormats.ImageType.GRAY8;
                             break;
 
                         case 1:
-                            _format.format = ImageFormats.ImageType.BAYERBG8;
+                            _format.format = ImageFormats.ImageType.BAYER_GRBG;
                             break;
                         case 2:
-                            _format.format = ImageFormats.ImageType.BAYERGB8;
+                            _format.format = ImageFormats.ImageType.BAYER_GBRG;
                             break;
                         case 3:
-                            _format.format = ImageFormats.ImageType.BAYERRG8;
+                            _format.format = ImageFormats.ImageType.BAYER_RGGB;
                             break;
                         case 4:
-                            _format.format = ImageFormats.ImageType.BAYERGR8;
+                            _format.format = ImageFormats.ImageType.BAYER_BGGR;
                             break;
                         default:
                             break;
@@ -207,7 +207,7 @@ namespace ExternalImageImporter
                 }
                 else
                 {
-                    _format.format = ImageFormats.ImageType.BGR32;
+                    _format.format = ImageFormats.ImageType.COLOR_RGB32;
                     _ptrPlaybackImage = Marshal.AllocCoTaskMem(_width * _height * 4);
                 }
                 return 0;

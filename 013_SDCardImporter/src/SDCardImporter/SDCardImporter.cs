@@ -129,7 +129,7 @@ namespace SDCardImporter
                 if (CSD.ColorMode == 0)
                 {
                     // Bayer 
-                    format.format = ImageFormats.ImageType.Mono12;
+                    format.format = ImageFormats.ImageType.MONO12;
                     if (CSD.CompressionMode == 0)
                         // No Compression
                         format.quadModeEnabled = false;
@@ -140,7 +140,7 @@ namespace SDCardImporter
                 else
                 {
                     // Monochrome
-                    format.format = ImageFormats.ImageType.Mono16;
+                    format.format = ImageFormats.ImageType.MONO16;
                     if (CSD.CompressionMode == 0)
                         // No Compression
                         format.quadModeEnabled = false;
