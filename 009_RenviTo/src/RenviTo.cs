@@ -73,7 +73,7 @@ namespace RenviTo
         public string getSupportedFormats()
         {
             // Comma-separated enum names of the formats this plugin accepts.
-            return ImageFormats.ImageType.Bayer12.ToString() + "," + ImageFormats.ImageType.RGB12.ToString() + "," + ImageFormats.ImageType.Mono12Packed.ToString() + "," + ImageFormats.ImageType.RGB10Packed.ToString() + "," + ImageFormats.ImageType.Mono12.ToString() + "," + ImageFormats.ImageType.Mono8.ToString() + "," + ImageFormats.ImageType.Mono16.ToString();
+            return ImageFormats.ImageType.BAYER12.ToString() + "," + ImageFormats.ImageType.RGB12.ToString() + "," + ImageFormats.ImageType.MONO12_PACKED.ToString() + "," + ImageFormats.ImageType.RGB10_PACKED.ToString() + "," + ImageFormats.ImageType.MONO12.ToString() + "," + ImageFormats.ImageType.GRAY8.ToString() + "," + ImageFormats.ImageType.MONO16.ToString();
         }
 
         private byte[] StringToByteArray(string str)
@@ -175,10 +175,10 @@ namespace RenviTo
                 Marshal.Copy(StringToByteArray(dest), 0, new IntPtr(rawdb.ToInt64() + offset), 32);
                 offset += dest.Length;
 
-                // Only Mono16 is written as ColorMode 0. Every other format, Mono8 and Mono12
+                // Only MONO16 is written as ColorMode 0. Every other format, GRAY8 and MONO12
                 // included, is written as 1.
                 int ColorMode = 0;
-                if (info.format.format == ImageFormats.ImageType.Mono16)
+                if (info.format.format == ImageFormats.ImageType.MONO16)
                 {
                     ColorMode = 0;
                 }
@@ -281,7 +281,7 @@ namespace RenviTo
                 else
                 {
                     // color
-                    if (info.format.format == ImageFormats.ImageType.Mono12Packed)
+                    if (info.format.format == ImageFormats.ImageType.MONO12_PACKED)
                     {
                         dest = string.Format("{0}={1:d}", "BayerFilterStart", 0);
                         dest = dest.PadRight(30, ' ') + "\r\n";
@@ -289,7 +289,7 @@ namespace RenviTo
                         offset += dest.Length;
 
                     }
-                    else if (info.format.format == ImageFormats.ImageType.RGB10Packed)
+                    else if (info.format.format == ImageFormats.ImageType.RGB10_PACKED)
                     {
                         dest = string.Format("{0}={1:d}", "BayerFilterStart", 1);
                         dest = dest.PadRight(30, ' ') + "\r\n";
@@ -305,7 +305,7 @@ namespace RenviTo
                         offset += dest.Length;
 
                     }
-                    else if (info.format.format == ImageFormats.ImageType.Bayer12)
+                    else if (info.format.format == ImageFormats.ImageType.BAYER12)
                     {
                         dest = string.Format("{0}={1:d}", "BayerFilterStart", 3);
                         dest = dest.PadRight(30, ' ') + "\r\n";

@@ -52,9 +52,9 @@ namespace AVIExporter
 
         public string getSupportedFormats()
         {
-            return PluginInterface.ImageFormats.ImageType.Grayscale8Bit.ToString()
+            return PluginInterface.ImageFormats.ImageType.GRAY8.ToString()
                 + ","
-                + PluginInterface.ImageFormats.ImageType.RGB24Bit.ToString();
+                + PluginInterface.ImageFormats.ImageType.COLOR_RGB32.ToString();
         }
         public void setParentHandle(IntPtr handle)
         {
@@ -193,8 +193,8 @@ namespace AVIExporter
 
             // Only the two formats named in getSupportedFormats are accepted. Any other format
             // returns -1 without touching the file or the encoder.
-            if (info.format.format != PluginInterface.ImageFormats.ImageType.Grayscale8Bit && 
-                info.format.format != PluginInterface.ImageFormats.ImageType.RGB24Bit)
+            if (info.format.format != PluginInterface.ImageFormats.ImageType.GRAY8 && 
+                info.format.format != PluginInterface.ImageFormats.ImageType.COLOR_RGB32)
                 return result;
 
             // The path is built as directory + "\" + name + ".avi", e.g. "C:\out" and "run1" give
@@ -212,7 +212,7 @@ namespace AVIExporter
             check.Close();
 
             int exportResult = 0;
-            if (info.format.format == PluginInterface.ImageFormats.ImageType.Grayscale8Bit)
+            if (info.format.format == PluginInterface.ImageFormats.ImageType.GRAY8)
             {
                 exportResult = initAviFile(info.sizeX, info.sizeY, fps, false,
                                                 exportPath);
