@@ -76,7 +76,7 @@ namespace MotionBlitzWpf
                     return -1;
                 }
 
-                if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.MODE_SINGLE)
+                if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
                 {
                     Int32 numOfSeqsInRecord = this._parent._recInfo[exportID].numberOfSequences;
                     exportInformation.numberOfSequences = numOfSeqsInRecord;
@@ -202,7 +202,7 @@ namespace MotionBlitzWpf
                         exportInformation.numberOfSequences = exportInformation.sequenceInfo.Count<PluginInterface.SequenceInfo>();
                     }
                 }
-                else if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.MODE_SDCARD)
+                else if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.SDCARD)
                 {
                     Int32 numOfSeqsInRecord = this._parent._sdImporter.numberOfSequences;
                     exportInformation.numberOfSequences = numOfSeqsInRecord;
@@ -705,7 +705,7 @@ namespace MotionBlitzWpf
                         return 0;
                     }
 
-                    if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.MODE_SINGLE)
+                    if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
                     {
                         if (frameNumberToExport > exportList[currentEditListIndex])
                         {
@@ -730,7 +730,7 @@ namespace MotionBlitzWpf
                             this._parent._playbackWnd[exportID].getDisplayedImage(ref ptr, ref imageFormat, ref imageWidth, ref imageHeight, ref numberOfChannels, ref pixelBytes, ref anatomyOffset, this._parent._saveExceptions);
                         }
                     }
-                    else if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.MODE_ONLINE)
+                    else if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE)
                     {
                         if (frameNumberToExport > exportList[currentEditListIndex])
                         {
@@ -752,7 +752,7 @@ namespace MotionBlitzWpf
                             this._parent._playbackWnd[exportID].getDisplayedImage(ref ptr, ref imageFormat, ref imageWidth, ref imageHeight, ref numberOfChannels, ref pixelBytes, ref anatomyOffset, this._parent._saveExceptions);
                         }
                     }
-                    else if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.MODE_SDCARD)
+                    else if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.SDCARD)
                     {
                         if (frameNumberToExport > exportList[currentEditListIndex])
                         {
@@ -884,7 +884,7 @@ namespace MotionBlitzWpf
 
                 Boolean isBlockTransferPossible = false;
 
-                if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.MODE_SINGLE)
+                if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
                 {
                     if (this._parent._recModule.isBlockTransferSupportedByModule(this._exportID, ref maxFramesInBuffer, ref anatomyOffset))
                     {
@@ -894,7 +894,7 @@ namespace MotionBlitzWpf
 
                 Int32 errorCode = 0;
 
-                if ((this._exportSourceFileMode == PluginInterface.OpenFilesMode.MODE_SINGLE) && (isBlockTransferPossible))
+                if ((this._exportSourceFileMode == PluginInterface.OpenFilesMode.INTERNALFILE) && (isBlockTransferPossible))
                 {
                     this._usedExportMode = EXPORT_MODE.BLOCK;
                     // The abort flag is reset before each export run, so an abort made before
@@ -1002,7 +1002,7 @@ namespace MotionBlitzWpf
             Int32 offset = 0;
             Int32 pixBytes = 0;
 
-            if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.MODE_SINGLE)
+            if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
             {
                 Int32 addSeqInfo = 0;
                 Double blockDrops = 0;
@@ -1237,7 +1237,7 @@ namespace MotionBlitzWpf
                     return -1;
                 }
             }
-            else if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.MODE_ONLINE)
+            else if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE)
             {
                 // An index of -1 is passed as the second argument here, while the export loop
                 // passes exportID.
@@ -1312,7 +1312,7 @@ namespace MotionBlitzWpf
                     exportInfo.imageBLITZ.sizeY = 0;
                 }
             }
-            else if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.MODE_SDCARD)
+            else if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.SDCARD)
             {
                 this._parent.displayExternalImageFromSD(0);
 
@@ -1408,7 +1408,7 @@ namespace MotionBlitzWpf
         private void createExportInfoFile(List<Int64> exportList, PluginInterface.ExportInformation exportInfo, Int64 exportedFrames)
         {
             IniHelper.IniFile ifile = new IniHelper.IniFile(this._exportDirectory + "\\export.exp");
-            if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.MODE_SINGLE)
+            if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
             {
                 ifile.IniWriteValue("COMMENT", "Comment", exportInfo.exportComment);
                 ifile.IniWriteValue("COMMENT", "RecordAnnotation", exportInfo.recordAnnotation);
@@ -1460,7 +1460,7 @@ namespace MotionBlitzWpf
                     ifile.IniWriteValue("SEQUENCEINFORMATION", string.Format("TriggerRefTime_{0:d2}", j), exportInfo.sequenceInfo[j].triggerTimeStampInSequence.ToString());
                 }
             }
-            else if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.MODE_ONLINE)
+            else if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE)
             {
                 ifile.IniWriteValue("COMMENT", "Comment", this._exportComment);
                 ifile.IniWriteValue("EXPORTINFO", "Type", this._exportPlugin.getPluginType());
@@ -1490,7 +1490,7 @@ namespace MotionBlitzWpf
                     ifile.IniWriteValue("ImageBLITZ", "Height", exportInfo.imageBLITZ.sizeY.ToString());
                 }
             }
-            else if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.MODE_SDCARD)
+            else if (this._exportSourceFileMode == PluginInterface.OpenFilesMode.SDCARD)
             {
                 ifile.IniWriteValue("COMMENT", "Comment", exportInfo.exportComment);
                 ifile.IniWriteValue("EXPORTINFO", "Type", this._exportPlugin.getPluginType());

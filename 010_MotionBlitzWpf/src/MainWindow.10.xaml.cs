@@ -150,7 +150,7 @@ namespace MotionBlitzWpf
                 if( cam != null)
                 {
                     // framerate and shutter stay 0 when no device is at this position.
-                    cam.getAcquisitionSettings(out framerate, out shutter);
+                    cam.getAcquisitionSettings(ref framerate, ref shutter);
                 }
                 camInfo.Add(new CamInfo(parent._recordPrevWnd[i].DisplayedModel, 
                                         parent._recordPrevWnd[i].DisplayedManufacturer, 
@@ -196,7 +196,7 @@ namespace MotionBlitzWpf
                         break;
                     }
                     bool recDone = false;
-                    recordState = parent._recModule.getRecordingStateFromModule(i, out _record_size_bytes, out _recordDuration_in_ms, out _rec_frame_counter, out _rec_frame_lost_counter, out recDone);
+                    recordState = parent._recModule.getRecordingStateFromModule(i, ref _record_size_bytes, ref _recordDuration_in_ms, ref _rec_frame_counter, ref _rec_frame_lost_counter, ref recDone);
                     if (recDone)
                     {
                         // Only the first pass that sees recDone enables the duration panel and
@@ -217,7 +217,7 @@ namespace MotionBlitzWpf
                         parent._recordPrevWnd[i].SetDisplayWndInfo(eTimeStr + " " + recordState);
                     }
                     // get image information
-                    _dataPointer = parent._recModule.getRecordPreviewImageFromModule(i, out imageCounter, out probeTimeStr);
+                    _dataPointer = parent._recModule.getRecordPreviewImageFromModule(i, ref imageCounter, ref probeTimeStr);
                     if (_dataPointer != IntPtr.Zero)
                     {
                         // A zero pointer means no new preview image, so the window, info line and
@@ -252,7 +252,7 @@ namespace MotionBlitzWpf
                         // set roi color if frame trigger is set
                         int numberOfFrames = 0;
                         PluginInterface.ICameraPlugin cam = parent._recModule.getRecordingDeviceAtPositionFromModule(i);
-                        if (cam != null && cam.isFrameTriggerActivated(out numberOfFrames))
+                        if (cam != null && cam.isFrameTriggerActivated(ref numberOfFrames))
                         {
                             // With frame trigger on, the ROI is green while imageCounter is 0 and
                             // red once the module reports a nonzero count.

@@ -93,7 +93,7 @@ namespace MotionBlitzWpf
                 // medium.
                 if ((int)Application.Current.Properties["OperationMode"] >= (int)MBConstants.SOFTWARE_MODI.LTR)
                 {
-                    _recModule.setRecordMedium(RecordingModule.RecModule.RecordStorage.RECORD_RAM);
+                    _recModule.setRecordMedium(RecordingModule.RecModule.RecordStorage.RAM);
                 }
 
                 _cameraDisplayPropertiesHash = new System.Collections.Hashtable();
@@ -330,6 +330,7 @@ namespace MotionBlitzWpf
             }
             catch (Exception ex)
             {
+                _initializationRunningFlag = false; // else the window could never be closed
                 MessageBox.Show(ex.Message, ERROR_STRING, MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
@@ -424,11 +425,11 @@ namespace MotionBlitzWpf
 
                     if (_progMode == ProgramModes.DISPLAY) // otherwise playback which is triggered by a timer
                     {
-                        if (_openedFileMode == OpenFilesMode.RECORD_HANDLER)
+                        if (_openedFileMode == OpenFilesMode.INTERNALFILE)
                         {
                             updateAllRecordDisplays((long)_currentPlaybackImage);
                         }
-                        if (_openedFileMode == OpenFilesMode.EXTERNAL_HANDLER)
+                        if (_openedFileMode == OpenFilesMode.EXTERNALFILE)
                         {
                             displayExternalImageFromFile((long)_currentPlaybackImage, -1);
                         }
@@ -486,7 +487,7 @@ namespace MotionBlitzWpf
                 _dragCanvas.setWindowSelected((int)e._id);
             }
 
-            if (_openedFileMode == OpenFilesMode.RECORD_HANDLER)
+            if (_openedFileMode == OpenFilesMode.INTERNALFILE)
             {
                 if (_recInfo.Count == 0)
                 {
@@ -638,7 +639,7 @@ namespace MotionBlitzWpf
                 }
                 updateAllRecordDisplays((long)_currentPlaybackImage);
             }
-            else if (_openedFileMode == OpenFilesMode.EXTERNAL_HANDLER)
+            else if (_openedFileMode == OpenFilesMode.EXTERNALFILE)
             {
                 if (_externalImageInfoList.Count == 0)
                 {
@@ -800,7 +801,7 @@ namespace MotionBlitzWpf
             // all in that case.
             try
             {
-                if (_openedFileMode == OpenFilesMode.RECORD_HANDLER)
+                if (_openedFileMode == OpenFilesMode.INTERNALFILE)
                 {
 
                     string strStamp = "";
@@ -855,7 +856,7 @@ namespace MotionBlitzWpf
 
                     MessageBox.Show(SPAN_OF_TIME + " " + e._start + " - " + e._end + "\n" + display_time, INFO_STRING, MessageBoxButton.OK, MessageBoxImage.None);
                 }
-                else if (_openedFileMode == OpenFilesMode.SDIMPORTER)
+                else if (_openedFileMode == OpenFilesMode.SDCARD)
                 {
                     string strStamp = "";
                     Int64 ptr_start = 0;

@@ -26,29 +26,6 @@ namespace MotionBlitzWpf
     /// </summary>
     public partial class MainWindow : Window
     {
-        private OpenFilesMode _openedFileMode;
-        private Boolean _autoSaveRunningFlag;
-        private double _currentPlaybackImage;
-        public List<RecordInformation> _recInfo;
-        private int _recordMasterStream;
-        private Boolean _isSyncRecordModeActive;
-        public Boolean _exportRunningFlag;
-        public DorleDor.MBControl _camControl;
-        private MBAppControl _appControl;
-        public AppSettings _appSettings;
-        private SaveWindow _saveWin;
-        private List<String> _externalRecordFiles;
-        private PluginInterface.ICameraPlugin dynCamControl;
-        public Boolean _connectionProcessRunningFlag;
-        private Boolean _stopProcessRunningFlag;
-        private Boolean _roiControlActivatedFlag;
-        private Boolean _loadProfileRunningFlag;
-        public RecordingModule.RecModule _recModule;
-        public ControlHeader.InfoControl _infoControl;
-
-        private Hashtable _cameraDisplayPropertiesHash;
-        DragCanvas _dragCanvas;
-
         /// <summary>
         /// Moves playback to the frame whose time stamp, relative to the trigger, is nearest the
         /// requested time. The value is in the same units as the recorder's time stamps. Zero means
@@ -189,9 +166,9 @@ namespace MotionBlitzWpf
 
                 return;
             }
-            // In IDLE mode the window does not close. The user is asked to stop the record mode
+            // In RECORD mode the window does not close. The user is asked to stop the record mode
             // first, and the wording depends on OperationMode 0.
-            if (_progMode == ProgramModes.IDLE)
+            if (_progMode == ProgramModes.RECORD)
             {                
                 e.Cancel = true;
                 if ((int)Application.Current.Properties["OperationMode"] == 0)
@@ -233,11 +210,11 @@ namespace MotionBlitzWpf
             StartupSplashSelector splash = null;
             if (appVendor.ToLower().Contains("ralsaza") && !appTitle.ToLower().Contains("kit"))
             {
-                splash = new StartupSplashSelector(StartupSplashSelector.SplashMode.RALSAZA);
+                splash = new StartupSplashSelector((int)StartupSplashSelector.windowStyle.RALSAZA);
             }
             else
             {
-                splash = new StartupSplashSelector(StartupSplashSelector.SplashMode.DEFAULT);
+                splash = new StartupSplashSelector((int)StartupSplashSelector.windowStyle.DEFAULT);
             }
             // The splash mode label follows OperationMode. Values not listed here get an empty
             // label.
@@ -311,19 +288,19 @@ namespace MotionBlitzWpf
         Boolean closeExternalFiles()
         {
             _playbackParams.Clear();
-            if (_externalRecordFiles.Count != 0 && _openedFileMode == OpenFilesMode.OPEN_EXTERNAL)
+            if (_externalRecordFiles.Count != 0 && _openedFileMode == OpenFilesMode.INTERNALFILE)
             {
                 stopPlayback();
                 closeOpenedFiles(true);
                 return true;
             }
-            else if (_openedFileMode == OpenFilesMode.OPEN_MOTIONSTUDIO_INTERNAL_FILES)
+            else if (_openedFileMode == OpenFilesMode.SDCARD)
             {
                 stopPlayback();
                 closeOpenedFiles(true);
                 return true;
             }
-            else if (_openedFileMode == OpenFilesMode.OPEN_MOTIONSTUDIO_EXTERNAL_FILES)
+            else if (_openedFileMode == OpenFilesMode.EXTERNALFILE)
             {
                 stopPlayback();
                 closeOpenedFiles(true);
@@ -338,11 +315,11 @@ namespace MotionBlitzWpf
         /// </summary>
         void _recModule_disableUI(object sender, DisableArgs e)
         {
-            if (e.ctrl == DisableArgs.SELECTED_CONTROL.APP_CONTROL)
+            if (e.ctrl == DisableArgs.SELECTED_CONTROL.APPCONTROL)
             {
                 _appControl.disableControl(!e.enabled);
             }
-            else if (e.ctrl == DisableArgs.SELECTED_CONTROL.CAM_CONTROL)
+            else if (e.ctrl == DisableArgs.SELECTED_CONTROL.CAMERACONTROL)
             {
                 _camControl.disableControl(!e.enabled);
             }
@@ -734,6 +711,10 @@ namespace MotionBlitzWpf
             cfgTmp.InnerText = settings.quadInterpolationMode.ToString();
             cfgParent.AppendChild(cfgTmp);
 
+            cfgTmp = doc.CreateElement("FixFrameRateMode");
+            cfgTmp.InnerText = settings.fixFrameRateMode.ToString();
+            cfgParent.AppendChild(cfgTmp);
+
             cfgTmp = doc.CreateElement("ExportDir");
             cfgTmp.InnerText = settings.currentExportDirectory;
             cfgParent.AppendChild(cfgTmp);
@@ -781,12 +762,12 @@ namespace MotionBlitzWpf
 
         /// <summary>
         /// Loads or saves a camera profile for the selected device. It does nothing when there is
-        /// no device or the program is IDLE. Live mode is stopped first so the plugin is not
+        /// no device or the program is recording. Live mode is stopped first so the plugin is not
         /// streaming while its configuration changes.
         /// </summary>
         void _camControl_profileLoadSaveHandler(object sender, ProfileArgs e)
         {
-            if (dynCamControl != null && _progMode != ProgramModes.IDLE)
+            if (dynCamControl != null && _progMode != ProgramModes.RECORD)
             {
                 if (_progMode == ProgramModes.LIVE)
                 {
@@ -907,7 +888,7 @@ namespace MotionBlitzWpf
         }
 
         /// <summary>
-        /// Ignored while an export or auto-save is running. In LIVE or IDLE mode the list selection
+        /// Ignored while an export or auto-save is running. In LIVE or RECORD mode the list selection
         /// follows the clicked window, but the highlighted window is the current device. In
         /// playback modes, sync record mode selects all windows so they stay together.
         /// </summary>
@@ -916,7 +897,7 @@ namespace MotionBlitzWpf
             if (_exportRunningFlag || _autoSaveRunningFlag)
                 return;
 
-            if (_progMode == ProgramModes.LIVE || _progMode == ProgramModes.IDLE)
+            if (_progMode == ProgramModes.LIVE || _progMode == ProgramModes.RECORD)
             {
                 _camControl.setCameraListViewItemSelected(e.windowID);
                 if (dynCamControl != null)

@@ -12,19 +12,6 @@ namespace MotionBlitzWpf
     {
         #region Events
 
-        #region ProgramModesAndMotionBlitzButtons
-
-        private enum ProgramModes
-        {
-            IDLE,
-            DISPLAY,
-            PLAYBACK,
-            RECORD,
-            IMPORT_SD
-        }
-
-        #endregion
-
         #region Export_Events_And_Functions
 
         void _appControl_saveClicked(object sender, System.EventArgs e)
@@ -34,7 +21,7 @@ namespace MotionBlitzWpf
             // The image count shown in the export window depends on the opened source. A master
             // stream index beyond the known streams means a black screen is shown, and the count
             // stays 0, which aborts the export below.
-            if (_openedFileMode == PluginInterface.OpenFilesMode.MOTION_BLITZ && _externalRecordFiles.Count == 0)
+            if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE && _externalRecordFiles.Count == 0)
             {
                 if (_recordMasterStream < _recInfo.Count)
                 {
@@ -53,7 +40,7 @@ namespace MotionBlitzWpf
                     tmpImageCountExportWin = 0; // image is a black screen
                 }
             }
-            else if (_openedFileMode == PluginInterface.OpenFilesMode.MOTION_BLITZ && _externalRecordFiles.Count > 0)
+            else if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE && _externalRecordFiles.Count > 0)
             {
                 if (_recordMasterStream < _recInfo.Count)
                 {
@@ -85,7 +72,7 @@ namespace MotionBlitzWpf
                     tmpImageCountExportWin = 0; // image is a black screen
                 }
             }
-            else if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNAL_FILE)
+            else if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE)
             {
                 if (_recordMasterStream < _externalImageInfoList.Count)
                 {
@@ -97,7 +84,7 @@ namespace MotionBlitzWpf
                     tmpImageCountExportWin = 0; // image is a black screen
                 }
             }
-            else if (_openedFileMode == PluginInterface.OpenFilesMode.SD_IMPORTER)
+            else if (_openedFileMode == PluginInterface.OpenFilesMode.SDCARD)
             {
                 exportInfo = (string)(System.Windows.Application.Current.FindResource("Dict_Save_SD_Export"));
                 tmpImageCountExportWin = _sdImporter.numberOfImages;
@@ -129,7 +116,7 @@ namespace MotionBlitzWpf
             {
                 if (PluginInterface.ExportPluginServices.availableExportPlugins.getAt(i).Instance.isRAWFormat())
                 {
-                    if(_openedFileMode != PluginInterface.OpenFilesMode.EXTERNAL_FILE)
+                    if(_openedFileMode != PluginInterface.OpenFilesMode.EXTERNALFILE)
                     {
                         PluginInterface.ImageFormats type = _playbackWnd[_recordMasterStream].getSourceImageType();
                         if (PluginInterface.ExportPluginServices.availableExportPlugins.getAt(i).Instance.getSupportedFormats().Contains(type.format.ToString()))
@@ -160,7 +147,7 @@ namespace MotionBlitzWpf
             _saveWin.setComment(_playbackWnd[_recordMasterStream].UserDefinedInfoText);
             _saveWin.setCheckboxState(_currentExportSettings.saveInfoLine, _currentExportSettings.saveGridLines, _currentExportSettings.saveImageMarkers);
             // In multicameramode we can ensure that the user has applied all his changes
-            if (_isSyncRecordModeActive && _openedFileMode == PluginInterface.OpenFilesMode.MOTION_BLITZ)
+            if (_isSyncRecordModeActive && _openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
             {
                 _saveWin.setMultiCameraMode();
                 // Cameras are listed by model and name for live recordings. For imported files
@@ -291,7 +278,7 @@ namespace MotionBlitzWpf
         {
             // A crop ROI cannot be combined with image markers. If the user declines removing
             // them, the crop checkbox is reset and no ROI is set.
-            if (e.state == PluginInterface.ROIArgs.STATE.ACTIVATED)
+            if (e.state == 1) // SaveWindow sends 1 when cropping is switched on, 0 when off
             {
                 if (_playbackWnd[_recordMasterStream].getLineMarkerCount() > 0 || _playbackWnd[_recordMasterStream].getTextMarkerCount() > 0 || _playbackWnd[_recordMasterStream].getEllipseMarkerCount() > 0)
                 {
@@ -366,7 +353,7 @@ namespace MotionBlitzWpf
                 _dynExportControl = _saveWin.getSelectedPlugin();
                 // Every precondition throws, and the shared catch shows the message and returns
                 // before the window closes or any thread starts.
-                if (_dynExportControl == null || _saveWin.getExportList()  == null || _saveWin.getExportList().Count == 0 || _openedFileMode == PluginInterface.OpenFilesMode.NO_FILES)
+                if (_dynExportControl == null || _saveWin.getExportList()  == null || _saveWin.getExportList().Count == 0 || _openedFileMode == PluginInterface.OpenFilesMode.NONE)
                 {
                     throw new System.Exception(CANT_START_IMAGE_EXPORT);
                 }
@@ -465,15 +452,15 @@ namespace MotionBlitzWpf
                     {
                         _playbackWnd[_recordMasterStream].cropImage(true, cropParam.OffsetX, cropParam.OffsetY, cropParam.Width, cropParam.Height);
                         //Must update image for caption ->  force update
-                        if (_openedFileMode == PluginInterface.OpenFilesMode.MOTION_BLITZ)
+                        if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
                         {
                             updateAllRecordDisplays((long)_currentPlaybackImage);
                         }
-                        else if(_openedFileMode == PluginInterface.OpenFilesMode.EXTERNAL_FILE)
+                        else if(_openedFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE)
                         {
                             displayExternalImageFromFile((long)_currentPlaybackImage,-1);
                         }
-                        else if (_openedFileMode == PluginInterface.OpenFilesMode.SD_IMPORTER)
+                        else if (_openedFileMode == PluginInterface.OpenFilesMode.SDCARD)
                         {
                             displayExternalImageFromSD((long)_currentPlaybackImage);
                         }
@@ -569,17 +556,17 @@ namespace MotionBlitzWpf
             }
 
             //Update Display Once (Frameinformation)
-            if (_openedFileMode == PluginInterface.OpenFilesMode.MOTION_BLITZ)
+            if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
             {       
                 // The update is run twice on purpose after export, for the frame information.
                 updateAllRecordDisplays((long)_currentPlaybackImage);
                 updateAllRecordDisplays((long)_currentPlaybackImage);
             }
-            else if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNAL_FILE)
+            else if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE)
             {
                 displayExternalImageFromFile((long)_currentPlaybackImage,-1);
             }
-            else if (_openedFileMode == PluginInterface.OpenFilesMode.SD_IMPORTER)
+            else if (_openedFileMode == PluginInterface.OpenFilesMode.SDCARD)
             {
                 displayExternalImageFromSD((long)_currentPlaybackImage);
             }
@@ -652,14 +639,14 @@ namespace MotionBlitzWpf
                 }
                 // The camera index is checked against the source list only for record and
                 // external-file modes. The multi-camera branch reads _recInfo by that index.
-                if (_openedFileMode == PluginInterface.OpenFilesMode.MOTION_BLITZ)
+                if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
                 {
                     if (expCamera >= _recInfo.Count)
                     {
                         return false;
                     }
                 }
-                else if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNAL_FILE)
+                else if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE)
                 {
                     if (expCamera >= _externalImageInfoList.Count)
                     {
@@ -767,19 +754,19 @@ namespace MotionBlitzWpf
         {
             // Each guard returns before any mode change when the active source has no images, so
             // the counter never wraps against a count of zero.
-            if (_openedFileMode == PluginInterface.OpenFilesMode.NO_FILES)//Nothing opened 
+            if (_openedFileMode == PluginInterface.OpenFilesMode.NONE)//Nothing opened 
             {
                 return;
             }
-            if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNAL_FILE && _externalImageInfoList[_recordMasterStream].getNumberOfImages() == 0)//external file opened but no images in it
+            if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE && _externalImageInfoList[_recordMasterStream].getNumberOfImages() == 0)//external file opened but no images in it
             {
                 return;
             }
-            if (_openedFileMode == PluginInterface.OpenFilesMode.SD_IMPORTER && _sdImporter.numberOfImages == 0)
+            if (_openedFileMode == PluginInterface.OpenFilesMode.SDCARD && _sdImporter.numberOfImages == 0)
             {
                 return;
             }
-            if (_openedFileMode == PluginInterface.OpenFilesMode.MOTION_BLITZ && _recInfo[_recordMasterStream].numberOfImages == 0)//Motion blitz files 
+            if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE && _recInfo[_recordMasterStream].numberOfImages == 0)//Motion blitz files 
             {
                 return;
             }
@@ -843,19 +830,19 @@ namespace MotionBlitzWpf
 
         private void _appControl_playBackwardClicked(object sender, System.EventArgs e)
         {
-            if (_openedFileMode == PluginInterface.OpenFilesMode.NO_FILES)//Nothing opened 
+            if (_openedFileMode == PluginInterface.OpenFilesMode.NONE)//Nothing opened 
             {
                 return;
             }
-            if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNAL_FILE && _externalImageInfoList[_recordMasterStream].getNumberOfImages() == 0)//external file opened but no images in it
+            if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE && _externalImageInfoList[_recordMasterStream].getNumberOfImages() == 0)//external file opened but no images in it
             {
                 return;
             }
-            if (_openedFileMode == PluginInterface.OpenFilesMode.SD_IMPORTER && _sdImporter.numberOfImages == 0)
+            if (_openedFileMode == PluginInterface.OpenFilesMode.SDCARD && _sdImporter.numberOfImages == 0)
             {
                 return;
             }
-            if (_openedFileMode == PluginInterface.OpenFilesMode.MOTION_BLITZ && _recInfo[_recordMasterStream].numberOfImages == 0)//Motion blitz files 
+            if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE && _recInfo[_recordMasterStream].numberOfImages == 0)//Motion blitz files 
             {
                 return;
             }
@@ -921,21 +908,21 @@ namespace MotionBlitzWpf
                 {
                     _currentPlaybackImage += _playbackFactor;
 
-                    if (_openedFileMode == PluginInterface.OpenFilesMode.MOTION_BLITZ)
+                    if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
                     {
                         if (_currentPlaybackImage > (int)_recInfo[_recordMasterStream].numberOfImages - 1)
                         {
                             _currentPlaybackImage = 0;
                         }
                     }
-                    else if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNAL_FILE)
+                    else if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE)
                     {
                         if (_currentPlaybackImage > (_externalImageInfoList[_recordMasterStream].getNumberOfImages() - 1))
                         {
                             _currentPlaybackImage = 0;
                         }
                     }
-                    else if (_openedFileMode == PluginInterface.OpenFilesMode.SD_IMPORTER)
+                    else if (_openedFileMode == PluginInterface.OpenFilesMode.SDCARD)
                     {
                         if (_currentPlaybackImage > (int)_sdImporter.numberOfImages - 1)
                         {
@@ -963,21 +950,21 @@ namespace MotionBlitzWpf
                 {
                     _currentPlaybackImage-= _playbackFactor;
 
-                    if (_openedFileMode == PluginInterface.OpenFilesMode.MOTION_BLITZ)
+                    if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
                     {
                         if (_currentPlaybackImage < 0)
                         {
                             _currentPlaybackImage = (int)_recInfo[_recordMasterStream].numberOfImages - 1;
                         }
                     }
-                    else if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNAL_FILE)
+                    else if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE)
                     {
                         if (_currentPlaybackImage < 0)
                         {
                             _currentPlaybackImage = _externalImageInfoList[_recordMasterStream].getNumberOfImages() - 1;
                         }
                     }
-                    else if (_openedFileMode == PluginInterface.OpenFilesMode.SD_IMPORTER)
+                    else if (_openedFileMode == PluginInterface.OpenFilesMode.SDCARD)
                     {
                         if (_currentPlaybackImage < 0)
                         {
@@ -1007,15 +994,15 @@ namespace MotionBlitzWpf
             {
                 _appControl.setScrollBarValue((long)_currentPlaybackImage);
                 _appControl.setPosEditText(_currentPlaybackImage.ToString());
-                if (_openedFileMode == PluginInterface.OpenFilesMode.MOTION_BLITZ)
+                if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
                 {
                     updateAllRecordDisplays((long)_currentPlaybackImage);
                 }
-                else if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNAL_FILE)
+                else if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE)
                 {
                     displayExternalImageFromFile((long)_currentPlaybackImage, -1);
                 }
-                else if (_openedFileMode == PluginInterface.OpenFilesMode.SD_IMPORTER)
+                else if (_openedFileMode == PluginInterface.OpenFilesMode.SDCARD)
                 {
                     displayExternalImageFromSD((long)_currentPlaybackImage);
                 }

@@ -171,7 +171,7 @@ namespace MotionBlitzWpf
 					displayPlaybackImage();
 				}
 			}
-			else if (_openedFileMode == PluginInterface.OpenFilesMode.RECORD)
+			else if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
 			{
 				// set trigger to non-existing frame
 				if (_recInfo[_recordMasterStream].triggerOnFrame <= 0)
@@ -262,7 +262,7 @@ namespace MotionBlitzWpf
 					displayPlaybackImage();
 				}
 			}
-			else if (_openedFileMode == PluginInterface.OpenFilesMode.RECORD)
+			else if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
 			{
 				int seekSeq = (int)e._value;
 
@@ -375,7 +375,7 @@ namespace MotionBlitzWpf
 			_dragCanvas.deselectAllWindows();
 			bool highlightCameraWnd = false;
 
-			if (_openedFileMode == PluginInterface.OpenFilesMode.RECORD)
+			if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
 			{
 #region record_mode
 				//
@@ -610,7 +610,7 @@ namespace MotionBlitzWpf
 				}
 #endregion
 			}
-			else if (_openedFileMode == PluginInterface.OpenFilesMode.IMAGE)
+			else if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE)
 			{
 #region external_image_mode
 				//

@@ -126,7 +126,7 @@ namespace MotionBlitzWpf
 				// Colour factors go back to the record info or the external image info at the same
 				// index as the window. This relies on windows being created in the same order as
 				// those lists.
-				if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNAL)
+				if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE)
 				{
 					// Stops saving factors once there are more windows than record infos, so
 					// indexing past the end of _recInfo is avoided.
@@ -139,7 +139,7 @@ namespace MotionBlitzWpf
 					_recInfo[i].gammaInfo.gammaGreen = gammaGreen;
 					_recInfo[i].gammaInfo.gammaBlue = gammaBlue;
 				}
-				else if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNAL)
+				else if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE)
 				{
 					_externalImageInfoList[i]._bayerInfo.bayerRed = bayerRed;
 					_externalImageInfoList[i]._bayerInfo.bayerGreen = bayerGreen;
@@ -199,7 +199,7 @@ namespace MotionBlitzWpf
         {
 	        if (_lastRecordMode == LASTRECORDMODE.INTERNAL)
 	        {
-		        _recModule.setRecordMedium(RecModule.RecordStorage.CAMERA);
+		        _recModule.setRecordMedium(RecModule.RecordStorage.INTERNAL);
 		        _recModule.clearAllRecordDevicesInModule();
                 // Only devices that are still connected are re-added, so a camera unplugged since
                 // the save is skipped silently.
@@ -234,7 +234,7 @@ namespace MotionBlitzWpf
 
 
 		/// <summary>
-		/// The record medium maps to the remembered mode: INTERNAL keeps the camera list, SD_CARD
+		/// The record medium maps to the remembered mode: INTERNAL keeps the camera list, HD
 		/// becomes HD, and anything else becomes NONE. Nothing changes when _recModule is null.
 		/// </summary>
 		private void saveLastRecordSource()
@@ -252,7 +252,7 @@ namespace MotionBlitzWpf
 						_lastRecordSourceDevices.Add(_recModule.getRecordingDeviceAtPositionFromModule(i));
 					}
 				}
-				else if (_recModule.getCurrentRecordMedium(sdFileNames) == RecModule.RecordMedium.SD_CARD)
+				else if (_recModule.getCurrentRecordMedium(sdFileNames) == RecModule.RecordMedium.HD)
 				{
 					_lastRecordMode = LASTRECORDMODE.HD;
 				}
@@ -292,7 +292,7 @@ namespace MotionBlitzWpf
 			UpdateLayout();
 
 			//ask if current record file should be closed
-			if ((int)System.Windows.Application.Current.Properties["OperationMode"] >= 0 && _openedFileMode == PluginInterface.OpenFilesMode.INTERNAL && _externalRecordFiles.Count== 0)
+			if ((int)System.Windows.Application.Current.Properties["OperationMode"] >= 0 && _openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE && _externalRecordFiles.Count== 0)
 			{
 				MessageBoxResult result = MessageBox.Show(CLOSE_CURRENT_RECORD_FILE,INFO_STRING, MessageBoxButton.YesNo,MessageBoxImage.Information);
 				if (result == MessageBoxResult.No)
@@ -326,17 +326,17 @@ namespace MotionBlitzWpf
 			}
 
 			// A result above zero counts as success; zero or a negative value leaves no file open
-			// (INVALID).
+			// (NONE).
 			if (sdReadTask.Result > 0)
 			{
-				_openedFileMode = OpenFilesMode.HD;
+				_openedFileMode = OpenFilesMode.SDCARD;
 				stopWaitingControl();
 				_appControl.IsEnabled = true;
 				_camControl.IsEnabled = true;
 			}
 			else
 			{
-				_openedFileMode = OpenFilesMode.INVALID;
+				_openedFileMode = OpenFilesMode.NONE;
 				stopWaitingControl();
 				_appControl.IsEnabled = true;
 				_camControl.IsEnabled = true;
@@ -347,7 +347,7 @@ namespace MotionBlitzWpf
 			_currentPlaybackImage = 0;
 			StartPlayback();
 
-			if (_openedFileMode != OpenFilesMode.INVALID)
+			if (_openedFileMode != OpenFilesMode.NONE)
 			{
 				_appControl.enableCloseBtn(true);
 			}
@@ -394,7 +394,7 @@ namespace MotionBlitzWpf
 			_isSyncRecordModeActive = false;
 
 			//ask if current record file should be closed
-			if ((int)System.Windows.Application.Current.Properties["OperationMode"] == 0 && _openedFileMode == PluginInterface.OpenFilesMode.INTERNAL && _externalRecordFiles.Count == 0)
+			if ((int)System.Windows.Application.Current.Properties["OperationMode"] == 0 && _openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE && _externalRecordFiles.Count == 0)
 			{
 				MessageBoxResult result = MessageBox.Show(CLOSE_CURRENT_RECORD_FILE,INFO_STRING, MessageBoxButton.YesNo, MessageBoxImage.Information);
 				if (result == MessageBoxResult.No)
@@ -458,7 +458,7 @@ namespace MotionBlitzWpf
 				}
 				fileInfo._extension = ext;
 				fileInfo._count = imageFiles.Count();
-				fileInfo.setImageMode(ExternalImageImporter.ExternalImageInfo.ExternalFileMode.CAFENATION);
+				fileInfo.setImageMode(ExternalImageImporter.ExternalImageInfo.ExternalFileMode.USERSELECTED);
 				if (fileInfo.allocate() == 0)
 				{
 					_externalImageInfoList.Add(fileInfo);
@@ -475,7 +475,7 @@ namespace MotionBlitzWpf
 			}
 			else if (ext.ToLower() == ".avi")
 			{
-				_openedFileMode = OpenFilesMode.INVALID;
+				_openedFileMode = OpenFilesMode.NONE;
 				startAVIPlayback(openedFiles[0]);
 			}
 
@@ -553,7 +553,7 @@ namespace MotionBlitzWpf
 			_isSyncRecordModeActive = false;
 
 			//ask if current record file should be closed
-			if ((int)System.Windows.Application.Current.Properties["OperationMode"] == 0 && _openedFileMode == PluginInterface.OpenFilesMode.INTERNAL && _externalRecordFiles.Count== 0)
+			if ((int)System.Windows.Application.Current.Properties["OperationMode"] == 0 && _openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE && _externalRecordFiles.Count== 0)
 			{
 				MessageBoxResult result = MessageBox.Show(CLOSE_CURRENT_RECORD_FILE,INFO_STRING, MessageBoxButton.YesNo,MessageBoxImage.Information);
 				if (result == MessageBoxResult.No)
@@ -631,7 +631,7 @@ namespace MotionBlitzWpf
 
 						fileInfo._extension = ext;
 						fileInfo._count = imageFiles.Count();
-						fileInfo.setImageMode(ExternalImageImporter.ExternalImageInfo.ExternalFileMode.CAFENATION);
+						fileInfo.setImageMode(ExternalImageImporter.ExternalImageInfo.ExternalFileMode.USERSELECTED);
 						if (fileInfo.allocate() == 0)
 						{
 							_externalImageInfoList.Add(fileInfo);
@@ -649,7 +649,7 @@ namespace MotionBlitzWpf
 					}
 					else if (ext.ToLower() == ".avi")
 					{
-						_openedFileMode = OpenFilesMode.INVALID;
+						_openedFileMode = OpenFilesMode.NONE;
 						startAVIPlayback(openedFiles[0]);
 					}
 				}
@@ -680,7 +680,7 @@ namespace MotionBlitzWpf
 
 			if (type == "dng")
 			{
-				_openedFileMode = OpenFilesMode.INVALID;
+				_openedFileMode = OpenFilesMode.NONE;
 				MessageBox.Show(CANT_OPEN_DNG, INFO_STRING, MessageBoxButton.OK, MessageBoxImage.Information);
 				return;
 			}
@@ -694,7 +694,7 @@ namespace MotionBlitzWpf
 				// A multi-camera export cannot be opened as video.
 				if (type.ToLower() == "avi")
 				{
-					_openedFileMode = OpenFilesMode.INVALID;
+					_openedFileMode = OpenFilesMode.NONE;
 					MessageBox.Show(NOT_SUPPORTED_FOR_AVI, INFO_STRING, MessageBoxButton.OK, MessageBoxImage.Information);
 					return;
 				}
@@ -712,7 +712,7 @@ namespace MotionBlitzWpf
 
 			if (exportFormat.ToLower() == "avi")
 			{
-				_openedFileMode = OpenFilesMode.INVALID;
+				_openedFileMode = OpenFilesMode.NONE;
 				string[] files = null;
 				try
 				{
@@ -857,7 +857,7 @@ namespace MotionBlitzWpf
 
 		/// <summary>
 		/// Between one and four sequences start playback. Any other count discards the list and
-		/// leaves the mode INVALID, with the close button disabled.
+		/// leaves the mode NONE, with the close button disabled.
 		/// </summary>
 		private void startExternalFilePlayback()
 		{
@@ -876,17 +876,17 @@ namespace MotionBlitzWpf
 			if (_externalImageInfoList.Count > 0 && _externalImageInfoList.Count <= 4)
 			{
 				_currentPlaybackImage = 0;
-				_openedFileMode = OpenFilesMode.EXTERNAL;
+				_openedFileMode = OpenFilesMode.EXTERNALFILE;
 				StartPlayback();
 			}
 			else
 			{
 				_externalImageInfoList.Clear();
 				_currentPlaybackImage = 0;
-				_openedFileMode = OpenFilesMode.INVALID;
+				_openedFileMode = OpenFilesMode.NONE;
 			}
 
-			if (_openedFileMode != OpenFilesMode.INVALID)
+			if (_openedFileMode != OpenFilesMode.NONE)
 			{
 				_appControl.enableCloseBtn(true);
 			}
@@ -909,24 +909,24 @@ namespace MotionBlitzWpf
 			{
 				_externalRecordFiles.Clear();
 				_currentPlaybackImage = 0;
-				_openedFileMode = OpenFilesMode.INVALID;
+				_openedFileMode = OpenFilesMode.NONE;
 			}
 
-			if (_openedFileMode != OpenFilesMode.INVALID)
+			if (_openedFileMode != OpenFilesMode.NONE)
 			{
 				_appControl.enableCloseBtn(true);
 			}
 		}
 
 		/// <summary>
-		/// The video is opened with the shell's associated program, so the mode stays INVALID and
+		/// The video is opened with the shell's associated program, so the mode stays NONE and
 		/// no close button is enabled. Errors from the launch are ignored.
 		/// </summary>
 		private void startAVIPlayback(string aviFile)
 		{
 			try
 			{
-				_openedFileMode = OpenFilesMode.INVALID;
+				_openedFileMode = OpenFilesMode.NONE;
 				FileInfo file = new FileInfo(aviFile);
 				if(!file.Exists)
 				{

@@ -6,7 +6,6 @@ using System.Windows.Threading;
 using System.Threading;
 using System.Linq;
 using System.Timers;
-using MotionBLITZDirector2;
 using ExternalImageImporter;
 using PluginInterface;
 using DorleDor;
@@ -21,12 +20,6 @@ namespace MotionBlitzWpf
     public partial class MainWindow : Window
     {
         #region  MEMBER VARIABLES
-
-        // Operation modes
-        private enum ProgramModes { STOP = 0, PLAYBACK, RECORD, LIVE, LIVE_RECORD, LIVE_PLAYBACK, SD_PLAYBACK };
-
-        // Store the two allowable timestamp offset modes for reporting elapsed times on the display
-        public enum InfoStringMode { PLAYBACK = 0, RECORD_PREVIEW = 1 };
 
         #endregion
 
@@ -721,7 +714,7 @@ namespace MotionBlitzWpf
 
             // Summarize time
             // Different while playback or liveview
-            if ((int)Application.Current.Properties["OperationMode"] == (int)OPERATION_MODE.MODE_PLAYBACK)
+            if ((int)Application.Current.Properties["OperationMode"] == (int)MBConstants.SOFTWARE_MODI.CUBE)
             {
                 // In playback the offset from the trigger is shown in plain milliseconds, with an
                 // explicit sign. For example, -12.34 becomes "-0012.3[ms]".
@@ -905,7 +898,7 @@ namespace MotionBlitzWpf
                         // while the user places the control rectangle.
                         int dwidth = e.camWidth;
                         int dheight = e.camHeight;
-                        dynCamControl.setROI(ref dx, ref dy, ref dwidth, ref dheight, ROISetMode.SETROI_CLOSE_ROILOOP);
+                        dynCamControl.setROI(ref dx, ref dy, ref dwidth, ref dheight, ROISetMode.ROI_ADJUST_MODE);
                         stopWaitingControl();
 
                         startLiveMode(dynCamControl.getPluginID());
@@ -945,7 +938,7 @@ namespace MotionBlitzWpf
                         // then live mode restarts with the new size.
                         stopCurrentRunningMode(false);
                         startWaitingControl(PLEASE_WAIT_STRING);
-                        dynCamControl.setROI(ref e.roiXOff, ref e.roiYOff, ref e.roiWidth, ref e.roiHeight, ROISetMode.SETROI_DEFAULT);
+                        dynCamControl.setROI(ref e.roiXOff, ref e.roiYOff, ref e.roiWidth, ref e.roiHeight, ROISetMode.DEFAULT);
                         stopWaitingControl();
 
                         // Stored display settings for this camera are reset because they were
@@ -965,7 +958,7 @@ namespace MotionBlitzWpf
                     {
                         // The STOP state applies the ROI without restarting live mode.
                         startWaitingControl(PLEASE_WAIT_STRING);
-                        dynCamControl.setROI(ref e.roiXOff, ref e.roiYOff, ref e.roiWidth, ref e.roiHeight, ROISetMode.SETROI_DEFAULT);
+                        dynCamControl.setROI(ref e.roiXOff, ref e.roiYOff, ref e.roiWidth, ref e.roiHeight, ROISetMode.DEFAULT);
                         stopWaitingControl();
 
                         enableInfoControl(true);

@@ -11,16 +11,11 @@ using System.Linq;
 using Microsoft.Win32;
 using DorleDor;
 using MBApplicationControl;
-using DisplayWnd;
-using HelperClasses;
 using IniHelper;
 using PluginInterface;
-using MotionBlitzWpf.ExportSettings;
 using MotionBlitzWpf.ControlHeader;
 using MotionBlitzWpf;
 using XMLHelper;
-using MotionBlitzWpf.Trigger;
-using WaitingControl;
 using ExternalImageImporter;
 using SDCardImporter;
 
@@ -117,9 +112,9 @@ namespace MotionBlitzWpf
 		/// <param name="e">Key event data.</param>
 		private void Window_KeyDown(Object sender, System.Windows.Input.KeyEventArgs e)
 		{
-            // While recording (START mode) every key goes to the stop logic, so F5 cannot start a
+            // While recording (RECORD mode) every key goes to the stop logic, so F5 cannot start a
             // second recording.
-            if (_progMode == ProgramModes.START)
+            if (_progMode == ProgramModes.RECORD)
             {
                 stopRecordingByKey(e.Key);
             }
@@ -177,7 +172,7 @@ namespace MotionBlitzWpf
 
                 // In live and recording modes every connected device has an info panel; only the
                 // device with the matching plugin ID is highlighted and all others are cleared.
-                if (_progMode == ProgramModes.LIVE || _progMode == ProgramModes.START || _progMode == ProgramModes.STOP)
+                if (_progMode == ProgramModes.LIVE || _progMode == ProgramModes.RECORD || _progMode == ProgramModes.STOP)
                 {
                     for (int i = 0; i < _connectedDevices.Count; i++)
                     {
@@ -256,7 +251,7 @@ namespace MotionBlitzWpf
                     int panelHeight = 0;
                     int popupWidth = 0;
 
-                    if (_progMode == ProgramModes.LIVE || _progMode == ProgramModes.START || _progMode == ProgramModes.STOP)
+                    if (_progMode == ProgramModes.LIVE || _progMode == ProgramModes.RECORD || _progMode == ProgramModes.STOP)
                     {
                         // OperationMode is read as an int from the application properties; a
                         // missing key or a non-int value throws and is swallowed by the catch
@@ -343,7 +338,7 @@ namespace MotionBlitzWpf
                             InfoRow.Height = new GridLength(infoPanelHeight);
                         }
                     }
-                    else if (_openedFileMode == OpenFilesMode.CAP_FILES && !isCameraWithInternalStorageDisplayed())
+                    else if (_openedFileMode == OpenFilesMode.INTERNALFILE && !isCameraWithInternalStorageDisplayed())
                     {
                         // The multi-device control panel is only built when more than one
                         // recording is open; a single recording shows only its info panels.
@@ -427,7 +422,7 @@ namespace MotionBlitzWpf
                         }
                         InfoRow.Height = new GridLength(infoPanelHeight);
                     }
-                    else if (_openedFileMode == OpenFilesMode.CAP_FILES && isCameraWithInternalStorageDisplayed())
+                    else if (_openedFileMode == OpenFilesMode.INTERNALFILE && isCameraWithInternalStorageDisplayed())
                     {
                         if (_recInfo.Count > 1)
                         {
@@ -523,7 +518,7 @@ namespace MotionBlitzWpf
 
                         InfoRow.Height = new GridLength(infoPanelHeight);
                     }
-                    else if (_openedFileMode == OpenFilesMode.EXTERNAL_IMAGES)
+                    else if (_openedFileMode == OpenFilesMode.EXTERNALFILE)
                     {
                         // As with recordings, the multi-device panel only appears for more than
                         // one image sequence.
@@ -592,7 +587,7 @@ namespace MotionBlitzWpf
                         }
                         InfoRow.Height = new GridLength(infoPanelHeight);
                     }
-                    else if (_openedFileMode == OpenFilesMode.MDS_FILES)
+                    else if (_openedFileMode == OpenFilesMode.SDCARD)
                     {
                         UserControl infoPopupWindow = null;
                         UserControl infoPanel = null;
@@ -649,7 +644,7 @@ namespace MotionBlitzWpf
         /// </summary>
         public bool isCameraWithInternalStorageDisplayed() //do not move
         {
-            if (_openedFileMode == OpenFilesMode.CAP_FILES && _externalRecordFiles.Count == 0)
+            if (_openedFileMode == OpenFilesMode.INTERNALFILE && _externalRecordFiles.Count == 0)
             {
                 return true;
             }

@@ -188,9 +188,6 @@ namespace MotionBlitzWpf
         private delegate void updateCameraInfoPanelDelegate();
         private delegate void createCameraInfoPanelDelegate();
         private delegate void deleteCameraInfoPanelDelegate();
-        private delegate void enableInfoControlDelegate(bool enable);
-        private delegate void enableCameraControlDelegate(bool enable);
-        private delegate void enableAppControlDelegate(bool enable);
         private delegate void enableConnectedDevicesDelegate();
         private delegate void enableEditModeDelegate(bool state);
         private delegate void highlightInfoPanelDelegate(int ID);

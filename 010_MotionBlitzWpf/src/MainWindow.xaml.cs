@@ -92,44 +92,12 @@ namespace MotionBlitzWpf
         public string WARNING_RECORD_LOST_WHEN_SHUTDOWN = "";
         public string SUPPRESS_WARNING = "";
 
-        // program states
-        private enum ProgramModes
-        {
-            /// <summary>
-            /// STOP is pinned to 0, so a default ProgramModes value equals STOP.
-            /// </summary>
-            STOP = 0,
-            LIVE,
-            RECORD,
-            PLAY,
-            CONFIG
-        } ;
-
-        private enum PlaybackModes
-        {
-            /// <summary>
-            /// STOPPED is 0, so a default PlaybackModes value means no playback.
-            /// </summary>
-            STOPPED = 0,
-            FORWARD,
-            REVERSE
-        };
-
-        private enum LASTRECORDMODE
-        {
-            RECMODE_LIVE = 0,
-            RECMODE_MANUAL_TRIGGERED,
-            RECMODE_AUTO_TRIGGERED,
-            RECMODE_REPLAY,
-            RECMODE_NONE
-        };
-
         /// <summary>
         /// The window starts in STOP mode; no camera is live, recording or playing.
         /// </summary>
         private ProgramModes _progMode = ProgramModes.STOP;
         /// <summary>
-        /// With no initializer this holds the enum value 0, that is RECMODE_LIVE, not RECMODE_NONE.
+        /// With no initializer this holds the enum value 0, that is NONE.
         /// </summary>
         private LASTRECORDMODE _lastRecordMode;
         private List<ICameraPlugin> _autoSaveDevices = new List<ICameraPlugin>();

@@ -203,7 +203,7 @@ namespace MotionBlitzWpf
             // bare ".".
             externalImageInfo._extension = "." + extension;
             externalImageInfo._directory = fileInfo.DirectoryName;
-            externalImageInfo.setImageMode(ExternalImageInfo.ExternalFileMode.RECORD);
+            externalImageInfo.setImageMode(ExternalImageInfo.ExternalFileMode.SEQUENCE);
             externalImageInfo._additionalInfoAvailable = true;
             externalImageInfo._source = exportSource;
         }
@@ -270,13 +270,13 @@ namespace MotionBlitzWpf
                 }
                 return;
             }
-            else if (_progMode == ProgramModes.DISPLAY && (_openedFileMode == OpenFilesMode.RECORD))
+            else if (_progMode == ProgramModes.DISPLAY && (_openedFileMode == OpenFilesMode.INTERNALFILE))
             {
                 _currentPlaybackImage = e._value;
                 updateAllRecordDisplays((long)_currentPlaybackImage);
                 return;
             }
-            else if (_progMode == ProgramModes.DISPLAY && (_openedFileMode == OpenFilesMode.EXPORT))
+            else if (_progMode == ProgramModes.DISPLAY && (_openedFileMode == OpenFilesMode.EXTERNALFILE))
             {
                 long image = (long)e._value;
 
@@ -284,7 +284,7 @@ namespace MotionBlitzWpf
 
                 displayExternalImageFromFile(image, -1);
             }
-            else if (_progMode == ProgramModes.DISPLAY && (_openedFileMode == OpenFilesMode.SD))
+            else if (_progMode == ProgramModes.DISPLAY && (_openedFileMode == OpenFilesMode.SDCARD))
             {
                 long image = (long)e._value;
 
@@ -450,7 +450,7 @@ namespace MotionBlitzWpf
                     // A camera that is already recording makes the app join record mode instead of
                     // starting live view or playback. If more than one device is connected, the
                     // user is warned first.
-                    if (e.currentMode == ConnectionArgs.Mode.RECORD)
+                    if (e.currentMode == ConnectionArgs.Mode.RECORDING)
                     {
                         _recordingIsRunningOnConnect = true;
                         if (_connectedDevices.Count > 1)
@@ -661,7 +661,7 @@ namespace MotionBlitzWpf
                     _initializationRunningFlag == true ||
                     _loadProfileRunningFlag == true)
                 {
-                    this.DoEvents();
+                    DoEvents();
                 }
                 if (sender != null && sender as ICameraPlugin != null)
                 {
@@ -882,7 +882,7 @@ namespace MotionBlitzWpf
             _appControl.enableCloseBtn(false);
             _appControl.enableDeleteBtn(false);
             clearLastRecordSource();
-            if (_openedFileMode == OpenFilesMode.RECORD)
+            if (_openedFileMode == OpenFilesMode.INTERNALFILE)
             {
                 closeOpenedFiles(true);
 
@@ -913,7 +913,7 @@ namespace MotionBlitzWpf
                 if (dynCamControl != null)
                 {
                     _recModule.removeRecordingDeviceFromModule(dynCamControl);
-                    if (dynCamControl.internalRecordStorageAvailable() == true && _openedFileMode == OpenFilesMode.RECORD)
+                    if (dynCamControl.internalRecordStorageAvailable() == true && _openedFileMode == OpenFilesMode.INTERNALFILE)
                     {
                         // The external file list is copied before closeOpenedFiles and put back
                         // afterwards so that it survives the close.

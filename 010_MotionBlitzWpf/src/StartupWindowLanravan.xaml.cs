@@ -134,6 +134,8 @@ namespace MotionBlitzWpf
     /// </summary>
     class StartupSplashSelector
     {
+        public enum windowStyle { DEFAULT = 0, RALSAZA = 1 }
+
         Window startupWindow;
         private int _mode = 0;
         public StartupSplashSelector(int mode)

@@ -26,6 +26,11 @@ namespace PluginInterface
     public enum ROISetMode { DEFAULT = 0, ROI_ADJUST_MODE=1 };
 
     /// <summary>
+    /// ROIArgs.state of roiControlActivationState: cancel (stop), set (run), enter (start), centre.
+    /// </summary>
+    public enum ROICHANGEAGENTSTATE { CHANGE_AGENT_STOP = -1, CHANGE_AGENT_RUN = 0, CHANGE_AGENT_START = 1, CHANGE_AGENT_CENTER = 2 };
+
+    /// <summary>
     /// Stopmode.
     /// </summary>
     public enum RecordStopMode { STOP = 0, STOP_BY_SOFTWARE_TRIGGER = 1, ABORT = 2 };

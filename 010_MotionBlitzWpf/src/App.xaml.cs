@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows;
+
+namespace MotionBlitzWpf
+{
+    /// <summary>
+    /// Interaction logic for App.xaml: sets the application properties the windows read and
+    /// shows the main window.
+    /// </summary>
+    public partial class App : Application
+    {
+        private void Application_Startup(object sender, StartupEventArgs e)
+        {
+            Assembly assembly = Assembly.GetExecutingAssembly();
+            string title = assembly.GetCustomAttribute<AssemblyTitleAttribute>().Title;
+
+            Properties["AppTitle"] = title;
+            Properties["AppVersion"] = assembly.GetName().Version.ToString(3);
+            Properties["AppVendor"] = assembly.GetCustomAttribute<AssemblyCompanyAttribute>().Company;
+            Properties["OperationMode"] = 0; // 0 = CUBE, 1 = LTR, 2 = KIT, 3 = LTR CXP, 4 = CVR CXP
+
+            string appDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), title);
+            Directory.CreateDirectory(appDataPath);
+            Properties["AppDataPath"] = appDataPath;
+
+            Properties["AvailableLanguages"] = "English";
+            Properties["SelectedLanguage"] = "English";
+            Properties["AssignedFile"] = e.Args.Length > 0 ? e.Args[0] : "";
+
+            MainWindow = new MainWindow();
+            MainWindow.Show();
+        }
+    }
+}
