@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using System.Collections.Generic;
 using NCyComLib;
-using NCyUtilsLib;
 using NCyCamLib;
 using NCyDispLib;
 using NCyImgLib;

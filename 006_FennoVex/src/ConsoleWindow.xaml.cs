@@ -323,7 +323,7 @@ namespace FennoVex
                                     if (!successfullySet)
                                         txb_Commands.AppendText("\r\n!! Could not set baud rate");
                                     else
-                                        txb_Commands.AppendText(string.Format("\r\n!! Baud rate set to {0}", num.ToString().Substring(1)));
+                                        txb_Commands.AppendText(string.Format("\r\n!! Baud rate set to {0}", new[] { 9600, 19200, 38400, 57600, 115200 }[command[2] - '0']));
                                     break;
 
                                 default:
