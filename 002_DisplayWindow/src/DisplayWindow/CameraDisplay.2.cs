@@ -144,7 +144,7 @@ namespace DisplayWindow
 
 				_isExtWindow = false; //this enables FitToWindow in docked Mode!
 
-				if (_internalWindowView == InternalWindowView.NORMAL)
+				if (_internalWindowView == InternalWindowView.MAXIMIZED)
 				{
 					this.tileBtn.Visibility = Visibility.Visible;
 					this.maximizeBtn.Visibility = Visibility.Collapsed;
@@ -195,11 +195,9 @@ namespace DisplayWindow
 			}
 		}
 
-		public event EventHandler<SelectionArgs> windowMaximized;
-		public event EventHandler<SelectionArgs> windowTiled;
 		/// <summary>
 		/// When floating, the double-click handles the window size here. When docked, the owner is
-		/// asked through windowMaximized or windowTiled instead.
+		/// asked through maxWindowsClicked or tileWindowsClicked instead.
 		/// </summary>
 		private void wndTitleLabel_PreviewMouseDoubleClick(object sender, MouseButtonEventArgs e)
 		{
@@ -236,8 +234,8 @@ namespace DisplayWindow
 			else
 			{
 				SelectionArgs arg = new SelectionArgs(DisplayID, DisplayMode, IsExternalWindow);
-				if (_internalWindowView == InternalWindowView.NORMAL) windowMaximized(this, arg);
-				else windowTiled(this, arg);
+				if (_internalWindowView == InternalWindowView.TILED) maxWindowsClicked(this, arg);
+				else tileWindowsClicked(this, arg);
 			}
 		}
 

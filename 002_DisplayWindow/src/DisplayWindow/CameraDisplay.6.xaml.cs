@@ -1,8 +1,5 @@
 namespace DisplayWindow
 {
-    using Plugins;
-    using Plugins.CameraSettings;
-    using Plugins.Histogram;
     using System;
     using System.ComponentModel;
     using System.Globalization;

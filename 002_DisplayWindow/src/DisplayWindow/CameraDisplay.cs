@@ -90,7 +90,7 @@ namespace DisplayWindow
                 // The table index is 0 for the default mode, the colour mode itself for matrix 1,
                 // and the colour mode plus 3 for matrix 2; any other matrix value also leaves 0.
                 // Example: colour mode 2 with matrix 2 gives index 5.
-                if (_currentColorMode != colorConvertMode.convertDefault)
+                if (_currentColorMode != (int)colorConvertMode.convertDefault)
                 {
                     if (_currentColorMatrix == 1)
                     {

@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using System.Windows.Media.Animation;
 
 using PluginInterface;
-using PluginInterface.Lib;
 
 namespace DisplayWindow
 {
@@ -105,9 +104,6 @@ namespace DisplayWindow
 
         [DllImport("user32", EntryPoint = "ReleaseDC")]
         private static extern int ReleaseDC(int hWnd, int hDC);
-
-        [DllImport("user32", EntryPoint = "GetCursorPos")]
-        static extern int GetCursorPos(out POINT lpPoint);
 
         [DllImport("user32", EntryPoint = "SetCursorPos")]
         static extern bool SetCursorPos(int X, int Y);        

@@ -166,13 +166,6 @@ namespace DisplayWindow
 
         #endregion
 
-        // AU-004-009, Additional Marker stuff...
-        private struct POINT
-        {
-            public uint X;
-            public uint Y;
-        }
-        // End: additional marker stuff
 
         #region methods
 
