@@ -8,7 +8,7 @@ namespace DorleDor
     {
 
         
-        public VelmeVel parent;
+        public MBControl parent;
         private IDeviceFinder finder;
         /// <summary>
         /// Volatile so that a stop requested from another thread is seen by the running loop.
@@ -19,7 +19,7 @@ namespace DorleDor
         /// The finder is chosen once, from the session's "OperationMode". CL and every later device
         /// type use CL_Finder; lower values use GIGE_Finder.
         /// </summary>
-        public CameraFinderWorker(VelmeVel main)
+        public CameraFinderWorker(MBControl main)
         {
             _run = false;
             
