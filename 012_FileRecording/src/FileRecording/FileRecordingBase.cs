@@ -149,7 +149,7 @@ namespace FileRecording
                 bool numberOfGrabbersSpecified = false;
                 string value = "";
 
-                if (XMLHelper.XMLHelper.openDocument(path, XMLHelper.XMLHelper.OpenMethod.OpenExisting) == 0)
+                if (XMLHelper.XMLHelper.openDocument(path, XMLHelper.XMLHelper.OpenMethod.READ) == 0)
                 {
                     if (XMLHelper.XMLHelper.getElement("FFile", "NumberOfGrabbers", ref value) == 0)
                     {
@@ -208,7 +208,7 @@ namespace FileRecording
                         // The document is reopened on each pass because the licence call runs
                         // between reads; any failure skips only this channel and shows a message
                         // box.
-                        ok = XMLHelper.XMLHelper.openDocument(path, XMLHelper.XMLHelper.OpenMethod.OpenExisting);
+                        ok = XMLHelper.XMLHelper.openDocument(path, XMLHelper.XMLHelper.OpenMethod.READ);
                         if (ok != 0)
                             throw new ArgumentException(path + " not found or is invalid");
 
@@ -1057,7 +1057,7 @@ namespace FileRecording
                 for (int j = 0; j < markerCount; j++)
                 {
                     expGetImageMarkerPosition(camera, 0, 0, j, ref markerFrame);
-                    recordInfo.recordMarkers.Add(new RecordMarker(markerFrame, RecordMarker.Type.SELECTED));
+                    recordInfo.recordMarkers.Add(new RecordMarker(markerFrame, 0));
                 }
             }
             expGetAvailableImageMarkers(camera, 0, 1, ref markerCount);
@@ -1067,7 +1067,7 @@ namespace FileRecording
                 for (int j = 0; j < markerCount; j++)
                 {
                     expGetImageMarkerPosition(camera, 0, 1, j, ref markerFrame);
-                    recordInfo.recordMarkers.Add(new RecordMarker(markerFrame, RecordMarker.Type.TRIGGER));
+                    recordInfo.recordMarkers.Add(new RecordMarker(markerFrame, 1));
                 }
             }
 

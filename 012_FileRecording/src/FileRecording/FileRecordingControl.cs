@@ -316,14 +316,14 @@ namespace FileRecording
             // or cannot be parsed, so one bad entry does not reset the others.
             if (File.Exists(_initFile))
             {
-                XMLHelper.XMLHelper.OpenMethod openMethod = XMLHelper.XMLHelper.OpenMethod.LoadFromFile;
+                XMLHelper.XMLHelper.OpenMethod openMethod = XMLHelper.XMLHelper.OpenMethod.READ;
 
-                if (XMLHelper.XMLHelper.openDocument(_initFile, openMethod) == (int)XMLHelper.XMLHelper.ErrorCode.NOERROR)
+                if (XMLHelper.XMLHelper.openDocument(_initFile, openMethod) == 0)
                 {
                     String value = "";
                     try
                     {
-                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "RecordSize", ref value) != (int)XMLHelper.XMLHelper.ErrorCode.NOERROR)
+                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "RecordSize", ref value) != 0)
                             throw new ArgumentException();
                         recordSize = Convert.ToInt64(value);
                         // A stored size outside the current slider range is dropped, because the
@@ -337,7 +337,7 @@ namespace FileRecording
                     }
                     try
                     {
-                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "RecordMode", ref value) != (int)XMLHelper.XMLHelper.ErrorCode.NOERROR)
+                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "RecordMode", ref value) != 0)
                             throw new ArgumentException();
                         recordMode = Convert.ToInt64(value);
                         if ((recordMode < 0) || (recordMode > 1))
@@ -349,7 +349,7 @@ namespace FileRecording
                     }
                     try
                     {
-                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "RecordTrailer", ref value) != (int)XMLHelper.XMLHelper.ErrorCode.NOERROR)
+                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "RecordTrailer", ref value) != 0)
                             throw new ArgumentException();
                         _storedBacklashValue = Convert.ToInt64(value);
                         if (_storedBacklashValue < 0)
@@ -361,7 +361,7 @@ namespace FileRecording
                     }
                     try
                     {
-                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "LastRecordDirectory", ref value) != (int)XMLHelper.XMLHelper.ErrorCode.NOERROR)
+                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "LastRecordDirectory", ref value) != 0)
                             throw new ArgumentException();
                         recordDirectory = value;
                     }
@@ -371,7 +371,7 @@ namespace FileRecording
                     }
                     try
                     {
-                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "FrameViewEnabled", ref value) != (int)XMLHelper.XMLHelper.ErrorCode.NOERROR)
+                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "FrameViewEnabled", ref value) != 0)
                             throw new ArgumentException();
                         showFrameEnabled = Convert.ToBoolean(value);
                     }
@@ -381,7 +381,7 @@ namespace FileRecording
                     }
                     try
                     {
-                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "TimeViewEnabled", ref value) != (int)XMLHelper.XMLHelper.ErrorCode.NOERROR)
+                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "TimeViewEnabled", ref value) != 0)
                             throw new ArgumentException();
                         showTimeEnabled = Convert.ToBoolean(value);
                     }
@@ -391,7 +391,7 @@ namespace FileRecording
                     }
                     try
                     {
-                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "PercentViewEnabled", ref value) != (int)XMLHelper.XMLHelper.ErrorCode.NOERROR)
+                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "PercentViewEnabled", ref value) != 0)
                             throw new ArgumentException();
                         showPercentEnabled = Convert.ToBoolean(value);
                     }
@@ -407,7 +407,7 @@ namespace FileRecording
 
                     try
                     {
-                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "AutoCreateFolderOnRecord", ref value) != (int)XMLHelper.XMLHelper.ErrorCode.NOERROR)
+                        if (XMLHelper.XMLHelper.getElement("RecSettings", _saveChildName, "AutoCreateFolderOnRecord", ref value) != 0)
                             throw new ArgumentException();
                         _autoCreateFolderOnRecord = Convert.ToBoolean(value);
                     }
@@ -462,7 +462,7 @@ namespace FileRecording
             try
             {
                 // Open Document
-                XMLHelper.XMLHelper.openDocument(_initFile, XMLHelper.XMLHelper.OpenMethod.CreateNewFile);
+                XMLHelper.XMLHelper.openDocument(_initFile, XMLHelper.XMLHelper.OpenMethod.WRITE_NEW);
 
                 // RecordSize
                 XMLHelper.XMLHelper.writeElement("RecSettings", _saveChildName, "RecordSize", _recordFileSize.ToString());
@@ -1239,12 +1239,11 @@ namespace FileRecording
 
         /// <summary>
         /// A software trigger only marks the stop, once per recording. The real stop comes from the
-        /// data handler after the trailer frames. Only COMMAND and EVENT stop at once and turn off
-        /// autostart.
+        /// data handler after the trailer frames. Only STOP stops at once and turns off autostart.
         /// </summary>
         public void stopRecording(RecordStopMode mode)
         {
-            if (mode == RecordStopMode.TRIGGER_SOFTWARE)
+            if (mode == RecordStopMode.STOP_BY_SOFTWARE_TRIGGER)
             {
                 if (_stoppedBySoftwareTrigger)
                     return;
@@ -1256,7 +1255,7 @@ namespace FileRecording
             if (_stoppedByHardwareTrigger == false && _stoppedBySoftwareTrigger == false)
                 _numberOfTriggerEvents = 0;
 
-            if (mode == RecordStopMode.COMMAND || mode == RecordStopMode.EVENT)
+            if (mode == RecordStopMode.STOP)
             {
                 _autostartEnabled = false;
                 stopCurrentRecording(mode);
@@ -1627,9 +1626,9 @@ namespace FileRecording
                         _disableDataWriter = true;
                         _currentStopEvent = StopEvent.RECORD_FINISHED;
                         if (_debugMode == true && _selectedRecordMode == SelectedRecordMode.UNTIL_END)
-                            stop.BeginInvoke(null, new PluginInterface.StopEventArgs(true), null, null);
+                            Task.Run(() => stop(null, new PluginInterface.StopEventArgs(true)));
                         else
-                            stop.BeginInvoke(null, new PluginInterface.StopEventArgs(false), null, null);
+                            Task.Run(() => stop(null, new PluginInterface.StopEventArgs(false)));
                     }
 
                     // When the trailer is complete the recording ends. With autostart, the stop is
@@ -1642,10 +1641,10 @@ namespace FileRecording
                         if (_autostartEnabled)
                         {
                             _stoppedByHardwareTrigger = true;
-                            stop.BeginInvoke(null, new PluginInterface.StopEventArgs(true), null, null);
+                            Task.Run(() => stop(null, new PluginInterface.StopEventArgs(true)));
                         }
                         else
-                            stop.BeginInvoke(null, new PluginInterface.StopEventArgs(false), null, null);
+                            Task.Run(() => stop(null, new PluginInterface.StopEventArgs(false)));
                     }
 
                     // This counts bytes handed to the writer after any trailer cut. It feeds the

@@ -9,7 +9,7 @@ namespace FileRecording
     {
         public RecordSettingsInfoHeader()
         {
-            // Loads the XAML; its four labels have no text set there.
+            // Loads the XAML with the four column titles.
             InitializeComponent();
         }
     }

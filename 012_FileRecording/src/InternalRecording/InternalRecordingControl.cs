@@ -309,7 +309,7 @@ namespace InternalRecording
         public void stopRecording(RecordStopMode mode)
         {
             _recordingStarted = false;
-            if (mode == RecordStopMode.END_WHEN_ALL_CAMERAS_ARE_FINISHED)
+            if (mode == RecordStopMode.STOP)
             {
                 // Each device is stopped on a thread-pool delegate so the cameras stop in
                 // parallel, and the call blocks until all finish.
@@ -319,7 +319,8 @@ namespace InternalRecording
                     if (_recordDevices[c] != null)
                     {
                         StopRecordingOnDeviceDelegate dele = new StopRecordingOnDeviceDelegate(stopRecordingOnDevice);
-                        IAsyncResult async = dele.BeginInvoke(c, mode, null, null);
+                        int device = c;
+                        IAsyncResult async = System.Threading.Tasks.Task.Run(() => dele(device, mode));
                         waitHandles.Add(async.AsyncWaitHandle);
                     }
                 }
@@ -330,7 +331,7 @@ namespace InternalRecording
             }
             else
             {
-                if (mode == RecordStopMode.END_WHEN_CAMERA_IS_FINISHED)
+                if (mode == RecordStopMode.ABORT)
                 {
                     for (int c = 0; c < _recordDevices.Count(); c++)
                     {
@@ -349,7 +350,7 @@ namespace InternalRecording
                 }
                 else
                 {
-                    if (mode == RecordStopMode.SIGNAL_SEND_FROM_MAIN_APP)
+                    if (mode == RecordStopMode.STOP_BY_SOFTWARE_TRIGGER)
                     {
                         stopByMainApp();
                     }
@@ -551,7 +552,7 @@ namespace InternalRecording
         public void stopByMainApp()
         {
             // Raised asynchronously so the caller does not wait on stop handlers.
-            stop.BeginInvoke(null, new StopEventArgs(false), null, null);
+            System.Threading.Tasks.Task.Run(() => stop(null, new StopEventArgs(false)));
         }
 
         public void disableControl(DisableArgs args)

@@ -441,7 +441,7 @@ namespace RAMRecording {
             // For these two stop modes the cameras are stopped directly and the recorded memory
             // becomes readable. For any other mode, writing is stopped and the stop event is
             // raised.
-            if ((mode == RecordStopMode.EXTERNAL) || (mode == RecordStopMode.WITHOUT_ACQUISITION)) {
+            if ((mode == RecordStopMode.STOP) || (mode == RecordStopMode.ABORT)) {
                 int result;
                 for (int i = 0; i < recordDevices.Count(); i++) {
                     result = recordDevices[i].stopRecordMode(mode);
