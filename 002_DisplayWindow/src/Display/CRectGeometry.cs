@@ -9,10 +9,11 @@ namespace Display
 {
     /// <summary>
     /// A rectangle (ROI), ellipse or text box on the display panel's overlay canvas. Position and
-    /// size are kept in image coordinates and drawn at the panel's zoom rate. An ellipse or a text
-    /// box gets a transparent helper rectangle (_moveRect) over its bounding box, so that its
-    /// edges and corners can be grabbed like a rectangle's. Mouse events of the shape and of the
-    /// helper are passed on with the element under the mouse as sender. A new shape is hidden
+    /// size are kept in image coordinates and drawn at the panel's zoom rate. The text box takes
+    /// the marker text as the user types it. An ellipse gets a transparent helper rectangle
+    /// (_moveRect) over its bounding box, so that its edges and corners can be grabbed like a
+    /// rectangle's. Mouse events of the shape and of the helper are passed on with the element
+    /// under the mouse as sender, also those the text box handles itself. A new shape is hidden
     /// until setVisible(true).
     /// </summary>
     public class CRectGeometry
@@ -52,7 +53,9 @@ namespace Display
                     _rect = new Ellipse();
                     break;
                 case STYLE.TEXT:
-                    _rect = new TextBlock();
+                    TextBox textBox = new TextBox();
+                    textBox.Background = Brushes.Transparent;
+                    _rect = textBox;
                     break;
                 default:
                     // The transparent fill makes the inside of the ROI take the mouse, so it can
@@ -67,8 +70,8 @@ namespace Display
             foreach (FrameworkElement element in new FrameworkElement[] { _rect, _moveRect })
             {
                 element.Visibility = Visibility.Collapsed;
-                element.MouseDown += new MouseButtonEventHandler(shape_MouseDown);
-                element.MouseUp += new MouseButtonEventHandler(shape_MouseUp);
+                element.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(shape_MouseDown), true);
+                element.AddHandler(UIElement.MouseUpEvent, new MouseButtonEventHandler(shape_MouseUp), true);
                 element.MouseMove += new MouseEventHandler(shape_MouseMove);
                 element.MouseLeave += new MouseEventHandler(shape_MouseLeave);
             }
@@ -83,17 +86,17 @@ namespace Display
 
         public void setText(string text)
         {
-            if (_rect is TextBlock)
+            if (_rect is TextBox)
             {
-                ((TextBlock)_rect).Text = text;
+                ((TextBox)_rect).Text = text;
             }
         }
 
         public void getText(ref string text)
         {
-            if (_rect is TextBlock)
+            if (_rect is TextBox)
             {
-                text = ((TextBlock)_rect).Text;
+                text = ((TextBox)_rect).Text;
             }
         }
 
@@ -111,7 +114,8 @@ namespace Display
             }
             else
             {
-                ((TextBlock)_rect).Foreground = brush;
+                ((TextBox)_rect).Foreground = brush;
+                ((TextBox)_rect).BorderBrush = brush;
             }
         }
 
@@ -141,7 +145,7 @@ namespace Display
         public void setVisible(bool state)
         {
             _rect.Visibility = state ? Visibility.Visible : Visibility.Collapsed;
-            _moveRect.Visibility = (state && _style != STYLE.RECTANGLE) ? Visibility.Visible : Visibility.Collapsed;
+            _moveRect.Visibility = (state && _style == STYLE.ELLIPSE) ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public bool isHelperRectVisible()

@@ -22,7 +22,7 @@ namespace DisplayWindow
 			// blocks here until the UI thread has applied the colour.
 			if (Dispatcher.Thread == System.Threading.Thread.CurrentThread)
 			{
-				if (roi == USED_ROI.TRIGGER_ROI) _displayPanel.setRoiColor((uint)_triggerRoi, brush);
+				if (roi == USED_ROI.TRIGGER) _displayPanel.setRoiColor((uint)_triggerRoi, brush);
 				else if (roi == USED_ROI.ROI_CONTROL) _displayPanel.setRoiColor((uint)_controlRoi, brush);
 				else if (roi == USED_ROI.HISTOGRAMM) _displayPanel.setRoiColor((uint)_controlRoi, brush);
 			}
@@ -1070,7 +1070,7 @@ namespace DisplayWindow
 			// reset settings become visible.
 			if (_displayMode == Mode.PLAYBACK && _currentSourcePointer != IntPtr.Zero)
 			{
-				setPicture(_currentSourcePointer, (uint)0);
+				setPicture(_currentSourcePointer, 0);
 			}
 		}
 

@@ -243,90 +243,90 @@ namespace DisplayWindow
 
                 switch (mode.format)
                 {
-                    case ImageFormats.ImageType.BAYER_RG8:
+                    case ImageFormats.ImageType.BAYER_RGGB:
                         _imgBppSource = 8;
-                        _currentBayerMode = BAYER_MODE.RGGB;
+                        _currentBayerMode = BAYER_MODE.BAYER_RGGB;
                         _imgBppDisplay = 32;
                         if (!_quadModeEnabled) // disable for quad mode
                         {
                             rawModeAvailable(true);
                         }
                         bayerModeAvailable(true);
-                        _currentBMPResultType.format = ImageFormats.ImageType.RGB32;
+                        _currentBMPResultType.format = ImageFormats.ImageType.COLOR_RGB32;
                         break;
 
-                    case ImageFormats.ImageType.BAYER_GB8:
+                    case ImageFormats.ImageType.BAYER_GBRG:
                         _imgBppSource = 8;
-                        _currentBayerMode = BAYER_MODE.GBRG;
+                        _currentBayerMode = BAYER_MODE.BAYER_GBRG;
                         _imgBppDisplay = 32;
                         if (!_quadModeEnabled) // disable for quad mode
                         {
                             rawModeAvailable(true);
                         }
                         bayerModeAvailable(true);
-                        _currentBMPResultType.format = ImageFormats.ImageType.RGB32;
+                        _currentBMPResultType.format = ImageFormats.ImageType.COLOR_RGB32;
                         break;
 
-                    case ImageFormats.ImageType.BAYER_BG8:
+                    case ImageFormats.ImageType.BAYER_BGGR:
                         _imgBppSource = 8;
-                        _currentBayerMode = BAYER_MODE.BGGR;
+                        _currentBayerMode = BAYER_MODE.BAYER_BGGR;
                         _imgBppDisplay = 32;
                         if (!_quadModeEnabled) // disable for quad mode
                         {
                             rawModeAvailable(true);
                         }
                         bayerModeAvailable(true);
-                        _currentBMPResultType.format = ImageFormats.ImageType.RGB32;
+                        _currentBMPResultType.format = ImageFormats.ImageType.COLOR_RGB32;
                         break;
 
-                    case ImageFormats.ImageType.BAYER_GR8:
+                    case ImageFormats.ImageType.BAYER_GRBG:
                         _imgBppSource = 8;
-                        _currentBayerMode = BAYER_MODE.GRBG;
+                        _currentBayerMode = BAYER_MODE.BAYER_GRBG;
                         _imgBppDisplay = 32;
                         if (!_quadModeEnabled) // disable for quad mode
                         {
                             rawModeAvailable(true);
                         }
                         bayerModeAvailable(true);
-                        _currentBMPResultType.format = ImageFormats.ImageType.RGB32;
+                        _currentBMPResultType.format = ImageFormats.ImageType.COLOR_RGB32;
                         break;
 
-                    case ImageFormats.ImageType.RGB32:
+                    case ImageFormats.ImageType.COLOR_RGB32:
                         _imgBppSource = 32;
                         _imgBppDisplay = 32;
-                        _currentBayerMode = BAYER_MODE.NO_BAYER;
+                        _currentBayerMode = BAYER_MODE.NONE;
                         rawModeAvailable(false);
                         bayerModeAvailable(false);
-                        _currentBMPResultType.format = ImageFormats.ImageType.RGB32;
+                        _currentBMPResultType.format = ImageFormats.ImageType.COLOR_RGB32;
                         break;
 
-                    case ImageFormats.ImageType.MONO8:
+                    case ImageFormats.ImageType.GRAY8:
                         _imgBppSource = 8;
                         _imgBppDisplay = 8;
-                        _currentBayerMode = BAYER_MODE.NO_BAYER;
+                        _currentBayerMode = BAYER_MODE.NONE;
                         rawModeAvailable(false);
                         bayerModeAvailable(false);
-                        _currentBMPResultType.format = ImageFormats.ImageType.MONO8;
+                        _currentBMPResultType.format = ImageFormats.ImageType.GRAY8;
                         break;
 
-                    case ImageFormats.ImageType.MONO10:
-                        // For MONO10 and MONO16, _imgBppSource holds 4 and 1 rather than a bit
-                        // depth. The display is still 8-bit gray.
+                    case ImageFormats.ImageType.GRAY4:
+                        // For GRAY4 and MONO1, _imgBppSource holds their bit depths 4 and 1. The
+                        // display is still 8-bit gray.
                         _imgBppSource = 4;
                         _imgBppDisplay = 8;
-                        _currentBayerMode = BAYER_MODE.NO_BAYER;
+                        _currentBayerMode = BAYER_MODE.NONE;
                         rawModeAvailable(false);
                         bayerModeAvailable(false);
-                        _currentBMPResultType.format = ImageFormats.ImageType.MONO8;
+                        _currentBMPResultType.format = ImageFormats.ImageType.GRAY8;
                         break;
 
-                    case ImageFormats.ImageType.MONO16:
+                    case ImageFormats.ImageType.MONO1:
                         _imgBppSource = 1;
                         _imgBppDisplay = 8;
-                        _currentBayerMode = BAYER_MODE.NO_BAYER;
+                        _currentBayerMode = BAYER_MODE.NONE;
                         rawModeAvailable(false);
                         bayerModeAvailable(false);
-                        _currentBMPResultType.format = ImageFormats.ImageType.MONO8;
+                        _currentBMPResultType.format = ImageFormats.ImageType.GRAY8;
                         break;
                 }
 
@@ -372,7 +372,7 @@ namespace DisplayWindow
                     _preProcPixelPtr1 = Marshal.AllocCoTaskMem(channel2size);
                     _preProcPixelPtr2 = Marshal.AllocCoTaskMem(channel2size);
 
-                    if (_currentBMPResultType.format == ImageFormats.ImageType.MONO8)
+                    if (_currentBMPResultType.format == ImageFormats.ImageType.GRAY8)
                     {
                         createNewBitmapSource(_imgWidthDisplay, _imgHeightDisplay, PixelFormats.Gray8, _imgStrideDisplay);
                     }
@@ -538,7 +538,7 @@ namespace DisplayWindow
                 {
                     // Bayer adjustments are reset and hidden when the image is not Bayer, or when
                     // the Bayer button is hidden while its panel is still showing.
-                    if ((_currentBayerMode == BAYER_MODE.NO_BAYER) || ((bayerBtn.Visibility != Visibility.Visible) && (bayerSP.Visibility == Visibility.Visible)))
+                    if ((_currentBayerMode == BAYER_MODE.NONE) || ((bayerBtn.Visibility != Visibility.Visible) && (bayerSP.Visibility == Visibility.Visible)))
                     {
                         SetBayerFactors(1.0, 1.0, 1.0);
                         bayerSP.Visibility = Visibility.Collapsed;
@@ -788,11 +788,11 @@ namespace DisplayWindow
             _currentSourcePointer = data;
 
             // get direct the data
-            if ((_sourceType.format == ImageFormats.ImageType.MONO8) || (_sourceType.format == ImageFormats.ImageType.MONO10) || (_sourceType.format == ImageFormats.ImageType.MONO16))
+            if ((_sourceType.format == ImageFormats.ImageType.GRAY8) || (_sourceType.format == ImageFormats.ImageType.GRAY4) || (_sourceType.format == ImageFormats.ImageType.MONO1))
             {
                 setGrayPicture(data, offset);
             }
-            else if (_sourceType.format == ImageFormats.ImageType.RGB32)
+            else if (_sourceType.format == ImageFormats.ImageType.COLOR_RGB32)
             {
                 setColorPicture(data, offset);
             }
@@ -922,11 +922,11 @@ namespace DisplayWindow
                 {
                     if (_currentUsedHistogram == HistogramMode.HISTOGRAM)
                     {
-                        setHistogramData(_preProcPixelPtr1, _imgWidthDisplay, _imgHeightDisplay, _imgStrideDisplay, HistogramControl.Histogram.Mode.RGB);
+                        setHistogramData(_preProcPixelPtr1, _imgWidthDisplay, _imgHeightDisplay, _imgStrideDisplay, HistogramControl.Histogram.Mode.COLOR);
                     }
                     else
                     {
-                        setLineData(_preProcPixelPtr1, _imgWidthDisplay, _imgHeightDisplay, _imgStrideDisplay, HistogramControl.Histogram.Mode.RGB);
+                        setLineData(_preProcPixelPtr1, _imgWidthDisplay, _imgHeightDisplay, _imgStrideDisplay, HistogramControl.Histogram.Mode.COLOR);
                     }
                 }
                 if (rotationChanged)

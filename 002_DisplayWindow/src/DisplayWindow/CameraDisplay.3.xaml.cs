@@ -255,7 +255,7 @@ namespace DisplayWindow
             {
                 // For 8-bit gray images only the gray slider counts, and all three channel gammas
                 // get its value.
-                if (_currentBMPResultType.format == ImageFormats.ImageType.Bitmap8)
+                if (_currentBMPResultType.format == ImageFormats.ImageType.GRAY8)
                 {
                     if (_currentGammaRed != gammeGraySLD.Value)
                     {
@@ -653,7 +653,7 @@ namespace DisplayWindow
                 byte green = 0;
                 byte blue = 0;
                 GetPixelColor(new Point(nextcoord.X, nextcoord.Y), ref red, ref green, ref blue);
-                if (_currentBMPResultType.format == ImageFormats.ImageType.Bitmap24)
+                if (_currentBMPResultType.format == ImageFormats.ImageType.COLOR_RGB32)
                 {
                     if (!_rawActive)
                     {
@@ -710,7 +710,7 @@ namespace DisplayWindow
                 {
                     _histogramBuffer[i] = 0;
                 }
-                if (mode == HistogramControl.Histogram.Mode.B_W)
+                if (mode == HistogramControl.Histogram.Mode.GRAY)
                 {
                     // Gray data is addressed by stride per row. The check against width*height
                     // drops pixels past that count instead of reading beyond it.
@@ -729,7 +729,7 @@ namespace DisplayWindow
                         pos = pos + stride;
                     }
                 }
-                else if (mode == HistogramControl.Histogram.Mode.RGB)
+                else if (mode == HistogramControl.Histogram.Mode.COLOR)
                 {
                     histogramLength = histogramLength * 4;
                     
@@ -829,7 +829,7 @@ namespace DisplayWindow
                     pixels = FindPixelsOnLine((int)x1, (int)y1, (int)x2, (int)y2);
                     int size = pixels.Count;
                     int colorChannel = 0;
-                    if (mode == HistogramControl.Histogram.Mode.B_W)
+                    if (mode == HistogramControl.Histogram.Mode.GRAY)
                     {
                         for (int i = 0; i < size; i = i + 2)
                         {
@@ -838,7 +838,7 @@ namespace DisplayWindow
                             colorChannel++;
                         }
                     }
-                    else if (mode == HistogramControl.Histogram.Mode.RGB)
+                    else if (mode == HistogramControl.Histogram.Mode.COLOR)
                     {
                         int histogramType = ((HistogramControl.Histogram)_histogramWnd.contentPane.Children[0]).getCurrentSelectedLineColorType();
                         for (int i = 0; i < size; i = i + 2)
@@ -948,7 +948,7 @@ namespace DisplayWindow
             // 100 is enough for any profile. RGB needs three bytes per point.
             List<int> pixels = FindPixelsOnLine(0, 0, _imgWidthSource, _imgHeightSource);
             int maxPixelsInLine = pixels.Count + 100;
-            if (_currentBMPResultType.format == ImageFormats.ImageType.Bitmap8)
+            if (_currentBMPResultType.format == ImageFormats.ImageType.GRAY8)
             {
                 _lineHistogramBuffer = new byte[maxPixelsInLine];
             }
@@ -957,7 +957,7 @@ namespace DisplayWindow
                 _lineHistogramBuffer = new byte[maxPixelsInLine * 3];
             }
             _currentUsedHistogram = HistogramMode.LINE;
-            showHistogramWindow(HistogramControl.Histogram.Type.LINE_PLOT);
+            showHistogramWindow(HistogramControl.Histogram.Type.LINE);
             if (_displayMode == Mode.PLAYBACK && _currentSourcePointer != IntPtr.Zero)
             {
             // image size could have changed
@@ -1011,7 +1011,7 @@ namespace DisplayWindow
             _histogramWnd.Show();
             // The active mode follows the type shown, so frame processing knows whether to feed
             // the line profile or the histogram.
-            if (type == HistogramControl.Histogram.Type.LINE_PLOT)
+            if (type == HistogramControl.Histogram.Type.LINE)
             {
                 _currentUsedHistogram = HistogramMode.LINE;
             }

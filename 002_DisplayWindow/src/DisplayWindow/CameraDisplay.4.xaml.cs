@@ -47,7 +47,7 @@ namespace DisplayWindow
 
             else
             {
-                if (_currentUsedHistogram == HistogramMode.DIAGRAM)
+                if (_currentUsedHistogram == HistogramMode.LINE)
                     return;
 
                 //stop histogram
@@ -67,12 +67,12 @@ namespace DisplayWindow
                 // the diagonal. The extra 100 is slack on top of that. Colour images take three
                 // bytes per entry.
                 int historgramBufferSize = points.Count + 100;
-                if (_currentBMPResultType.format == ImageFormats.ImageType.Mono)
+                if (_currentBMPResultType.format == ImageFormats.ImageType.GRAY8)
                     _lineHistogramBuffer = new byte[historgramBufferSize];
                 else
                     _lineHistogramBuffer = new byte[historgramBufferSize * 3];
 
-                showHistogramWindow(HistogramControl.Histogram.Type.Line);
+                showHistogramWindow(HistogramControl.Histogram.Type.LINE);
             }
             // refresh picture
             if (_displayMode == Mode.PLAYBACK && _currentSourcePointer != IntPtr.Zero)
@@ -362,8 +362,8 @@ namespace DisplayWindow
 
         public event EventHandler<ROIPosition> displayROIMouseUp
         {
-            add { j += value; }
-            remove { j -= value; }
+            add { applyROI += value; }
+            remove { applyROI -= value; }
         }
 
         private void panel_roiMouseUp(object sender, ROIMouseUp e)
@@ -387,7 +387,7 @@ namespace DisplayWindow
 
                     ROIPosition position = new ROIPosition(x, y, w, h, _displayID, USED_ROI.ROI_CONTROL);
                     // Raised with a null sender. It throws if nobody has subscribed.
-                    j(null, position);
+                    applyROI(null, position);
                 }
             }
             else if (e.id == _triggerRoi)
@@ -407,7 +407,7 @@ namespace DisplayWindow
                     h = h / 2;
                 }
                 ROIPosition position = new ROIPosition(x, y, w, h, _displayID, USED_ROI.TRIGGER);
-                j(null, position);
+                applyROI(null, position);
             }
 
         }
@@ -474,7 +474,7 @@ namespace DisplayWindow
             //to be able to select an diaplay window with the left mouse button
             SelectionArgs select = new SelectionArgs(DisplayID, DisplayMode, IsExternalWindow);
             // Raised for every button, so clicking any display selects it.
-            d(this, select);
+            windowSelected(this, select);
 
         }
 
@@ -1007,7 +1007,7 @@ namespace DisplayWindow
         private void resetGammaBtn_Click(object sender, RoutedEventArgs e)
         {
             // set gamma to 1
-            if (_currentBMPResultType.format == ImageFormats.ImageType.Mono)
+            if (_currentBMPResultType.format == ImageFormats.ImageType.GRAY8)
             {
                 double val = 1;
                 // Mono images have a single gamma channel. Colour images reset R, G and B

@@ -26,7 +26,7 @@ namespace DisplayWindow
             {
                 // Only GRAY_8BIT images read the single gray gamma box; every other format is
                 // treated as colour and reads the red, green and blue boxes.
-                if (_currentBMPResultType.format == ImageFormats.ImageType.GRAY_8BIT)
+                if (_currentBMPResultType.format == ImageFormats.ImageType.GRAY8)
                 {
                     try
                     {
@@ -134,7 +134,7 @@ namespace DisplayWindow
 
                 // The panel shown matches the current image format, so opening the gamma panel
                 // after a format change switches between the gray and colour controls.
-                if (_currentBMPResultType.format == ImageFormats.ImageType.GRAY_8BIT)
+                if (_currentBMPResultType.format == ImageFormats.ImageType.GRAY8)
                 {
                     colorGammaSP.Visibility = Visibility.Collapsed;
                     grayGammaSP.Visibility = Visibility.Visible;
@@ -927,7 +927,7 @@ namespace DisplayWindow
             if (_displayMode != Mode.PLAYBACK)
             {
                 SelectionArgs args = new SelectionArgs(DisplayID, DisplayMode, IsExternalWindow);
-                SelectionChanged(this, args);
+                windowSelected(this, args);
             }
         }
 

@@ -243,11 +243,11 @@ namespace DisplayWindow
                 {
                     if (_currentUsedHistogram == HistogramMode.HISTOGRAM)
                     {
-                        setHistogramData(_preProcPixelPtr1, _imgWidthDisplay, _imgHeightDisplay, _imgStrideDisplay, HistogramControl.Histogram.Mode.ColorMode);
+                        setHistogramData(_preProcPixelPtr1, _imgWidthDisplay, _imgHeightDisplay, _imgStrideDisplay, HistogramControl.Histogram.Mode.COLOR);
                     }
                     else
                     {
-                        setLineData(_preProcPixelPtr1, _imgWidthDisplay, _imgHeightDisplay, _imgStrideDisplay, HistogramControl.Histogram.Mode.ColorMode);
+                        setLineData(_preProcPixelPtr1, _imgWidthDisplay, _imgHeightDisplay, _imgStrideDisplay, HistogramControl.Histogram.Mode.COLOR);
                     }
                 }
             
@@ -429,11 +429,11 @@ namespace DisplayWindow
                 {
                     if (_currentUsedHistogram == HistogramMode.HISTOGRAM)
                     {
-                        setHistogramData(_preProcPixelPtr2, _imgWidthDisplay, _imgHeightDisplay, _imgStrideDisplay,HistogramControl.Histogram.Mode.GreyMode);
+                        setHistogramData(_preProcPixelPtr2, _imgWidthDisplay, _imgHeightDisplay, _imgStrideDisplay,HistogramControl.Histogram.Mode.GRAY);
                     }
                     else
                     {
-                        setLineData(_preProcPixelPtr2, _imgWidthDisplay, _imgHeightDisplay, _imgStrideDisplay, HistogramControl.Histogram.Mode.GreyMode);
+                        setLineData(_preProcPixelPtr2, _imgWidthDisplay, _imgHeightDisplay, _imgStrideDisplay, HistogramControl.Histogram.Mode.GRAY);
                     }
                 }
                 // update display rotation value
@@ -1181,7 +1181,7 @@ namespace DisplayWindow
         {
             if (Dispatcher.Thread == Thread.CurrentThread)
             {
-                if (roi == USED_ROI.ROI_TRIGGER)
+                if (roi == USED_ROI.TRIGGER)
                 {
                     // The trigger ROI arrives in binned coordinates in quad mode and is doubled to
                     // match the full-size displayed image.
@@ -1217,7 +1217,7 @@ namespace DisplayWindow
         {
             if (Dispatcher.Thread == Thread.CurrentThread)
             {
-                if (roi == USED_ROI.ROI_TRIGGER)
+                if (roi == USED_ROI.TRIGGER)
                 {
                     _displayPanel.setRoiEnabled((UInt32)_triggerRoi, state);
                 }
@@ -1246,7 +1246,7 @@ namespace DisplayWindow
                 {
                     _displayPanel.setRoiMaxSize((UInt32)_controlRoi, size);
                 }
-                if (roi == USED_ROI.ROI_TRIGGER)
+                if (roi == USED_ROI.TRIGGER)
                 {
                     _displayPanel.setRoiMaxSize((UInt32)_triggerRoi, size);
                 }
@@ -1286,7 +1286,7 @@ namespace DisplayWindow
                     _displayPanel.setRoiVisible((UInt32)_controlRoi, true);
                 }
                 
-                if (roi == USED_ROI.ROI_TRIGGER)
+                if (roi == USED_ROI.TRIGGER)
                 {
                     _displayPanel.setRoiVisible((UInt32)_triggerRoi, true);
                 }
@@ -1311,7 +1311,7 @@ namespace DisplayWindow
                     }
                     _displayPanel.setRoiVisible((UInt32)_controlRoi, false);
                 }
-                else if (roi == USED_ROI.ROI_TRIGGER)
+                else if (roi == USED_ROI.TRIGGER)
                 {
                     _displayPanel.setRoiVisible((UInt32)_triggerRoi, false);
                 }

@@ -112,7 +112,7 @@ namespace DisplayWindow
         #region PRIVATE MEMBERS
         private WriteableBitmap _writeableBitmap = null;
         public bool _isExtWindow;
-        private PluginInterface.BAYER_MODE _currentBayerMode = PluginInterface.BAYER_MODE.QUAD;
+        private PluginInterface.BAYER_MODE _currentBayerMode = PluginInterface.BAYER_MODE.NONE;
         private Timers.Timer _updateTimer = new Timers.Timer();
         private System.Windows.Media.Animation.DoubleAnimation _animation;
         private ExternalWindowView _externalWindowView = ExternalWindowView.NORMAL;
@@ -444,7 +444,7 @@ namespace DisplayWindow
                     enableZoomCtrl(true);
                     enableMarkerCtrl(true);
                 }
-                else if (_displayMode == Mode.PREVIEW)
+                else if (_displayMode == Mode.LIVE)
                 {
                     EnableImageProcessingToolbar(true);
                     setWindowBackgroundTitle((string)Application.Current.FindResource("Dict_DisplayWindow_LiveMode"));
