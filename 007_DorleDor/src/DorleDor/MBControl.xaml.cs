@@ -81,14 +81,15 @@ namespace DorleDor
             "Dict_CamCtrl_InfoLine_IOField4" };         // 0x2000
 
         /// <summary>
-        /// A listed camera: what the finder reported, whether the last search found it, and its
-        /// plugin and control once connected.
+        /// A listed camera: what the finder reported, whether the last search found it (detected:
+        /// whether any search did), and its plugin and control once connected.
         /// </summary>
         class CameraItem
         {
             public DeviceInfoGIGE gige;
             public DeviceInfoCL cl;
             public bool found;
+            public bool detected;
             public ICameraPlugin plugin;
             public UIElement control;
             public string text = "";
@@ -296,12 +297,14 @@ namespace DorleDor
                     // a connected camera keeps the data it was connected with
                     if (item.plugin == null) item.gige = camera;
                     item.found = true;
+                    item.detected = true;
                     return;
                 }
             }
             CameraItem newItem = new CameraItem();
             newItem.gige = camera;
             newItem.found = true;
+            newItem.detected = true;
             addItem(newItem);
         }
 
@@ -319,12 +322,14 @@ namespace DorleDor
                 {
                     if (item.plugin == null) item.cl = camera;
                     item.found = true;
+                    item.detected = true;
                     return;
                 }
             }
             CameraItem newItem = new CameraItem();
             newItem.cl = camera;
             newItem.found = true;
+            newItem.detected = true;
             addItem(newItem);
         }
 
@@ -370,7 +375,8 @@ namespace DorleDor
         /// <summary>
         /// Connects a listed camera: PluginServices creates an instance of the plugin registered
         /// for its model, the plugin connects and initialises, and the main window gets it with
-        /// cameraConnected. A camera the finder has not found is connected with isValid false.
+        /// cameraConnected. A camera no search has found (one from the start-up configuration) is
+        /// connected with isValid false.
         /// </summary>
         private void connectCamera(CameraItem item, bool loadConfiguration, bool lastCamera)
         {
@@ -405,7 +411,7 @@ namespace DorleDor
                 // 1 means the camera is connected while it records
                 int ret;
                 if (item.gige != null)
-                    ret = plugin.connectCamera(item.gige.macCAM, item.gige.ipCAM, item.gige.macNIC, item.found);
+                    ret = plugin.connectCamera(item.gige.macCAM, item.gige.ipCAM, item.gige.macNIC, item.detected);
                 else
                     ret = plugin.connectCamera(item.cl.cardID, item.cl.portID);
                 if (ret < 0)
