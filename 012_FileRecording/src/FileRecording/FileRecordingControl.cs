@@ -450,19 +450,21 @@ namespace FileRecording
             else
                 debugOptionsSP.Visibility = Visibility.Collapsed;
 
+            // .NET runs no finalizers when the process ends, so the settings are saved at exit.
+            Application.Current.Exit += delegate { saveSettings(); };
         }
 
         /// <summary>
-        /// Settings are saved in the finalizer, on the finalizer thread. The file is recreated from
-        /// the current fields, and failures are ignored.
+        /// Settings are saved when the program ends. Each channel updates its own entries in the
+        /// file from the current fields, and failures are ignored.
         /// </summary>
-        ~FileRecordingControl()
+        private void saveSettings()
         {
             //XML Operations
             try
             {
                 // Open Document
-                XMLHelper.XMLHelper.openDocument(_initFile, XMLHelper.XMLHelper.OpenMethod.WRITE_NEW);
+                XMLHelper.XMLHelper.openDocument(_initFile, XMLHelper.XMLHelper.OpenMethod.WRITE);
 
                 // RecordSize
                 XMLHelper.XMLHelper.writeElement("RecSettings", _saveChildName, "RecordSize", _recordFileSize.ToString());
