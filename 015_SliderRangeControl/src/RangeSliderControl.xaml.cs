@@ -164,7 +164,7 @@ namespace SliderRangeControl
 
         private void Button1_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            mainSLD.Value = (int)((mainSLD.Maximum - mainSLD.Minimum) * 0.25);
+            mainSLD.Value = (int)(mainSLD.Minimum + (mainSLD.Maximum - mainSLD.Minimum) * 0.25);
             // The host receives the preset fraction (0.25), not the resulting slider value.
             TriggerPositionArgs newValue = new TriggerPositionArgs(0.25);
             if (selectionChanged != null)
@@ -173,7 +173,7 @@ namespace SliderRangeControl
 
         private void Button2_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            mainSLD.Value = (int)((mainSLD.Maximum - mainSLD.Minimum) * 0.5);
+            mainSLD.Value = (int)(mainSLD.Minimum + (mainSLD.Maximum - mainSLD.Minimum) * 0.5);
             TriggerPositionArgs newValue = new TriggerPositionArgs(0.5);
             if (selectionChanged != null)
                 selectionChanged(null, newValue);
@@ -181,7 +181,7 @@ namespace SliderRangeControl
 
         private void Button3_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            mainSLD.Value = (int)((mainSLD.Maximum - mainSLD.Minimum) * 0.75);
+            mainSLD.Value = (int)(mainSLD.Minimum + (mainSLD.Maximum - mainSLD.Minimum) * 0.75);
             TriggerPositionArgs newValue = new TriggerPositionArgs(0.75);
             if (selectionChanged != null)
                 selectionChanged(null, newValue);

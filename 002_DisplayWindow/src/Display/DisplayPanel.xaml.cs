@@ -929,9 +929,9 @@ namespace Display
             height = Math.Round(height, 0);
 
             if (left < 0) left = 0;
-            if (left + width > _currentImageWidth) left = _currentImageWidth - _tempW;
+            if (left + width > _currentImageWidth) left = _currentImageWidth - width;
             if (top < 0) top = 0;
-            if (top + height > _currentImageHeight) height = _currentImageHeight - _tempH;
+            if (top + height > _currentImageHeight) top = _currentImageHeight - height;
 
             return 0;
         }
@@ -2019,7 +2019,7 @@ namespace Display
                 }
                 if (x + width > _imageSrcWidth)
                 {
-                    x = _imageSrcWidth - _tempW;
+                    x = _imageSrcWidth - width;
                 }
                 if (y < 0)
                 {
@@ -2027,7 +2027,7 @@ namespace Display
                 }
                 if (y + height > _imageSrcHeight)
                 {
-                    height = _imageSrcHeight - _tempH;
+                    y = _imageSrcHeight - height;
                 }
             }
 

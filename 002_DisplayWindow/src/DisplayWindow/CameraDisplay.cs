@@ -448,6 +448,7 @@ namespace DisplayWindow
                 // Clearing the pointer makes getDisplayedImage report that no image is present
                 // after a failed frame.
                 _currentDisplayPointer = IntPtr.Zero;
+                _imageRotationSet = true;
             }
         }
         #endregion
