@@ -516,7 +516,7 @@ namespace MotionBlitzWpf
                         // until the mode has dropped back to DISPLAY. The stop routine must set
                         // _progMode to DISPLAY, otherwise this loop never ends.
                         StopPlaybackModeDelegate stopPlaybackModeDelegate = new StopPlaybackModeDelegate(stopPlaybackMode);
-                        stopPlaybackModeDelegate.BeginInvoke(null, null);
+                        System.Threading.Tasks.Task.Run(() => stopPlaybackModeDelegate());
                         while (_progMode != ProgramModes.DISPLAY)
                         {
                             DoEvents();
@@ -665,7 +665,7 @@ namespace MotionBlitzWpf
                         // Same asynchronous stop and message-pump wait as in the record branch; it
                         // relies on stopPlaybackMode reaching DISPLAY.
                         StopPlaybackModeDelegate stopPlaybackModeDelegate = new StopPlaybackModeDelegate(stopPlaybackMode);
-                        stopPlaybackModeDelegate.BeginInvoke(null, null);
+                        System.Threading.Tasks.Task.Run(() => stopPlaybackModeDelegate());
                         while (_progMode != ProgramModes.DISPLAY)
                         {
                             DoEvents();

@@ -174,7 +174,7 @@ namespace MotionBlitzWpf.ControlHeader {
                 _currentOffset--;
             }
             updateOffset(_currentOffset);
-            if (offsetStateChanged != null) { offsetStateChanged.BeginInvoke(this, new LongArgs((long)_ID), null, null); }
+            if (offsetStateChanged != null) { System.Threading.Tasks.Task.Run(() => offsetStateChanged(this, new LongArgs((long)_ID))); }
         }
 
         /// <summary>
