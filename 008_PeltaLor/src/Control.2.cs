@@ -269,7 +269,7 @@ namespace PeltaLor
                     // mode code -1 tells the handler that this is a cancel caused by stopping, not
                     // Set (0) or Enter (1).
                     ROIArgs e = new ROIArgs(-1, _roiCtrlWndSettings.offsetXPrev, _roiCtrlWndSettings.offsetYPrev, _roiCtrlWndSettings.imageWidthPrev, _roiCtrlWndSettings.imageHeightPrev, 0, 0, false);
-                    regionOfInterest(this, e);
+                    d(this, e);
 
                     // Low-light mode is turned back on after the ROI is restored, the opposite of
                     // what the Set and Revert buttons do. The call order has to stay as it is so
@@ -298,29 +298,29 @@ namespace PeltaLor
 
         public void DllCallback()
         {
-            DevUnplugged(null, EventArgs.Empty);
+            m(null, EventArgs.Empty);
         }
 
         private void inkCanvas_SelectionMoved(object sender, EventArgs e)
         {
             //Constrain position of selection to canvas area because WPF Adorners are buggy
-            if (Convert.ToInt32(imageSizeLabel.GetValue(InkCanvas.TopProperty)) < roiControlBorderOffset)
+            if (Convert.ToInt32(imageSizeLabel.GetValue(InkCanvas.TopProperty)) < ROIControlSettings.BORDERSIZE)
             {
-                InkCanvas.SetTop(imageSizeLabel, roiControlBorderOffset);
+                InkCanvas.SetTop(imageSizeLabel, ROIControlSettings.BORDERSIZE);
             }
-            if (Convert.ToInt32(imageSizeLabel.GetValue(InkCanvas.LeftProperty)) < roiControlBorderOffset)
+            if (Convert.ToInt32(imageSizeLabel.GetValue(InkCanvas.LeftProperty)) < ROIControlSettings.BORDERSIZE)
             {
-                InkCanvas.SetLeft(imageSizeLabel, roiControlBorderOffset);
+                InkCanvas.SetLeft(imageSizeLabel, ROIControlSettings.BORDERSIZE);
             }
             // The Left value is truncated to an int before it is compared, so up to one pixel of
             // overlap on the right can go uncaught.
-            if (Convert.ToInt32(imageSizeLabel.GetValue(InkCanvas.LeftProperty)) + imageSizeLabel.Width > inkCanvas.Width - roiControlBorderOffset)
+            if (Convert.ToInt32(imageSizeLabel.GetValue(InkCanvas.LeftProperty)) + imageSizeLabel.Width > inkCanvas.Width - ROIControlSettings.BORDERSIZE)
             {
-                InkCanvas.SetLeft(imageSizeLabel, inkCanvas.Width - roiControlBorderOffset - imageSizeLabel.Width);
+                InkCanvas.SetLeft(imageSizeLabel, inkCanvas.Width - ROIControlSettings.BORDERSIZE - imageSizeLabel.Width);
             }
-            if (Convert.ToInt32(imageSizeLabel.GetValue(InkCanvas.TopProperty)) + imageSizeLabel.Height > inkCanvas.Height - roiControlBorderOffset)
+            if (Convert.ToInt32(imageSizeLabel.GetValue(InkCanvas.TopProperty)) + imageSizeLabel.Height > inkCanvas.Height - ROIControlSettings.BORDERSIZE)
             {
-                InkCanvas.SetTop(imageSizeLabel, inkCanvas.Height - roiControlBorderOffset - imageSizeLabel.Height);
+                InkCanvas.SetTop(imageSizeLabel, inkCanvas.Height - ROIControlSettings.BORDERSIZE - imageSizeLabel.Height);
             }
 
             double scaledWidth = 0;
@@ -330,14 +330,14 @@ namespace PeltaLor
             // Pixels on screen per sensor pixel, measured inside the border. For example, a canvas
             // 420 wide with a border of 10 and a sensor 1600 wide gives 400/1600 = 0.25, so a
             // label left edge at 110 maps to offset X 400.
-            scaledWidth = (inkCanvas.Width - (roiControlBorderOffset * 2)) / _roiCtrlWndSettings.roiControlMaxWidth;
-            scaledHeight = (inkCanvas.Height - (roiControlBorderOffset * 2)) / _roiCtrlWndSettings.roiControlMaxHeight;
+            scaledWidth = (inkCanvas.Width - (ROIControlSettings.BORDERSIZE * 2)) / _roiCtrlWndSettings.roiControlMaxWidth;
+            scaledHeight = (inkCanvas.Height - (ROIControlSettings.BORDERSIZE * 2)) / _roiCtrlWndSettings.roiControlMaxHeight;
 
             //update global variables for further processing
-            int tmpOx = Convert.ToInt32((InkCanvas.GetLeft(imageSizeLabel) - roiControlBorderOffset) / scaledWidth);
+            int tmpOx = Convert.ToInt32((InkCanvas.GetLeft(imageSizeLabel) - ROIControlSettings.BORDERSIZE) / scaledWidth);
            
             _roiCtrlWndSettings.roiControlOffsetX = tmpOx;
-            _roiCtrlWndSettings.roiControloffsetY = Convert.ToInt32((InkCanvas.GetTop(imageSizeLabel) - roiControlBorderOffset) / scaledHeight);
+            _roiCtrlWndSettings.roiControloffsetY = Convert.ToInt32((InkCanvas.GetTop(imageSizeLabel) - ROIControlSettings.BORDERSIZE) / scaledHeight);
 
             //update textboxes and perform roi
            updateRoiControlPosition(_roiCtrlWndSettings.roiControlOffsetX, _roiCtrlWndSettings.roiControloffsetY, _roiCtrlWndSettings.roiControlWidth, _roiCtrlWndSettings.roiControlHeight);
@@ -349,43 +349,43 @@ namespace PeltaLor
                 double top = InkCanvas.GetTop(imageSizeLabel);
                 double left = InkCanvas.GetLeft(imageSizeLabel);
                 //Constrain position of selection to canvas area because WPF Adorners are buggy
-                if (top < roiControlBorderOffset)
+                if (top < ROIControlSettings.BORDERSIZE)
                 {
-                    InkCanvas.SetTop(imageSizeLabel, roiControlBorderOffset);
+                    InkCanvas.SetTop(imageSizeLabel, ROIControlSettings.BORDERSIZE);
                     // When the top edge is pushed down to the border, the height shrinks by the
                     // same amount so the bottom edge stays put. The same applies to the left edge
                     // and width below.
-                    imageSizeLabel.Height = imageSizeLabel.Height + top - roiControlBorderOffset;
+                    imageSizeLabel.Height = imageSizeLabel.Height + top - ROIControlSettings.BORDERSIZE;
                 }
-                else if (top + imageSizeLabel.Height > inkCanvas.Height - roiControlBorderOffset)
+                else if (top + imageSizeLabel.Height > inkCanvas.Height - ROIControlSettings.BORDERSIZE)
                 {
-                    imageSizeLabel.Height = inkCanvas.Height - top - roiControlBorderOffset;
+                    imageSizeLabel.Height = inkCanvas.Height - top - ROIControlSettings.BORDERSIZE;
                 }
-                if (left < roiControlBorderOffset)
+                if (left < ROIControlSettings.BORDERSIZE)
                 {
-                    InkCanvas.SetLeft(imageSizeLabel, roiControlBorderOffset);
-                    imageSizeLabel.Width = imageSizeLabel.Width + left - roiControlBorderOffset;
+                    InkCanvas.SetLeft(imageSizeLabel, ROIControlSettings.BORDERSIZE);
+                    imageSizeLabel.Width = imageSizeLabel.Width + left - ROIControlSettings.BORDERSIZE;
                 }
-                else if (left + imageSizeLabel.Width > inkCanvas.Width - roiControlBorderOffset)
+                else if (left + imageSizeLabel.Width > inkCanvas.Width - ROIControlSettings.BORDERSIZE)
                 {
-                    imageSizeLabel.Width = inkCanvas.Width - left - roiControlBorderOffset;
+                    imageSizeLabel.Width = inkCanvas.Width - left - ROIControlSettings.BORDERSIZE;
                 }
                 double scaledWidth = 0;
                 double scaledHeight = 0;
 
 
-                scaledWidth = (inkCanvas.Width - (roiControlBorderOffset * 2)) / _roiCtrlWndSettings.roiControlMaxWidth;
-                scaledHeight = (inkCanvas.Height - (roiControlBorderOffset * 2)) / _roiCtrlWndSettings.roiControlMaxHeight;
+                scaledWidth = (inkCanvas.Width - (ROIControlSettings.BORDERSIZE * 2)) / _roiCtrlWndSettings.roiControlMaxWidth;
+                scaledHeight = (inkCanvas.Height - (ROIControlSettings.BORDERSIZE * 2)) / _roiCtrlWndSettings.roiControlMaxHeight;
 
                 //update global variables for further processing
-                int tmpOx = Convert.ToInt32((Convert.ToDouble(imageSizeLabel.GetValue(InkCanvas.LeftProperty)) - roiControlBorderOffset) / scaledWidth);
+                int tmpOx = Convert.ToInt32((Convert.ToDouble(imageSizeLabel.GetValue(InkCanvas.LeftProperty)) - ROIControlSettings.BORDERSIZE) / scaledWidth);
                 // Width and height are worked out from the clamped label size, so the sensor ROI
                 // never goes beyond roiControlMaxWidth or roiControlMaxHeight before
                 // checkRoiValues runs.
                 double tmpW = imageSizeLabel.Width / scaledWidth;
 
                 _roiCtrlWndSettings.roiControlOffsetX =  tmpOx;
-                _roiCtrlWndSettings.roiControloffsetY = Convert.ToInt32((InkCanvas.GetTop(imageSizeLabel) - roiControlBorderOffset) / scaledHeight);
+                _roiCtrlWndSettings.roiControloffsetY = Convert.ToInt32((InkCanvas.GetTop(imageSizeLabel) - ROIControlSettings.BORDERSIZE) / scaledHeight);
                 _roiCtrlWndSettings.roiControlWidth = Convert.ToInt32(tmpW);
                 _roiCtrlWndSettings.roiControlHeight = Convert.ToInt32(imageSizeLabel.Height / scaledHeight);
 
@@ -436,7 +436,7 @@ namespace PeltaLor
 
             if (isCenterRoiChecked())
             {
-                if (_cameraType == SUPPORTEDCAMERAS.VALSAREL3GE || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
+                if (_cameraType == SUPPORTEDCAMERAS.CUBE6 || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
                 {
                     // Centring rounds X to a multiple of 96 on these cameras and to a multiple of
                     // 16 on CUBE8. For example, a max width of 1696 and a width of 800 give h =
@@ -482,11 +482,11 @@ namespace PeltaLor
             double scaledWidth = 0;
             double scaledHeight = 0;
 
-            scaledWidth = (inkCanvas.Width - (roiControlBorderOffset * 2)) / _roiCtrlWndSettings.roiControlMaxWidth;
-            scaledHeight = (inkCanvas.Height - (roiControlBorderOffset * 2)) / _roiCtrlWndSettings.roiControlMaxHeight;
+            scaledWidth = (inkCanvas.Width - (ROIControlSettings.BORDERSIZE * 2)) / _roiCtrlWndSettings.roiControlMaxWidth;
+            scaledHeight = (inkCanvas.Height - (ROIControlSettings.BORDERSIZE * 2)) / _roiCtrlWndSettings.roiControlMaxHeight;
 
-            imageSizeLabel.SetValue(InkCanvas.LeftProperty, Convert.ToDouble(roiControlBorderOffset + scaledWidth * x));
-            imageSizeLabel.SetValue(InkCanvas.TopProperty, Convert.ToDouble(roiControlBorderOffset + scaledHeight * y));
+            imageSizeLabel.SetValue(InkCanvas.LeftProperty, Convert.ToDouble(ROIControlSettings.BORDERSIZE + scaledWidth * x));
+            imageSizeLabel.SetValue(InkCanvas.TopProperty, Convert.ToDouble(ROIControlSettings.BORDERSIZE + scaledHeight * y));
 
             imageSizeLabel.Width = Convert.ToDouble(width * scaledWidth);
             imageSizeLabel.Height = Convert.ToDouble(height * scaledHeight);
@@ -540,7 +540,7 @@ namespace PeltaLor
                 _valueFpsEingabe = Convert.ToInt32(roifrmRateTB.Text);                   // Text-box  from event
                 _currentRoiFrameRate = (int)_valueFpsEingabe;
             }
-            newRoiSelected(null, args);
+            f(null, args);
 
         }
 
@@ -682,11 +682,11 @@ namespace PeltaLor
             double scaledWidth = 0;
             double scaledHeight = 0;
 
-            scaledWidth = (inkCanvas.Width - (roiControlBorderOffset * 2)) / _roiCtrlWndSettings.roiControlMaxWidth;
-            scaledHeight = (inkCanvas.Height - (roiControlBorderOffset * 2)) / _roiCtrlWndSettings.roiControlMaxHeight;
+            scaledWidth = (inkCanvas.Width - (ROIControlSettings.BORDERSIZE * 2)) / _roiCtrlWndSettings.roiControlMaxWidth;
+            scaledHeight = (inkCanvas.Height - (ROIControlSettings.BORDERSIZE * 2)) / _roiCtrlWndSettings.roiControlMaxHeight;
 
-            imageSizeLabel.SetValue(InkCanvas.LeftProperty, Convert.ToDouble(roiControlBorderOffset + scaledWidth * _roiCtrlWndSettings.roiControlOffsetX));
-            imageSizeLabel.SetValue(InkCanvas.TopProperty, Convert.ToDouble(roiControlBorderOffset + scaledHeight * _roiCtrlWndSettings.roiControloffsetY));
+            imageSizeLabel.SetValue(InkCanvas.LeftProperty, Convert.ToDouble(ROIControlSettings.BORDERSIZE + scaledWidth * _roiCtrlWndSettings.roiControlOffsetX));
+            imageSizeLabel.SetValue(InkCanvas.TopProperty, Convert.ToDouble(ROIControlSettings.BORDERSIZE + scaledHeight * _roiCtrlWndSettings.roiControloffsetY));
             imageSizeLabel.Width = Convert.ToDouble(_roiCtrlWndSettings.roiControlWidth * scaledWidth);
             imageSizeLabel.Height = Convert.ToDouble(_roiCtrlWndSettings.roiControlHeight * scaledHeight);
 
@@ -796,7 +796,7 @@ namespace PeltaLor
 
             if (clearSequenceCalled)
             {
-                imageSequenceCleared(null, new InvalidationArgs(true, _pluginID));
+                j(null, new InvalidationArgs(true, _pluginID));
             }
 
             disableFrameTrigger();
@@ -836,7 +836,7 @@ namespace PeltaLor
                                             _roiCtrlWndSettings.roiControlWidth,
                                             _roiCtrlWndSettings.roiControlHeight, 640, 512, isCenterRoiChecked()); //simulate decimation for pretty screenshot when recording
 
-                regionOfInterest(null, args);
+                d(null, args);
             }
             else
             {
@@ -849,7 +849,7 @@ namespace PeltaLor
                                             isCenterRoiChecked());
 
 
-                regionOfInterest(null, args);
+                d(null, args);
             }
 
             _roiControlModeActive = true;
@@ -977,7 +977,7 @@ namespace PeltaLor
                                             0,
                                             false);
 
-            regionOfInterest(null, args);
+            d(null, args);
 
             setCameraControlOnTopAnim();
 
@@ -1004,7 +1004,7 @@ namespace PeltaLor
                                             0,
                                             false);
 
-            regionOfInterest(null, args);
+            d(null, args);
 
             setCameraControlOnTopAnim();
 

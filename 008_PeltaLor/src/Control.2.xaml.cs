@@ -13,7 +13,6 @@ using System.Windows.Input;
 using Microsoft.Win32;
 using PluginInterface;
 
-using systemFiles;
 
 
 namespace PeltaLor
@@ -622,7 +621,7 @@ namespace PeltaLor
                         InvalidationArgs ePlugin = new InvalidationArgs(true, _pluginID);
                         // The invalidation event is raised only in Stop mode.
                         if (_currentMode == ProgramModes.Stop)
-                            invalidationHandler(null, ePlugin);
+                            j(null, ePlugin);
                     }
                 }
                 // Frame trigger is reset before the new mode is applied; ring mode turns it back
@@ -789,7 +788,7 @@ namespace PeltaLor
                 stopCheckStateWorker();
 
                 int error = 0;
-                if (mode == RecordStopMode.STOP || mode == RecordStopMode.STOP_WITH_ERROR)
+                if (mode == RecordStopMode.STOP || mode == RecordStopMode.STOP_BY_SOFTWARE_TRIGGER)
                 {
                     error = expStopRecordMode(_pluginID);
                     // A result of 2 leads to writing to the SD card and then a second stop call,
@@ -798,10 +797,10 @@ namespace PeltaLor
                     {
                         // Write to SD
                         hideFlashWriteOptions(false);
-                        statusMessageHandler(null, new StringArgs((string)Application.Current.FindResource("Dict_GEV_WriteToSDProgress")));
+                        l(null, new StringArgs((string)Application.Current.FindResource("Dict_GEV_WriteToSDProgress")));
                         startWriteToFlash(true);
                         error = expStopRecordMode(_pluginID);
-                        statusMessageHandler(null, new StringArgs((string)Application.Current.FindResource("Dict_GEV_Msg_Please_Wait")));
+                        l(null, new StringArgs((string)Application.Current.FindResource("Dict_GEV_Msg_Please_Wait")));
                         hideFlashWriteOptions(true);
                     }
 
@@ -841,7 +840,7 @@ namespace PeltaLor
                 }
 
                 // Don't update UI State, because the camera may not be there anymore.
-                if (mode != RecordStopMode.STOP_WITH_ERROR)
+                if (mode != RecordStopMode.STOP_BY_SOFTWARE_TRIGGER)
                 {
                     getCurrentStreamSequences();
                     updateUIState();                    
@@ -898,9 +897,9 @@ namespace PeltaLor
            // Set before the handlers are raised so the guards in the getters already return early
            // while the handlers are still pending.
            _connectionToDeviceLost = true;
-           // Raised with BeginInvoke so the device-lost callback returns at once and does not wait
+           // Raised on a pool thread so the device-lost callback returns at once and does not wait
            // for the handlers to run.
-           stateChangedDelegateHandler.BeginInvoke(this, EventArgs.Empty, null, null);
+           System.Threading.Tasks.Task.Run(() => m(this, EventArgs.Empty));
         }
         #endregion
         #region Transfer

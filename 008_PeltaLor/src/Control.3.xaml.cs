@@ -5,10 +5,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 
-using Miro;
 
 using PluginInterface;
-using Xml;
 
 namespace PeltaLor
 {
@@ -51,11 +49,11 @@ namespace PeltaLor
                 // step with the camera.
                 if (_currentSelectedStreamSequence == count)
                 {
-                    IntPtr result = expGetFramePointer(frame - startFrame, out timeStampValue, out usedBytes, out blitzBits, _pluginID);
+                    IntPtr result = expGetFramePointer(frame - startFrame, ref timeStampValue, ref usedBytes, ref blitzBits, _pluginID);
                     // The raw timestamp is scaled by TIMER_BASIS and then by 10^-3 to give
                     // milliseconds.
                     timeStampInMS = timeStampValue * TIMER_BASIS * Math.Pow(10, -3);
-                    checkIOs(usedBytes, out d3, out d2, out d1, out d0);
+                    checkIOs(usedBytes, ref d3, ref d2, ref d1, ref d0);
                     // The analog value is a linear mapping of the returned blitzBits byte using
                     // _analogInputA as the gain and _analogInputB as the offset. It is formatted
                     // with _analogFormat and _analogInputUnit.
@@ -76,8 +74,8 @@ namespace PeltaLor
                 {
                     expSetCurrentStreamSequence(count, _pluginID);
                     _currentSelectedStreamSequence = count;
-                    IntPtr result = expGetFramePointer(frame - startFrame, out timeStampValue, out usedBytes, out blitzBits, _pluginID);
-                    checkIOs(usedBytes, out d3, out d2, out d1, out d0);
+                    IntPtr result = expGetFramePointer(frame - startFrame, ref timeStampValue, ref usedBytes, ref blitzBits, _pluginID);
+                    checkIOs(usedBytes, ref d3, ref d2, ref d1, ref d0);
                     double analog2 = _analogInputA * blitzBits + _analogInputB;
                     if (_isMiniCamera)
                         ioValues = string.Format("IO: D1:{0:d}", d0);
@@ -94,8 +92,8 @@ namespace PeltaLor
             else
             {
                 Int64 timeStampValue = 0;
-                IntPtr result = expGetFramePointer(frame, out timeStampValue, out usedBytes, out blitzBits, _pluginID);
-                checkIOs(usedBytes, out d3, out d2, out d1, out d0);
+                IntPtr result = expGetFramePointer(frame, ref timeStampValue, ref usedBytes, ref blitzBits, _pluginID);
+                checkIOs(usedBytes, ref d3, ref d2, ref d1, ref d0);
                 double analog = this._analogInputA * blitzBits + this._analogInputB;
                 if (_isMiniCamera)
                     ioValues = string.Format("IO: D1:{0:d}", d0);
@@ -124,11 +122,11 @@ namespace PeltaLor
 
                 if (!_roiControlModeActive)
                 {
-                    expGetExposureTime(out min, out max, out val, _pluginID);
+                    expGetExposureTime(ref min, ref max, ref val, _pluginID);
                 }
                 else
                 {
-                    expGetExposureTime(out min, out max, out val, _pluginID);
+                    expGetExposureTime(ref min, ref max, ref val, _pluginID);
                     if (!isLowLightActive())
                     {
                         // In ROI mode the upper limit comes from the ROI frame period in
@@ -195,7 +193,7 @@ namespace PeltaLor
             Int32 max = 0;
             Int32 val = 0;
 
-            expGetFrameRate(out min, out max, out val, _pluginID);
+            expGetFrameRate(ref min, ref max, ref val, _pluginID);
             _currentFrameRate = val;
             updateRecordingTimeLabel(_maxRecordFrames, _currentFrameRate);
             updateFramerateSlider(min,max,val);
@@ -216,7 +214,7 @@ namespace PeltaLor
                     Int32 tOffsetY = new Int32();
                     Int32 tWidth = new Int32();
                     Int32 tHeight = new Int32();
-                    getMaxROI(tmpMaxFps, out tOffsetX, out tOffsetY, out tWidth, out tHeight);
+                    getMaxROI(tmpMaxFps, ref tOffsetX, ref tOffsetY, ref tWidth, ref tHeight);
                     updateRoiControlPosition(tOffsetX, tOffsetY, tWidth, tHeight);
                 }
                 catch (Exception)
@@ -398,7 +396,7 @@ namespace PeltaLor
                 Int32 tOffsetY = new Int32();
                 Int32 tWidth = new Int32();
                 Int32 tHeight = new Int32();
-                getMaxROI(tmpMaxRoiFps, out tOffsetX, out tOffsetY, out tWidth, out tHeight);
+                getMaxROI(tmpMaxRoiFps, ref tOffsetX, ref tOffsetY, ref tWidth, ref tHeight);
                 updateRoiControlPosition(tOffsetX, tOffsetY, tWidth, tHeight);
             }
             catch (Exception )
@@ -479,7 +477,7 @@ namespace PeltaLor
                     // For these camera types the stored trigger position includes the ROI offset.
                     // It is made image-relative for the check and the offset is then added back,
                     // because the check only knows the image size.
-                    if( _cameraType == SUPPORTEDCAMERAS.EOSENSCL || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
+                    if( _cameraType == SUPPORTEDCAMERAS.CUBE6 || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
                     {
                         _triggerTop -= _offsetY;
                         _triggerLeft -= _offsetX;
@@ -507,7 +505,7 @@ namespace PeltaLor
                     _frameTriggerActivated = true;
                     // 20480 is the same area limit that checkFrameTriggerPosition enforces.
                     ImageBLITZArgs e2 = new ImageBLITZArgs(_frameTriggerActivated, 20480);
-                    OnImageBLITZStateChanged(this, e2);
+                    c(this, e2);
                 }
             }
             else
@@ -526,7 +524,7 @@ namespace PeltaLor
                 {
                     _frameTriggerActivated = false;
                     ImageBLITZArgs e2 = new ImageBLITZArgs(_frameTriggerActivated, 20480);
-                    OnImageBLITZStateChanged(this, e2);
+                    c(this, e2);
                 }
 
             }
@@ -540,8 +538,8 @@ namespace PeltaLor
                 _frameTriggerActivated = true;
                 // Reads the camera's current trigger settings. If they do not fit the current
                 // image, the corrected values are written back; otherwise nothing is sent.
-                expGetFrameTrigger(out _triggerTop, out _triggerLeft, out _triggerWidth, out _triggerHeight, out _changeVal, out _grayVal, _pluginID);
-                if (_cameraType == SUPPORTEDCAMERAS.EOSENSCL || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
+                expGetFrameTrigger(ref _triggerTop, ref _triggerLeft, ref _triggerWidth, ref _triggerHeight, ref _changeVal, ref _grayVal, _pluginID);
+                if (_cameraType == SUPPORTEDCAMERAS.CUBE6 || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
                 {
 
                     _triggerTop -= _offsetY;
@@ -594,7 +592,7 @@ namespace PeltaLor
                 width = this._imageWidth / 16 * 16;
             // For these camera types the position starts at the ROI offset, because stored trigger
             // coordinates include it.
-            if (_cameraType == SUPPORTEDCAMERAS.EOSENSCL || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
+            if (_cameraType == SUPPORTEDCAMERAS.CUBE6 || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
             {
                 _triggerTop = _offsetY;
                 _triggerLeft = _offsetX;
@@ -636,7 +634,7 @@ namespace PeltaLor
                     return;
                 }
                 ImageBLITZArgs e2 = new ImageBLITZArgs(false, 20480);
-                OnImageBLITZStateChanged(this, e2);
+                c(this, e2);
                 frameTriggerCB.IsChecked = false;
                 frameTriggerSP.Visibility = Visibility.Hidden;
                 _frameTriggerActivated = false;
@@ -786,7 +784,7 @@ namespace PeltaLor
             expSetFrameTrigger(0, 0, 16, 1, _changeVal, _grayVal, _pluginID);
 
             checkFrameTriggerPosition(ref top, ref left, ref width, ref height, this._imageWidth, this._imageHeight);
-            if (_cameraType == SUPPORTEDCAMERAS.EOSENSCL || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
+            if (_cameraType == SUPPORTEDCAMERAS.CUBE6 || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
             {
                 _triggerTop = top + _offsetY;
                 _triggerLeft = left + _offsetX;
@@ -827,7 +825,7 @@ namespace PeltaLor
         /// </summary>
         public void getFrameTriggerPosition(ref Int32 top, ref Int32 left, ref Int32 width, ref Int32 height)
         {
-            if (_cameraType == SUPPORTEDCAMERAS.EOSENSCL || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
+            if (_cameraType == SUPPORTEDCAMERAS.CUBE6 || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
             {
                 top = _triggerTop - _offsetY;
                 left = _triggerLeft - _offsetX;

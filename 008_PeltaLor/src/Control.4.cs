@@ -337,7 +337,7 @@ namespace PeltaLor
                 if (_currentMode == ProgramModes.Live)
                 {
                     appModeMustReset = true;
-                    stopPluginMode(null, new PluginInterface.AppModeArgs(PluginInterface.AppModeArgs.AppMode.LIVE));
+                    q(null, new PluginInterface.AppModeArgs(PluginInterface.AppModeArgs.AppMode.LIVE));
                 }
 
                 // Changing the mode throws away any recorded sequence, so the user is asked first
@@ -362,7 +362,7 @@ namespace PeltaLor
 
                     // Listeners are told to drop the old sequence straight away only in Stop mode.
                     // In Live mode, playback was already stopped above.
-                    if (_currentMode == ProgramModes.Stop) invalidate(null, args);
+                    if (_currentMode == ProgramModes.Stop) j(null, args);
                 }
 
                 //disable Flash options
@@ -475,7 +475,7 @@ namespace PeltaLor
             finally
             {
                 disableUserInterfaceFunc(false, false);
-                if (appModeMustReset) setPluginMode(null, new PluginInterface.AppModeArgs(PluginInterface.AppModeArgs.AppMode.LIVE));
+                if (appModeMustReset) r(null, new PluginInterface.AppModeArgs(PluginInterface.AppModeArgs.AppMode.LIVE));
                 setLockFunc(false);
                 
             }
@@ -484,7 +484,7 @@ namespace PeltaLor
         private void disableUserInterfaceFunc(bool value, bool allowDisconnect)
         {
             _disableUserInterfaceFlag = value;
-            if(disableUserInterface != null) disableUserInterface(null, new PluginInterface.DisableUIArgs(value, allowDisconnect));
+            if(k != null) k(null, new PluginInterface.DisableUIArgs(value, allowDisconnect));
             
         }
 
@@ -853,7 +853,7 @@ namespace PeltaLor
             // must click again to compute thresholds.
             if (_currentMode != ProgramModes.Live)
             {
-                setPluginMode(null, new PluginInterface.AppModeArgs(PluginInterface.AppModeArgs.AppMode.LIVE));
+                r(null, new PluginInterface.AppModeArgs(PluginInterface.AppModeArgs.AppMode.LIVE));
                 return;
             }
             
@@ -865,7 +865,7 @@ namespace PeltaLor
 
             // For these camera types the trigger area is stored in sensor coordinates, so the
             // image offset is subtracted. Other types already store it relative to the image.
-            if (_cameraType == SUPPORTEDCAMERAS.EO_10001 || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
+            if (_cameraType == SUPPORTEDCAMERAS.CUBE6 || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
             {
                 roiTop = _triggerTop - _offsetY;
                 roiLeft = _triggerLeft - _offsetX;

@@ -14,12 +14,8 @@ using System.Xml.Serialization;
 using System.Windows.Interop;
 using System.Windows.Input;
 using System.Windows.Controls.Primitives;
-using PluginInterface.SequenceValues;
 using PluginInterface;
-using PluginInterface.CameraLogs;
-using PluginInterface.GraphicTool;
-using PluginInterface.ImageFormats;
-using PluginInterface.Events;
+using static PluginInterface.ImageFormats;
 
 namespace PeltaLor {
 	public partial class Control : UserControl, ICameraPlugin {
@@ -29,7 +25,7 @@ namespace PeltaLor {
 		/// unchanged. All four values are in/out and are clamped and snapped in place.
 		/// </summary>
 		private void checkRoiValues(ref int xStart, ref int yStart, ref int xWidth, ref int yHeight) {
-			if (_cameraType == SUPPORTEDCAMERAS.CUBE || _cameraType == SUPPORTEDCAMERAS.CUBE6L) {
+			if (_cameraType == SUPPORTEDCAMERAS.CUBE6 || _cameraType == SUPPORTEDCAMERAS.CUBE6L) {
 				this.checkRoiValuesCube6(ref xStart, ref yStart, ref xWidth, ref yHeight);
 			} else if (_cameraType == SUPPORTEDCAMERAS.CUBE7) {
 				this.checkRoiValuesCube7(ref xStart, ref yStart, ref xWidth, ref yHeight);
@@ -813,18 +809,18 @@ namespace PeltaLor {
 					ringModeAutoSaveExtensionSP.Visibility = Visibility.Hidden;
 					int selMax = this._maxRecordFrames;
 					int selMin = 0;
-					this.setSelectionRange(selMax, selMin);
+					this.setSelectionRange(selMin, selMax);
 				}
 				this._setValues = true;
 				// look for export plugins which can handle the camera's image type
 				List<string> availablePluginList = new List<string>();
 				for (int i = 0; i < ExportPluginServices.availableExportPlugins.Count; i++) {
 					if (this._colorCamera) {
-						if (ExportPluginServices.availableExportPlugins.getAt(i).Instance.getSupportedFormats().Contains(ImageType.COLOR.ToString()) || ExportPluginServices.availableExportPlugins.getAt(i).Instance.getSupportedFormats().Contains(ImageType.COLORPLANES.ToString())) {
+						if (ExportPluginServices.availableExportPlugins.getAt(i).Instance.getSupportedFormats().Contains(ImageType.COLOR_RGB32.ToString()) || ExportPluginServices.availableExportPlugins.getAt(i).Instance.getSupportedFormats().Contains(ImageType.RGB24_PLANAR.ToString())) {
 							availablePluginList.Add(ExportPluginServices.availableExportPlugins.getAt(i).Instance.getPluginType());
 						}
 					} else {
-						if (ExportPluginServices.availableExportPlugins.getAt(i).Instance.getSupportedFormats().Contains(ImageType.BLACK_WHITE.ToString())) {
+						if (ExportPluginServices.availableExportPlugins.getAt(i).Instance.getSupportedFormats().Contains(ImageType.GRAY8.ToString())) {
 							availablePluginList.Add(ExportPluginServices.availableExportPlugins.getAt(i).Instance.getPluginType());
 						}
 					}
@@ -1004,7 +1000,7 @@ namespace PeltaLor {
 				this._exportImagesEnd = -this._currentTrailerCounter + (end - this._currentTriggerPosition - 1) - 1;
 				this._exportTriggerOnFrame = end - this._currentTriggerPosition - 1;
 				this._exportNumberOfImages = end - start;
-			} else if (this._recordMode == RecordMode.RECORDER) {
+			} else if (this._recordMode == RecordMode.SINGLE) {
 				this._autosaveStartFrame = start;
 				this._autosaveEndFrame = end;
 				this.fromFrameTB.Text = this._autosaveStartFrame.ToString();

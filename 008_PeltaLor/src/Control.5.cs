@@ -85,7 +85,9 @@ namespace PeltaLor
             CUBE6,
             CUBE7,
             CUBE8,
-            CUBE6L
+            CUBE6L,
+            // not yet identified
+            CUBES
         }
 
         /// <summary>
@@ -97,6 +99,48 @@ namespace PeltaLor
             RECORDUNTILEND,
             RECORDWHILETRIGGER,
             BURSTTRIGGER
+        }
+
+        /// <summary>
+        /// Result code of the driver's I/O calls.
+        /// </summary>
+        private enum AcquisitionStatus
+        {
+            ACQ_STATUS_OK = 0
+        }
+
+        /// <summary>
+        /// Result of startRecordMode and stopRecordMode for the host.
+        /// </summary>
+        private enum ErrorType
+        {
+            NO_ERROR = 0,
+            DRIVER_ERROR = -1
+        }
+
+        /// <summary>
+        /// Edge of the sync-in and ARM signals as the driver takes it; polarity 0 shows the second
+        /// (falling edge) button, as readSyncInState does.
+        /// </summary>
+        private enum POLARITY
+        {
+            FALLING_EDGE = 0,
+            RISING_EDGE = 1
+        }
+
+        private enum SYNCARMPOLARITY
+        {
+            FALLING_EDGE = 0,
+            RISING_EDGE = 1
+        }
+
+        /// <summary>
+        /// Sync-out mode, the same value as the index in syncOutSelectCB.
+        /// </summary>
+        private enum SYNCOUTSTATE
+        {
+            READY_OUT = 0,
+            ARM_OUT = 1
         }
         #endregion
 
@@ -454,6 +498,23 @@ namespace PeltaLor
             writeSerialTB.KeyDown += writeSerialTB_KeyDown;
             enableTriggerWndCB.Click += enableTriggerWndCB_Click;
 
+            // items the code selects by index, texts the code reads and values the text boxes show
+            recordModeCB.ItemsSource = new string[] { "Single", "Ring" };
+            singleModeCB.ItemsSource = new string[] { "Record until end", "Record while trigger", "Burst trigger" };
+            recordSequenceCB.ItemsSource = new string[] { "1", "2", "4", "8", "16" };
+            syncOutSelectCB.ItemsSource = new string[] { "Ready", "ARM" };
+            recordOnPowerUpCB.Content = new TextBlock { Text = "Record on power up" };
+            autosaveModeCB.Content = new TextBlock { Text = "Autosave" };
+            recordStandbyCB.Content = new TextBlock { Text = "Record standby" };
+            BindText(roifrmRateTB, roifrmRateSLD);
+            BindText(blacklevelTB, blacklevelSLD);
+            BindText(digitalTB, digitalSLD);
+            BindText(dualTB, dualSlopeSLD);
+            BindText(burstCntTB, burstCntSLD);
+            BindText(recordSizeTB, recordSizeSLD);
+            BindText(triggerGrayValTB, triggerGrayValSLD);
+            BindText(triggerChangeValTB, triggerChangeValSLD);
+
             // flash write
             AddColumns(flashSP, WriteToFlash, AbortWriteToFlash);
             AddChildren(flashControlSP, flashSP, flashProgressSP);
@@ -461,7 +522,10 @@ namespace PeltaLor
             // camera settings
             AddColumns(sizeGD1, FramesizeLB, FrameModeLB);
             AddColumns(frmRateGD, frmRateSLD, frmRateTB);
-            AddChildren(shutterSP1, shutterSLD, shutterTB);
+            // switchShutterSlider moves this one panel between shutterSP1 and shutterSP2
+            StackPanel shutterPanel = new StackPanel();
+            AddChildren(shutterPanel, shutterSLD, shutterTB);
+            AddChildren(shutterSP1, shutterPanel);
             AddChildren(mainCamSettingsSP, sizeGD1, frmRateGD, shutterSP1, LowLightCB, maxShutterCB, fpsFixCB, roiControlButton);
             AddChildren(mainCameraSettingsSP, mainCamSettingsSP);
             StackPanel camSettingsHeader = new StackPanel { Orientation = Orientation.Horizontal };
@@ -522,7 +586,9 @@ namespace PeltaLor
             AddChildren(cameraControlSP, camSettingsEXP, cameraIOEXP, advancedEXP, recordEXP, specialSettingsEXP);
 
             // region of interest
-            AddChildren(roiCanvasSP, inkCanvas, imageSizeLabel);
+            // the ROI label lives in the canvas, which selects and places it
+            AddChildren(roiCanvasSP, inkCanvas);
+            inkCanvas.Children.Add(imageSizeLabel);
             AddColumns(offsetXGD, offsetXTB);
             AddColumns(offsetYGD, offsetYTB);
             AddColumns(offsetWidthGD, widthTB);
@@ -536,6 +602,15 @@ namespace PeltaLor
             StackPanel root = new StackPanel();
             AddChildren(root, flashControlSP, cameraControlSP, roiControlSP);
             Content = root;
+        }
+
+        /// <summary>
+        /// Shows the slider's value in the text box; typed values reach the slider through the
+        /// text box's KeyDown handler.
+        /// </summary>
+        private static void BindText(TextBox textBox, Slider slider)
+        {
+            textBox.SetBinding(TextBox.TextProperty, new System.Windows.Data.Binding("Value") { Source = slider, Mode = System.Windows.Data.BindingMode.OneWay });
         }
 
         /// <summary>

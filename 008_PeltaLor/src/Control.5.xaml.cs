@@ -221,7 +221,7 @@ namespace PeltaLor
                         // Lets the host hide the player controls for the dropped recording.
                         if (invalidate) //invalidate visibility of playercontrols
                         {
-                            InvalidateHandler(null, new InvalidationArgs(true, _pluginID));
+                            j(null, new InvalidationArgs(true, _pluginID));
                         }
 
                     }
@@ -295,7 +295,7 @@ namespace PeltaLor
 
                 // The file is opened for reading. The getElement calls below then read from this
                 // document.
-                if (XMLHelper.XMLHelper.openDocument(fileName, XMLHelper.XMLHelper.OpenMethod.OPEN_EXISTING) != 0)
+                if (XMLHelper.XMLHelper.openDocument(fileName, XMLHelper.XMLHelper.OpenMethod.READ) != 0)
                 {
                     return -1;
                 }
@@ -367,9 +367,7 @@ namespace PeltaLor
 
                     XMLHelper.XMLHelper.getElement("Device", "QuadMode", ref val); quadMode = Convert.ToBoolean(val);
 
-                    // The stored value is shifted right by one bit before use. For example 2
-                    // becomes 1, and 1 becomes 0.
-                    XMLHelper.XMLHelper.getElement("Device", "FixFrameRateMode", ref val); _fpsisFixed = (Convert.ToInt32(val) >> 1);
+                    XMLHelper.XMLHelper.getElement("Device", "FixFrameRateMode", ref val); _fpsisFixed = Convert.ToInt32(val);
                     XMLHelper.XMLHelper.getElement("Device", "ViewTemperature", ref val); _viewTemperature = Convert.ToBoolean(val);
 
                     // The assignment inside the condition is intended: b_triggerActive keeps the
@@ -587,16 +585,16 @@ namespace PeltaLor
                     expSetRecordMode((int)RecordMode.SINGLE, _pluginID);
                     switch (singleRecordMode)
                     {
-                        // SETTING clears the burst count to 0. DWELL needs a burst count from the
+                        // RECORDUNTILEND clears the burst count to 0. BURSTTRIGGER needs a burst count from the
                         // file and does nothing without one.
-                        case (int)(SingleRecordMode.SETTING):
+                        case (int)(SingleRecordMode.RECORDUNTILEND):
                             expSetSingleSettingRecordWhileTrigger(false, _pluginID);
                             expSetSingleSettingRecordBurstCnt(0, _pluginID);
                             break;
-                        case (int)(SingleRecordMode.TRIGGER):
+                        case (int)(SingleRecordMode.RECORDWHILETRIGGER):
                             expSetSingleSettingRecordWhileTrigger(true, _pluginID);
                             break;
-                        case (int)(SingleRecordMode.DWELL):
+                        case (int)(SingleRecordMode.BURSTTRIGGER):
                             if (burstCount == -1) break;
                             expSetSingleSettingRecordWhileTrigger(false, _pluginID);
                             expSetSingleSettingRecordBurstCnt(burstCount, _pluginID);
@@ -701,7 +699,7 @@ namespace PeltaLor
         {
 
             // OPEN_NEW starts an empty document, so no elements from an existing file are kept.
-            if(XMLHelper.XMLHelper.openDocument(fileName, XMLHelper.XMLHelper.OpenMethod.OPEN_NEW) != 0)
+            if(XMLHelper.XMLHelper.openDocument(fileName, XMLHelper.XMLHelper.OpenMethod.WRITE_NEW) != 0)
             {
                 return -1;
             }

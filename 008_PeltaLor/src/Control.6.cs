@@ -6,7 +6,6 @@ using System.Threading;
 using System.Windows.Ink;
 
 using PluginInterface;
-using PeltaLor.Properties;
 
 namespace PeltaLor
 {

@@ -21,25 +21,6 @@ namespace PeltaLor
     /// </summary>
     public partial class Control : UserControl, ICameraPlugin
     {
-        #region delegate and property member variables for properties and methods in the main window thread
-
-        /// <summary>
-        /// Signatures of the delegates used to re-run public entry points on the dispatcher thread
-        /// when they are called from another thread.
-        /// </summary>
-        delegate void setAutoSaveStateDelegate(string directory, string format, long framesBeforeTrigger, long framesAfterTrigger);
-
-
-        delegate void recordingStoppedByTriggerDelegate();
-
-        delegate int getCurrentBurstCountDelegate();
-        delegate void activateMaxShutterDelegate(bool value);
-        delegate void enableMaxShutterDelegate(bool value);
-        delegate bool isLowLightActiveDelegate();
-        delegate void activateLowLightModeDelegate(bool enable);
-        delegate void initMultipleSlopesDelegate(int mode);
-        delegate int getCurrentDualSlopeValueDelegate();
-        #endregion
 
         #region Public variables
         /// <summary>
@@ -185,7 +166,7 @@ namespace PeltaLor
             active = _autoSaveActive;
             directory = _exportDirectory;
             format = _exportFormat;
-            if (_recordMode == RecordModes.Normal)
+            if (_recordMode == RecordMode.SINGLE)
             {
                 framesBeforeTrigger = -1;
                 framesAfterTrigger = -1;
@@ -392,7 +373,7 @@ namespace PeltaLor
                         // Other listeners are told about the lost record right away only while
                         // stopped.
                         if (_currentMode == ProgramModes.Stop)
-                            onInvalidation(null, args);
+                            j(null, args);
                     }
                 }
 
@@ -514,8 +495,8 @@ namespace PeltaLor
             if (this.Dispatcher.Thread == Thread.CurrentThread)
             {
                 stopCheckStateWorker();
-                if (recordingStopped != null)
-                    recordingStopped(this, new EventArgs());
+                if (i != null)
+                    i(this, new EventArgs());
             }
             else
             {
@@ -806,7 +787,7 @@ namespace PeltaLor
                         getMaxROI(valueFpsEingabe, ref minXres, ref minYres, ref XRes, ref maxYres);
                         YRes = maxYres;
                         XRes = 3 * (YRes / 2);
-                        if (_cameraType == SUPPORTEDCAMERAS.USB || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
+                        if (_cameraType == SUPPORTEDCAMERAS.CUBE6 || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
                         {
                             // The width is rounded up to the camera's step: 16 for these types, 32
                             // for the others.
@@ -834,7 +815,7 @@ namespace PeltaLor
                             }
                             else
                             {
-                                if (_cameraType == SUPPORTEDCAMERAS.USB || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
+                                if (_cameraType == SUPPORTEDCAMERAS.CUBE6 || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
                                 {
                                     XRes = XRes + 16;
                                 }
@@ -880,7 +861,7 @@ namespace PeltaLor
                             YResgedreht = GetMaxResY((UInt32)valueFpsEingabe, (UInt32)XRes, (UInt32)YRes);
                             while (maxFramerate > valueFpsEingabe)
                             {
-                                if (_cameraType == SUPPORTEDCAMERAS.USB || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
+                                if (_cameraType == SUPPORTEDCAMERAS.CUBE6 || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
                                 {
                                     XRes = XRes + 16;
                                 }
@@ -891,7 +872,7 @@ namespace PeltaLor
                                 if (XRes >= (int)MaximumResX())
                                     break;
                             }
-                            if (_cameraType == SUPPORTEDCAMERAS.USB || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
+                            if (_cameraType == SUPPORTEDCAMERAS.CUBE6 || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
                             {
                                 XRes = XRes - 16;
                             }

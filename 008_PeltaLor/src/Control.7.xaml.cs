@@ -99,12 +99,12 @@ namespace PeltaLor
 
         private void showGEVWindow_Click(object sender, RoutedEventArgs e)
         {
-            this.expShowGEVParams(this._pluginID);
+            expShowGEVParams(this._pluginID);
         }
 
         private void showStreamWindow_Click(object sender, RoutedEventArgs e)
         {
-            this.expShowStreamParams(this._pluginID);
+            expShowStreamParams(this._pluginID);
         }
 
         private void serialComCB_Click(object sender, RoutedEventArgs e)
@@ -139,7 +139,7 @@ namespace PeltaLor
                         index++;
                     }
                     ((byte*) ptr.ToPointer())[index] = 0;
-                    this.expWriteData((byte*) ptr.ToPointer(), this.writeSerialTB.Text.Length, this._pluginID);
+                    expWriteData((byte*) ptr.ToPointer(), this.writeSerialTB.Text.Length, this._pluginID);
                     this.readSerialLB.Text = this.readSerialLB.Text + "\n" + this.writeSerialTB.Text;
                     // Waits 100 ms for the device to answer before reading; a slower reply is
                     // missed and shows up on a later Enter.
@@ -147,7 +147,7 @@ namespace PeltaLor
                     // length goes in as the buffer capacity and comes back as the number of bytes
                     // actually read.
                     int length = 0x400;
-                    this.expReadData((byte*) ptr.ToPointer(), ref length, this._pluginID);
+                    expReadData((byte*) ptr.ToPointer(), ref length, this._pluginID);
                     string str = "";
                     if (length > 0)
                     {
@@ -176,11 +176,11 @@ namespace PeltaLor
         {
             if (this.writeToFlashCB.IsChecked.Value)
             {
-                this.expEnableFlashWriteAfterRecordStop(true, this._pluginID);
+                expEnableFlashWriteAfterRecordStop(true, this._pluginID);
             }
             else
             {
-                this.expEnableFlashWriteAfterRecordStop(false, this._pluginID);
+                expEnableFlashWriteAfterRecordStop(false, this._pluginID);
             }
         }
 
@@ -188,7 +188,7 @@ namespace PeltaLor
         {
             // A non-empty lock stack means another long process is running, so a second flash
             // write is refused instead of being started alongside it.
-            if (this._lockStack.Count > 0)
+            if (_lockStack.Count > 0)
             {
                 MessageBox.Show((string) System.Windows.Application.Current.FindResource("Dict_GEV_PleaseWaitUntilProcessHasFinished"));
             }
@@ -220,7 +220,7 @@ namespace PeltaLor
                 bool argument = (bool) e.Argument;
                 if (!argument)
                 {
-                    this.expStartWriteToFlash(this._pluginID);
+                    expStartWriteToFlash(this._pluginID);
                     // Gives the camera 1.5 s (0x5dc ms) to leave idle; without this wait the first
                     // idle check below could end the loop at once.
                     Thread.Sleep(0x5dc);
@@ -233,7 +233,7 @@ namespace PeltaLor
                     // DoEvents runs on this worker thread, so it only pumps Windows Forms messages
                     // belonging to this thread.
                     System.Windows.Forms.Application.DoEvents();
-                    this.expIsStateIdle(ref flag2, this._pluginID);
+                    expIsStateIdle(ref flag2, this._pluginID);
                     if (flag2)
                     {
                         break;
@@ -312,7 +312,7 @@ namespace PeltaLor
             // WriteToFlashStarted enables it again.
             this.AbortWriteToFlash.IsEnabled = false;
             this._sdExportAborted = true;
-            this.expStopWriteToFlash(this._pluginID);
+            expStopWriteToFlash(this._pluginID);
         }
 
         public void createInfoControl()
@@ -401,11 +401,11 @@ namespace PeltaLor
         {
             if (this.enableTriggerWndCB.IsChecked.Value)
             {
-                this.expEnableTriggerWindow(true, this._pluginID);
+                expEnableTriggerWindow(true, this._pluginID);
             }
             else
             {
-                this.expEnableTriggerWindow(false, this._pluginID);
+                expEnableTriggerWindow(false, this._pluginID);
             }
         }
 
@@ -622,11 +622,11 @@ namespace PeltaLor
             }
             if (this.recordOnPowerUpCB.IsChecked.Value)
             {
-                this.expSetRecordAtPowerState(true, this._pluginID);
+                expSetRecordAtPowerState(true, this._pluginID);
             }
             else
             {
-                this.expSetRecordAtPowerState(false, this._pluginID);
+                expSetRecordAtPowerState(false, this._pluginID);
             }
         }
 

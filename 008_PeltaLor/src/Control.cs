@@ -500,7 +500,7 @@ namespace PeltaLor
                 _recordFrameRate = _currentFrameRate;
                 _recordShuttertime = _currentShuttertime;
                 _recordTrailerCount = _currentTrailerCounter;
-                if (_currentMode == ProgramModes.Standby)
+                if (_currentMode == ProgramModes.Record)
                 {
                     _recordAvailable = false;
                 }
@@ -527,7 +527,7 @@ namespace PeltaLor
         public void dataAvailableCallbackFunction(IntPtr data, Int32 size, Int32 frames, Int32 triggerOnFrame, Int32 bpp, Int32 errors)
         {
             DataAvailableArgs eventArguments = new DataAvailableArgs(_pluginID, data, size, frames, triggerOnFrame, bpp, errors);
-            OnDataAvailable(null, eventArguments);
+            h(null, eventArguments);
         }
 
 
@@ -748,8 +748,8 @@ namespace PeltaLor
             }
 
             bool hasColorInformation = false;
-            double gammaRed = 0, gammaGreen = 0, gammaBlue = 0, whiteBalanceCoefficient = 0;
-            expGetColorInformation(ref hasColorInformation, ref gammaRed, ref gammaGreen, ref gammaBlue, ref whiteBalanceCoefficient, _pluginID);
+            double gammaRed = 0, gammaGreen = 0, gammaBlue = 0;
+            expGetColorInformation(ref hasColorInformation, ref gammaRed, ref gammaGreen, ref gammaBlue, _pluginID);
 
 
             _colorCamera = hasColorInformation;

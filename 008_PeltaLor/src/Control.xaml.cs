@@ -204,14 +204,14 @@ namespace PeltaLor
             if (isCenterRoiChecked())
             {
                 updateRoiControlPosition(_roiCtrlWndSettings.roiControlOffsetX, _roiCtrlWndSettings.roiControloffsetY, _roiCtrlWndSettings.roiControlWidth, _roiCtrlWndSettings.roiControlHeight);
-                ROIArgs newRoiArgs = new ROIArgs(PluginID.ALL_PLUGINS, _roiCtrlWndSettings.roiControlOffsetX, _roiCtrlWndSettings.roiControloffsetY, _roiCtrlWndSettings.roiControlWidth, _roiCtrlWndSettings.roiControlHeight, 0, 0, true);
-                roiCtrlWndClosedEv(null, newRoiArgs);
+                ROIArgs newRoiArgs = new ROIArgs((int)ROICHANGEAGENTSTATE.CHANGE_AGENT_CENTER, _roiCtrlWndSettings.roiControlOffsetX, _roiCtrlWndSettings.roiControloffsetY, _roiCtrlWndSettings.roiControlWidth, _roiCtrlWndSettings.roiControlHeight, 0, 0, true);
+                d(null, newRoiArgs);
                 centerROIChanged(true);
             }
             else
             {
-                ROIArgs newRoiArgs = new ROIArgs(PluginID.ALL_PLUGINS, 0, 0, 0, 0, 0, 0, false);
-                roiCtrlWndClosedEv(null, newRoiArgs);
+                ROIArgs newRoiArgs = new ROIArgs((int)ROICHANGEAGENTSTATE.CHANGE_AGENT_CENTER, 0, 0, 0, 0, 0, 0, false);
+                d(null, newRoiArgs);
                 centerROIChanged(false);
             }
         }
@@ -229,19 +229,21 @@ namespace PeltaLor
             SetROIToCamDelegate del = new SetROIToCamDelegate(setROIToCam);
             // Runs the camera writes on a thread-pool thread and pumps the Windows Forms message
             // loop until they finish, so the UI keeps repainting during the fixed sleeps in
-            // setROIToCam. The ref values are copied back by EndInvoke, which then carry whatever
-            // the camera accepted.
-            IAsyncResult ar = del.BeginInvoke(ref offsetX, ref offsetY, ref width, ref height, null, null);
+            // setROIToCam. The values are copied back when the task has ended, and then carry
+            // whatever the camera accepted.
+            int x = offsetX, y = offsetY, w = width, ht = height;
+            System.Threading.Tasks.Task ar = System.Threading.Tasks.Task.Run(() => del(ref x, ref y, ref w, ref ht));
             while (!ar.IsCompleted)
             {
                 System.Windows.Forms.Application.DoEvents();
             }
-            del.EndInvoke(ref offsetX, ref offsetY, ref width, ref height, ar);
+            ar.Wait();
+            offsetX = x; offsetY = y; width = w; height = ht;
 
             // Finish is the last step of a multi-plugin ROI adjustment. The frame rate that was
             // lowered during SetROI is restored here and clamped to the range the new region
             // allows.
-            if (mode == ROISetMode.Finish)
+            if (mode == ROISetMode.DEFAULT)
             {
                 enableAutoSave(false);
                 //if all other plugins setroi finished, set frame rate back
@@ -287,7 +289,7 @@ namespace PeltaLor
                 if (_externalSyncActiveDuringROIAdjust)
                     expEnableSyncIn(true, this._pluginID);
             }
-            else if (mode == ROISetMode.SetROI)
+            else if (mode == ROISetMode.ROI_ADJUST_MODE)
             {
                 //if first plugin calls set ROI set fps and shutter time
                 _externalSyncActiveDuringROIAdjust = isSyncInActive();
@@ -523,7 +525,7 @@ namespace PeltaLor
                     enableRecordStandby(false);
                     enableFlashWriteOptions(false);
                 }
-                else if (_currentMode == ProgramModes.Recording)
+                else if (_currentMode == ProgramModes.Record)
                 {
                     enableCameraSettings(false);
                     enableRecordSettings(false);
@@ -697,7 +699,7 @@ namespace PeltaLor
             _setValues = true;
             // Camera types CUBE and CUBE6L allow digital gain up to 4, all others up to 2, always
             // in steps of 0.5 starting at 1.
-            if (_cameraType == SUPPORTEDCAMERAS.CUBE || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
+            if (_cameraType == SUPPORTEDCAMERAS.CUBE6 || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
                 digitalSLD.Maximum = 4;
             else
                 digitalSLD.Maximum = 2;

@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Controls;
 
-using xmlFile;
-using IniFile;
 using System.Runtime.InteropServices;
 using System.Windows;
 using PluginInterface;
@@ -15,6 +13,23 @@ namespace PeltaLor
 {
     public partial class Control : System.Windows.Controls.UserControl, ICameraPlugin
     {
+        // Backing fields of the ICameraPlugin events below; the plug-in raises the events through them.
+        private EventHandler<ImageBLITZArgs> c;
+        private EventHandler<ROIArgs> d;
+        private EventHandler<DimensionArgs> f;
+        private EventHandler<EventArgs> g;
+        private EventHandler<DataAvailableArgs> h;
+        private EventHandler<EventArgs> i;
+        private EventHandler<InvalidationArgs> j;
+        private EventHandler<DisableUIArgs> k;
+        private EventHandler<StringArgs> l;
+        private EventHandler<EventArgs> m;
+        private EventHandler<EventArgs> n;
+        private EventHandler<RecordTimeDependsArgs> o;
+        private EventHandler<ValueArgs> p;
+        private EventHandler<AppModeArgs> q;
+        private EventHandler<AppModeArgs> r;
+
         /// <summary>
         /// Every event below uses the same pattern as this one: a private delegate field updated
         /// through an Interlocked.CompareExchange retry loop, so subscribers may add or remove
@@ -555,7 +570,7 @@ namespace PeltaLor
             // In normal mode validity is judged by the first four bytes of frame 0 alone: they
             // must read 0, 255, 0, 255 in that order. Any other pattern, or a null frame pointer,
             // marks the recording invalid.
-            if (_recordMode == RecordMode.NORMAL)
+            if (_recordMode == RecordMode.SINGLE)
             {
                 long timestamp = 0;
                 byte digitalIO = 0;
@@ -612,7 +627,7 @@ namespace PeltaLor
                 {
                     return false;
                 }
-                if(_recordMode == RecordMode.NORMAL && recordMode != 0)
+                if(_recordMode == RecordMode.SINGLE && recordMode != 0)
                 {
                     return false;
                 }
@@ -844,11 +859,11 @@ namespace PeltaLor
         {
             if (_colorCamera)
             {
-                formats.format = ImageFormats.ImageType.COL;
+                formats.format = ImageFormats.ImageType.COLOR_RGB32;
             }
             else
             {
-                formats.format = ImageFormats.ImageType.MONO;
+                formats.format = ImageFormats.ImageType.GRAY8;
             }
 
             // quadModeEnabled follows the decimation flag directly.
