@@ -1241,7 +1241,8 @@ namespace FileRecording
 
         /// <summary>
         /// A software trigger only marks the stop, once per recording. The real stop comes from the
-        /// data handler after the trailer frames. Only STOP stops at once and turns off autostart.
+        /// data handler after the trailer frames. Only STOP and ABORT stop at once and turn off
+        /// autostart.
         /// </summary>
         public void stopRecording(RecordStopMode mode)
         {
@@ -1257,7 +1258,7 @@ namespace FileRecording
             if (_stoppedByHardwareTrigger == false && _stoppedBySoftwareTrigger == false)
                 _numberOfTriggerEvents = 0;
 
-            if (mode == RecordStopMode.STOP)
+            if (mode == RecordStopMode.STOP || mode == RecordStopMode.ABORT)
             {
                 _autostartEnabled = false;
                 stopCurrentRecording(mode);
