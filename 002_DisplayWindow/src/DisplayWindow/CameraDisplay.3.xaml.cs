@@ -712,15 +712,15 @@ namespace DisplayWindow
                 }
                 if (mode == HistogramControl.Histogram.Mode.GRAY)
                 {
-                    // Gray data is addressed by stride per row. The check against width*height
-                    // drops pixels past that count instead of reading beyond it.
+                    // Gray data is addressed by stride per row. The check against stride*height
+                    // drops pixels past the buffer instead of reading beyond it.
                     pos = yPos * stride;
                     int current = 0;
                     for (int j = 0; j < h; j++)
                     {
                         for (int k = xPos; k < xPos + w; k++)
                         {
-                            if (pos + k < histogramLength)
+                            if (pos + k < stride * imageHeight)
                             {
                                 current = ((byte*)data.ToPointer())[pos + k];
                                 _histogramBuffer[current]++;
