@@ -404,8 +404,8 @@ namespace HistogramControl
 				leftBottomLB.Content = 0;
 
 				CountLB.Content = _dataLength;
-				MinLB.Content = (int)_usedLineData.Min();
-				MaxLB.Content = (int)_usedLineData.Max();
+				MinLB.Content = (int)_usedLineData.Take(_dataLength).Min();
+				MaxLB.Content = (int)_usedLineData.Take(_dataLength).Max();
 
 				double mean = 0;
 
