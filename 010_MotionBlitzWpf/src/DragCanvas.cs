@@ -11,7 +11,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Threading;
 using System.Windows.Threading;
-using DorleDor.MBControl;
+using static DorleDor.MBControl;
 
 namespace MotionBlitzWpf
 {

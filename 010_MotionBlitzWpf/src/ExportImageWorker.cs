@@ -911,7 +911,7 @@ namespace MotionBlitzWpf
                         {
                             if ((this._exportID < this._parent._playbackWnd.Count) && (this._parent._playbackWnd[this._exportID] != null))
                             {
-                                this._parent._playbackWnd[this._exportID].EnableInfoPanel(true, DisplayWindow.CameraDisplay.InformationLineMode.EXPORT_ERROR_MODE);
+                                this._parent._playbackWnd[this._exportID].EnableInfoPanel(true, DisplayWindow.CameraDisplay.InformationLineMode.ERROR);
                                 if (errorMessage != String.Empty)
                                 {
                                     this._parent._playbackWnd[this._exportID].SetDisplayWndInfo(errorMessage);
@@ -948,7 +948,7 @@ namespace MotionBlitzWpf
                     {
                         if ((this._exportID < this._parent._playbackWnd.Count) && (this._parent._playbackWnd[this._exportID] != null))
                         {
-                            this._parent._playbackWnd[this._exportID].EnableInfoPanel(true, DisplayWindow.CameraDisplay.InformationLineMode.EXPORT_ERROR_MODE);
+                            this._parent._playbackWnd[this._exportID].EnableInfoPanel(true, DisplayWindow.CameraDisplay.InformationLineMode.ERROR);
                             if (errorMessage != String.Empty)
                             {
                                 this._parent._playbackWnd[this._exportID].SetDisplayWndInfo(errorMessage);

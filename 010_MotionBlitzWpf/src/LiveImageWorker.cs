@@ -155,11 +155,11 @@ namespace MotionBlitzWpf
                                 // the view: zero gives green, otherwise red.
                                 if (isOver == 0)
                                 {
-                                    parent._liveViewWnd[i].setRoiColor(Brushes.Green, DisplayWindow.CameraDisplay.USED_ROI.ALL);
+                                    parent._liveViewWnd[i].setRoiColor(Brushes.Green, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
                                 }
                                 else
                                 {
-                                    parent._liveViewWnd[i].setRoiColor(Brushes.Red, DisplayWindow.CameraDisplay.USED_ROI.ALL);
+                                    parent._liveViewWnd[i].setRoiColor(Brushes.Red, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
                                 }
                             }
                         }

@@ -203,7 +203,7 @@ namespace MotionBlitzWpf
                         // stores the end time. Later passes leave both as they are.
                         if(camInfo[i]._recordEndTime == string.Empty)
                         {
-                            parent._recordPrevWnd[i].EnableInfoPanel(true, DisplayWindow.CameraDisplay.InformationLineMode.RECORD_DURATION);
+                            parent._recordPrevWnd[i].EnableInfoPanel(true, DisplayWindow.CameraDisplay.InformationLineMode.RECORD_FINISHED);
                             camInfo[i]._recordEndTime = eTimeStr;
                         }
                         // Clearing the string means a finished recording shows only its state

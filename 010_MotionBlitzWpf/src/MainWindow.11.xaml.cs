@@ -149,6 +149,7 @@ namespace MotionBlitzWpf
                     MessageBox.Show(CANT_INIT_DISPLAY_WINDOW, ERROR_STRING, MessageBoxButton.OK, MessageBoxImage.Error);
                     continue;
                 }
+                window.EnableInfoPanel(true, CameraDisplay.InformationLineMode.RECORD);
                 _recordPrevWnd.Add(window);
                 _usedDevices.Add(device);
                 _recModule.addRecordingDeviceToModule(device, window);

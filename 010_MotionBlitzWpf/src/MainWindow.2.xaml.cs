@@ -244,13 +244,13 @@ namespace MotionBlitzWpf
                     // -1 marks a pane that is not yet assigned to any camera or file.
                     cameraDisplay.DisplayID = -1;
                     cameraDisplay.CanvasPosition = i;
-                    cameraDisplay.DisplayMode = CameraDisplay.Mode.OpenGL;
+                    cameraDisplay.DisplayMode = CameraDisplay.Mode.NONE;
                     cameraDisplay.displayROIMouseUp += new EventHandler<ROIPosition>(window_roiMouseUp);
                     // Mode 0 selects nearest-neighbour interpolation; any other value selects
                     // bilinear.
                     if (_appSettings.quadInterpolationMode == 0)
                     {
-                        cameraDisplay.setInterpolationMethod(CameraDisplay.INTERPOLATION_METHOD.PIXELWISE_NEAREST_NEIGHBOR);
+                        cameraDisplay.setInterpolationMethod(CameraDisplay.INTERPOLATION_METHOD.NEAREST_NEIGHBOUR);
                     }
                     else
                     {

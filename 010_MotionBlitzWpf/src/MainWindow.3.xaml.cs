@@ -1002,13 +1002,13 @@ namespace MotionBlitzWpf
                         // values on write, and the adjusted values are the ones drawn.
                         dynCamControl.getFrameTriggerPosition(ref yTrig, ref xTrig, ref hTrig, ref wTrig);
                         dynCamControl.setFrameTriggerPosition(ref yTrig, ref xTrig, ref hTrig, ref wTrig);
-                        _liveViewWnd[windIndex].setRoi(xTrig, yTrig, hTrig, wTrig, CameraDisplay.USED_ROI.ROI_CUBE);
-                        _liveViewWnd[windIndex].setRoiMaxSize(e._maxSize, CameraDisplay.USED_ROI.ROI_CUBE);
-                        _liveViewWnd[windIndex].SetRoiVisible(true, CameraDisplay.USED_ROI.ROI_CUBE);
+                        _liveViewWnd[windIndex].setRoi(xTrig, yTrig, hTrig, wTrig, CameraDisplay.USED_ROI.TRIGGER);
+                        _liveViewWnd[windIndex].setRoiMaxSize(e._maxSize, CameraDisplay.USED_ROI.TRIGGER);
+                        _liveViewWnd[windIndex].SetRoiVisible(true, CameraDisplay.USED_ROI.TRIGGER);
                     }
                     else
                     {
-                        _liveViewWnd[windIndex].SetRoiVisible(false, CameraDisplay.USED_ROI.ROI_CUBE);
+                        _liveViewWnd[windIndex].SetRoiVisible(false, CameraDisplay.USED_ROI.TRIGGER);
                     }
                 }
                 else if (_progMode == ProgramModes.DISPLAY || _progMode == ProgramModes.PLAYBACK)
@@ -1038,14 +1038,14 @@ namespace MotionBlitzWpf
                         int wTrig = 0;
                         dynCamControl.getFrameTriggerPosition(ref yTrig, ref xTrig, ref hTrig, ref wTrig);
                         dynCamControl.setFrameTriggerPosition(ref yTrig, ref xTrig, ref hTrig, ref wTrig);
-                        _playbackWnd[windIndex].setRoi(xTrig, yTrig, hTrig, wTrig, CameraDisplay.USED_ROI.ROI_CUBE);
-                        _playbackWnd[windIndex].setRoiMaxSize(e._maxSize, CameraDisplay.USED_ROI.ROI_CUBE);
-                        _playbackWnd[windIndex].SetRoiVisible(true, CameraDisplay.USED_ROI.ROI_CUBE);
-                        _playbackWnd[windIndex].setRoiColor(Brushes.Yellow, CameraDisplay.USED_ROI.ROI_CUBE);
+                        _playbackWnd[windIndex].setRoi(xTrig, yTrig, hTrig, wTrig, CameraDisplay.USED_ROI.TRIGGER);
+                        _playbackWnd[windIndex].setRoiMaxSize(e._maxSize, CameraDisplay.USED_ROI.TRIGGER);
+                        _playbackWnd[windIndex].SetRoiVisible(true, CameraDisplay.USED_ROI.TRIGGER);
+                        _playbackWnd[windIndex].setRoiColor(Brushes.Yellow, CameraDisplay.USED_ROI.TRIGGER);
                     }
                     else
                     {
-                        _playbackWnd[windIndex].SetRoiVisible(false, CameraDisplay.USED_ROI.ROI_CUBE);
+                        _playbackWnd[windIndex].SetRoiVisible(false, CameraDisplay.USED_ROI.TRIGGER);
                     }
                 }
             }
@@ -1085,12 +1085,12 @@ namespace MotionBlitzWpf
                     if (dynCamControl.isRoiControlActive())
                     {
                         dynCamControl.setRoiControlPosition(ref xOff, ref yOff, ref h, ref w);
-                        _liveViewWnd[windIndex].setRoi(xOff, yOff, h, w, CameraDisplay.USED_ROI.ROI_ROI);
+                        _liveViewWnd[windIndex].setRoi(xOff, yOff, h, w, CameraDisplay.USED_ROI.ROI_CONTROL);
                     }
                     else if (dynCamControl.isFrameTriggerActivated(ref cubeEnabled))
                     {
                         dynCamControl.setFrameTriggerPosition(ref yOff, ref xOff, ref h, ref w);
-                        _liveViewWnd[windIndex].setRoi(xOff, yOff, h, w, CameraDisplay.USED_ROI.ROI_CUBE);
+                        _liveViewWnd[windIndex].setRoi(xOff, yOff, h, w, CameraDisplay.USED_ROI.TRIGGER);
                     }
                 }
                 else if (_progMode == ProgramModes.DISPLAY || _progMode == ProgramModes.PLAYBACK)
@@ -1113,8 +1113,8 @@ namespace MotionBlitzWpf
                         if (cam.isFrameTriggerActivated(ref cubeEnabled))
                         {
                             cam.setFrameTriggerPosition(ref yOff, ref xOff, ref h, ref w);
-                            _playbackWnd[windIndex].setRoi(xOff, yOff, h, w, CameraDisplay.USED_ROI.ROI_CUBE);
-                            _playbackWnd[windIndex].setRoiColor(Brushes.Yellow, CameraDisplay.USED_ROI.ROI_CUBE);
+                            _playbackWnd[windIndex].setRoi(xOff, yOff, h, w, CameraDisplay.USED_ROI.TRIGGER);
+                            _playbackWnd[windIndex].setRoiColor(Brushes.Yellow, CameraDisplay.USED_ROI.TRIGGER);
                         }
                     }
                 }

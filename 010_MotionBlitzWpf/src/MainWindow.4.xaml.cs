@@ -293,13 +293,13 @@ namespace MotionBlitzWpf
                         return;
                     }
                 }
-                _playbackWnd[_recordMasterStream].setRoi(e.roiXOff, e.roiYOff, e.roiWidth, e.roiHeight, DisplayWindow.CameraDisplay.USED_ROI.CROP);
-                _playbackWnd[_recordMasterStream].SetRoiVisible(true, DisplayWindow.CameraDisplay.USED_ROI.CROP);
+                _playbackWnd[_recordMasterStream].setRoi(e.roiXOff, e.roiYOff, e.roiWidth, e.roiHeight, DisplayWindow.CameraDisplay.USED_ROI.ROI_CONTROL);
+                _playbackWnd[_recordMasterStream].SetRoiVisible(true, DisplayWindow.CameraDisplay.USED_ROI.ROI_CONTROL);
                 _playbackWnd[_recordMasterStream].FitToWindow(true,false);
             }
             else
             {
-                _playbackWnd[_recordMasterStream].SetRoiVisible(false, DisplayWindow.CameraDisplay.USED_ROI.CROP);
+                _playbackWnd[_recordMasterStream].SetRoiVisible(false, DisplayWindow.CameraDisplay.USED_ROI.ROI_CONTROL);
             }
         }
 
@@ -309,7 +309,7 @@ namespace MotionBlitzWpf
             // window closes.
             if (_recordMasterStream < _playbackWnd.Count())
             {
-                _playbackWnd[_recordMasterStream].SetRoiVisible(false, DisplayWindow.CameraDisplay.USED_ROI.CROP);
+                _playbackWnd[_recordMasterStream].SetRoiVisible(false, DisplayWindow.CameraDisplay.USED_ROI.ROI_CONTROL);
             }
             enableAppControl(true);
             enableCameraControl(true);

@@ -312,14 +312,14 @@ namespace MotionBlitzWpf
 							{
 								// The region is shown in yellow and not enabled, so the user sees
 								// it but cannot drag it.
-								wnd.setRoi(imageInfo._imageBlitz.offsetX, imageInfo._imageBlitz.offsetY, imageInfo._imageBlitz.sizeX, imageInfo._imageBlitz.sizeY, DisplayWindow.CameraDisplay.USED_ROI.MAIN_ROI);
-								wnd.setRoiColor(Brushes.Yellow, DisplayWindow.CameraDisplay.USED_ROI.MAIN_ROI);
-								wnd.SetRoiVisible(true, DisplayWindow.CameraDisplay.USED_ROI.MAIN_ROI);
-								wnd.setRoiEnabled(false, DisplayWindow.CameraDisplay.USED_ROI.MAIN_ROI);
+								wnd.setRoi(imageInfo._imageBlitz.offsetX, imageInfo._imageBlitz.offsetY, imageInfo._imageBlitz.sizeX, imageInfo._imageBlitz.sizeY, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
+								wnd.setRoiColor(Brushes.Yellow, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
+								wnd.SetRoiVisible(true, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
+								wnd.setRoiEnabled(false, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
 							}
 							else
 							{
-								wnd.SetRoiVisible(false, DisplayWindow.CameraDisplay.USED_ROI.MAIN_ROI);
+								wnd.SetRoiVisible(false, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
 							}
 						}
 					}
@@ -343,14 +343,14 @@ namespace MotionBlitzWpf
 					{
 						if (e._enable)
 						{
-							_playbackWnd[e._file].setRoi(_recInfo[e._file].imageBLITZ.offsetX, _recInfo[e._file].imageBLITZ.offsetY, _recInfo[e._file].imageBLITZ.sizeX, _recInfo[e._file].imageBLITZ.sizeY, DisplayWindow.CameraDisplay.USED_ROI.MAIN_ROI);
-							_playbackWnd[e._file].setRoiColor(Brushes.Yellow, DisplayWindow.CameraDisplay.USED_ROI.MAIN_ROI);
-							_playbackWnd[e._file].SetRoiVisible(true, DisplayWindow.CameraDisplay.USED_ROI.MAIN_ROI);
-							_playbackWnd[e._file].setRoiEnabled(false, DisplayWindow.CameraDisplay.USED_ROI.MAIN_ROI);
+							_playbackWnd[e._file].setRoi(_recInfo[e._file].imageBLITZ.offsetX, _recInfo[e._file].imageBLITZ.offsetY, _recInfo[e._file].imageBLITZ.sizeX, _recInfo[e._file].imageBLITZ.sizeY, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
+							_playbackWnd[e._file].setRoiColor(Brushes.Yellow, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
+							_playbackWnd[e._file].SetRoiVisible(true, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
+							_playbackWnd[e._file].setRoiEnabled(false, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
 						}
 						else
 						{
-							_playbackWnd[e._file].SetRoiVisible(false, DisplayWindow.CameraDisplay.USED_ROI.MAIN_ROI);
+							_playbackWnd[e._file].SetRoiVisible(false, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
 						}
 					}
 				}
@@ -496,10 +496,10 @@ namespace MotionBlitzWpf
 										// The call's parameter order is y before x; swapping these
 										// would transpose the region.
 										_connectedDevices[i].getFrameTriggerPosition(ref yPos, ref xPos, ref frameWidth, ref frameHeight);
-										_playbackWnd[j].setRoi(xPos, yPos, frameWidth, frameHeight, DisplayWindow.CameraDisplay.USED_ROI.MAIN_ROI);
-										_playbackWnd[j].setRoiMaxSize(maxSize, DisplayWindow.CameraDisplay.USED_ROI.MAIN_ROI);
-										_playbackWnd[j].setRoiColor(Brushes.Yellow, DisplayWindow.CameraDisplay.USED_ROI.MAIN_ROI);
-										_playbackWnd[j].SetRoiVisible(true, DisplayWindow.CameraDisplay.USED_ROI.MAIN_ROI);
+										_playbackWnd[j].setRoi(xPos, yPos, frameWidth, frameHeight, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
+										_playbackWnd[j].setRoiMaxSize(maxSize, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
+										_playbackWnd[j].setRoiColor(Brushes.Yellow, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
+										_playbackWnd[j].SetRoiVisible(true, DisplayWindow.CameraDisplay.USED_ROI.TRIGGER);
 									}
 								}
 							}

@@ -919,8 +919,8 @@ namespace MotionBlitzWpf
                                 // directly onto sensor coordinates.
                                 cd.setCurrentDisplayRotation((int)(RenderTypes.NO_ROTATE));
                                 cd.setCurrentFlipPosition((int)(RenderTypes.NO_FLIP));
-                                cd.setRoi(e.roiXOff, e.roiYOff, e.roiWidth, e.roiHeight, CameraDisplay.USED_ROI.CONTROL_ROI);
-                                cd.SetRoiVisible(true, CameraDisplay.USED_ROI.CONTROL_ROI);
+                                cd.setRoi(e.roiXOff, e.roiYOff, e.roiWidth, e.roiHeight, CameraDisplay.USED_ROI.ROI_CONTROL);
+                                cd.SetRoiVisible(true, CameraDisplay.USED_ROI.ROI_CONTROL);
                                 cd.FitToWindow(true, false);
                             }
                         }
@@ -979,7 +979,7 @@ namespace MotionBlitzWpf
                                 if (e.showCentered)
                                 {
                                     cd.setControlRoiCentered(true);
-                                    cd.setRoi(e.roiXOff, e.roiYOff, e.roiWidth, e.roiHeight, CameraDisplay.USED_ROI.CONTROL_ROI);
+                                    cd.setRoi(e.roiXOff, e.roiYOff, e.roiWidth, e.roiHeight, CameraDisplay.USED_ROI.ROI_CONTROL);
                                 }
                                 else
                                 {
@@ -1004,7 +1004,7 @@ namespace MotionBlitzWpf
         {
             // The mode selects which window list is searched, and the window's own _displayMode
             // must also match. Null slots are skipped.
-            if (mode == CameraDisplay.Mode.MODE_LIVE)
+            if (mode == CameraDisplay.Mode.LIVE)
             {
                 for (int i = 0; i < _liveViewWnd.Count; i++)
                 {
@@ -1015,7 +1015,7 @@ namespace MotionBlitzWpf
                     }
                 }
             }
-            else if (mode == CameraDisplay.Mode.MODE_PLAYBACK)
+            else if (mode == CameraDisplay.Mode.PLAYBACK)
             {
                 for (int i = 0; i < _playbackWnd.Count; i++)
                 {
@@ -1026,7 +1026,7 @@ namespace MotionBlitzWpf
                     }
                 }
             }
-            else if (mode == CameraDisplay.Mode.MODE_RECPREVIEW)
+            else if (mode == CameraDisplay.Mode.RECORD_PREVIEW)
             {
                 for (int i = 0; i < _recordPrevWnd.Count; i++)
                 {
@@ -1066,7 +1066,7 @@ namespace MotionBlitzWpf
                 {
                     if (dispWindow != null && dispWindow.DisplayID == dynCamControl.getPluginID())
                     {
-                        dispWindow.setRoi(e.dxOff, e.dyOff, e.dwidth, e.dheight, CameraDisplay.USED_ROI.CONTROL_ROI);
+                        dispWindow.setRoi(e.dxOff, e.dyOff, e.dwidth, e.dheight, CameraDisplay.USED_ROI.ROI_CONTROL);
                         break;
                     }
                 }

@@ -705,7 +705,7 @@ namespace MotionBlitzWpf
                             int pos = getWindowByPluginId(plugin.getPluginID(), CameraDisplay.Mode.LIVE);
                             if (pos >= 0 && pos < _liveViewWnd.Count)
                             {
-                                _liveViewWnd[pos].EnableInfoPanel(true, CameraDisplay.InformationLineMode.STATUS);
+                                _liveViewWnd[pos].EnableInfoPanel(true, CameraDisplay.InformationLineMode.ERROR);
                                 _liveViewWnd[pos].SetDisplayWndInfo(CONNECTION_TO_DEVICE_LOST);
                                 _dragCanvas.setWindowOnTop(plugin.getPluginID());
                             }
@@ -715,7 +715,7 @@ namespace MotionBlitzWpf
                             int pos = getWindowByPluginId(plugin.getPluginID(), CameraDisplay.Mode.RECORD_PREVIEW);
                             if (pos >= 0 && pos < _recordPrevWnd.Count)
                             {
-                                _recordPrevWnd[pos].EnableInfoPanel(true, CameraDisplay.InformationLineMode.STATUS);
+                                _recordPrevWnd[pos].EnableInfoPanel(true, CameraDisplay.InformationLineMode.ERROR);
                                 _recordPrevWnd[pos].SetDisplayWndInfo(CONNECTION_TO_DEVICE_LOST);
                                 _dragCanvas.setWindowOnTop(plugin.getPluginID());
                             }
