@@ -331,7 +331,14 @@ namespace MotionBlitzWpf
         public void stopPlaybackMode()
         {
             if (_playbackThreadObject != null)
-                stopPlaybackThread();
+            {
+                // the playback thread draws through the dispatcher, so it keeps running meanwhile
+                System.Threading.Tasks.Task stopping = System.Threading.Tasks.Task.Run(new Action(stopPlaybackThread));
+                while (!stopping.IsCompleted)
+                {
+                    DoEvents();
+                }
+            }
             _playbackMode = PlaybackModes.STOPPED;
             _progMode = ProgramModes.DISPLAY;
         }
