@@ -100,6 +100,10 @@ namespace MotionBlitzWpf
             if (devices.Count == 0)
                 return;
 
+            if (_progMode != ProgramModes.STOP)
+                stopCurrentRunningMode(false);
+            closeOpenedFiles(true);
+
             // cameras with internal storage record into it, the others into the PC's RAM (LTR and up) or files
             if (devices[0].internalRecordStorageAvailable())
                 _recModule.setRecordMedium(RecModule.RecordStorage.INTERNAL);
@@ -134,10 +138,6 @@ namespace MotionBlitzWpf
                 if (active)
                     _autoSaveDevices.Add(device);
             }
-
-            if (_progMode != ProgramModes.STOP)
-                stopCurrentRunningMode(false);
-            closeOpenedFiles(true);
 
             _recModule.clearAllRecordDevicesInModule();
             _usedDevices.Clear();
@@ -189,7 +189,8 @@ namespace MotionBlitzWpf
             }
             else if (key == Key.Escape)
             {
-                if (MessageBox.Show(DESTROY_RECORDED_SEQUENCE, WARNING_STRING, MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
+                if (MessageBox.Show(DESTROY_RECORDED_SEQUENCE, WARNING_STRING, MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes &&
+                    _progMode == ProgramModes.RECORD)
                 {
                     abortRecording(RecordStopMode.ABORT);
                     UpdateUserInterface();
@@ -379,6 +380,8 @@ namespace MotionBlitzWpf
         /// </summary>
         private void openInternalFiles(bool syncMode)
         {
+            if (_openedFileMode == OpenFilesMode.INTERNALFILE)
+                _recModule.closeRecordMediumInModule();
             _recInfo.Clear();
             _isSyncRecordModeActive = syncMode;
             _openedFileMode = OpenFilesMode.NONE;
