@@ -214,7 +214,12 @@ namespace MotionBlitzWpf
             _recordAbortedFlag = (mode == RecordStopMode.ABORT);
             startWaitingControl(_recordAbortedFlag ? PLEASE_WAIT_ABORT_RECORD : PLEASE_WAIT_UNTIL_RECORD_END);
             stopWorkerThread(_previewThreadObject);
-            _recModule.stopRecordingInModule(mode);
+            // the record medium waits for the cameras, which report through the dispatcher
+            System.Threading.Tasks.Task stopping = System.Threading.Tasks.Task.Run(() => _recModule.stopRecordingInModule(mode));
+            while (!stopping.IsCompleted)
+            {
+                DoEvents();
+            }
             releaseCameraWindows(_recordPrevWnd);
             _progMode = ProgramModes.STOP;
             stopWaitingControl();
@@ -409,7 +414,6 @@ namespace MotionBlitzWpf
             if (_recordMasterStream >= _recInfo.Count)
                 _recordMasterStream = 0;
             _currentPlaybackImage = 0;
-            _lastRecordedFileDisplayed = false;
         }
 
         /// <summary>
@@ -451,6 +455,7 @@ namespace MotionBlitzWpf
             _openedFileMode = OpenFilesMode.NONE;
             _currentPlaybackImage = 0;
             _recordMasterStream = 0;
+            _lastRecordedFileDisplayed = false;
             _appControl.enableScrollBar(false);
             _appControl.enableJumpToTrigger(false);
             if (_progMode == ProgramModes.DISPLAY)
