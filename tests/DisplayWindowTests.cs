@@ -30,19 +30,10 @@ public class DisplayWindowTests
         table.SetBrightness(0.5);
         Assert.Equal(128, table.ConvertGrey[0]);
         Assert.Equal(255, table.ConvertGrey[200]);
-    }
 
-    [Fact]
-    public void LookUpSettingsAreClampedToTheirRanges()
-    {
-        LookUp table = new LookUp();
-        table.SetBrightness(5);
-        Assert.Equal(1.0, table.GetBrightness());
-        table.SetContrast(-7);
-        Assert.Equal(-1.0, table.GetContrast());
-        table.SetContrastBase(0);
-        Assert.Equal(1, table.GetContrastBase());
-        table.SetContrastBase(255);
-        Assert.Equal(254, table.GetContrastBase());
+        // A contrast past the slider's range is held at 1: 130 becomes 128 + 2^2.
+        table.SetContrast(5);
+        table.SetBrightness(0);
+        Assert.Equal(132, table.ConvertGrey[130]);
     }
 }

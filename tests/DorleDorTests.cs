@@ -56,4 +56,21 @@ public class DorleDorTests
         Assert.Empty(services._availablePluginsHash);
         Assert.Empty(services._availablePluginsTypeList);
     }
+
+    [Fact]
+    public void ConnectingCreatesNoInstanceForAnUnknownOrUnloadablePluginOrPastFiveDevices()
+    {
+        // MBControl.connectCamera stops with a message on any non-zero result.
+        PluginServices services = new PluginServices();
+        Assert.Equal(-2, services.createPluginInstance(0, "ValsaRelGE"));
+
+        services._availablePluginsHash.Add("valsarelge", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".dll"));
+        Assert.Equal(-3, services.createPluginInstance(0, "ValsaRelGE"));
+        Assert.Null(services.getPluginFromID(0));
+        Assert.Equal(-1, services.deletePluginInstance(0));
+
+        for (int i = 1; i <= 5; i++)
+            services._instantiatedPluginsHash.Add(i, null);
+        Assert.Equal(-1, services.createPluginInstance(0, "ValsaRelGE"));
+    }
 }

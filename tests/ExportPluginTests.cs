@@ -27,4 +27,14 @@ public class ExportPluginTests
         unknown.format = (T)99;
         Assert.Equal(0, unknown.getBitsPerPixel());
     }
+
+    [Fact]
+    public void FindPluginsOnAMissingFolderLeavesNoExportFormats()
+    {
+        // The main window loads the export plug-ins from ExportPlugins/ at start.
+        ExportPluginServices.availableExportPlugins.Add(new PluginInterface.Types.ExportPlugin());
+        ExportPluginServices.FindPlugins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName()));
+        Assert.Empty(ExportPluginServices.availableExportPlugins);
+        Assert.Null(ExportPluginServices.availableExportPlugins.getAt(0));
+    }
 }
