@@ -953,6 +953,7 @@ namespace MotionBlitzWpf
                         enableInfoControl(true);
 
                         _dragCanvas.enableWindowSelection(true);
+                        _appControl.stopModeSelected();
                     }
                     else if (e.state == (int)ROICHANGEAGENTSTATE.CHANGE_AGENT_STOP)
                     {
@@ -964,6 +965,7 @@ namespace MotionBlitzWpf
                         enableInfoControl(true);
 
                         _dragCanvas.enableWindowSelection(true);
+                        _appControl.stopModeSelected();
 
                         if (_cameraDisplayPropertiesHash.Contains(dynCamControl.getPluginID()))
                         {

@@ -134,11 +134,18 @@ namespace MBApplicationControl
         }
 
         /// <summary>
-        /// While the camera's ROI is adjusted in live view, only stop is offered; stop ends it.
+        /// While the camera's ROI is adjusted in live view, only stop is offered; stop ends it, as
+        /// does the host with stopModeSelected when the plugin ends the adjustment.
         /// </summary>
         public void roiControlModeSelected()
         {
             _roiControlMode = true;
+            updateModeButtons();
+        }
+
+        public void stopModeSelected()
+        {
+            _roiControlMode = false;
             updateModeButtons();
         }
 
