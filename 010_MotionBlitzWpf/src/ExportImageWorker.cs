@@ -1253,6 +1253,7 @@ namespace MotionBlitzWpf
 
                 exportInfo.source = this._parent._externalImageInfoList[exportID]._source;
                 exportInfo.exportDirectory = this._exportDirectory;
+                exportInfo.exportName = (this._exportName == String.Empty) ? this._exportDate : this._exportName + "_" + this._exportDate;
                 exportInfo.sizeX = sizeX;
                 exportInfo.sizeY = sizeY;
                 exportInfo.stride = pixBytes;
