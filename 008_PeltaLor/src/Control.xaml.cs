@@ -697,7 +697,7 @@ namespace PeltaLor
         public void updateDigitalGainSlider(double value)
         {
             _setValues = true;
-            // Camera types CUBE and CUBE6L allow digital gain up to 4, all others up to 2, always
+            // Camera types CUBE6 and CUBE6L allow digital gain up to 4, all others up to 2, always
             // in steps of 0.5 starting at 1.
             if (_cameraType == SUPPORTEDCAMERAS.CUBE6 || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
                 digitalSLD.Maximum = 4;

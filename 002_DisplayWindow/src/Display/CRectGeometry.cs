@@ -42,7 +42,6 @@ namespace Display
         private double _x, _y, _w, _h;
         private int _maxSize = 0;
         private SolidColorBrush _brush = Brushes.Red;
-        private double _strokeThickness = 1;
 
         public CRectGeometry(STYLE style, Canvas canvas)
         {
@@ -121,7 +120,6 @@ namespace Display
 
         public void setStrokeThickness(int strokeThickness)
         {
-            _strokeThickness = strokeThickness;
             if (_rect is Shape)
             {
                 ((Shape)_rect).StrokeThickness = strokeThickness;
