@@ -34,7 +34,7 @@ namespace MotionBlitzWpf
             }
 
             /// <summary>
-            /// Fixed size in pixels, not the control's actual layout size.
+            /// The control's fixed size in pixels, as WaitingControl.xaml sets it.
             /// </summary>
             public int getWidth()
             {
