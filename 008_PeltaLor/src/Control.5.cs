@@ -518,6 +518,9 @@ namespace PeltaLor
             // flash write
             AddColumns(flashSP, WriteToFlash, AbortWriteToFlash);
             AddChildren(flashControlSP, flashSP, flashProgressSP);
+            // shown only while a flash write runs (WriteToFlashStarted)
+            AbortWriteToFlash.Visibility = Visibility.Collapsed;
+            flashProgressSP.Visibility = Visibility.Collapsed;
 
             // camera settings
             AddColumns(sizeGD1, FramesizeLB, FrameModeLB);
@@ -531,7 +534,11 @@ namespace PeltaLor
             StackPanel camSettingsHeader = new StackPanel { Orientation = Orientation.Horizontal };
             AddChildren(camSettingsHeader, camSettingsHelp, triggerModusLB, TempLabel, TempWarningImg, TempOkImg);
             camSettingsEXP.Header = camSettingsHeader;
-            camSettingsEXP.Content = mainCameraSettingsSP;
+            // the ROI panel takes the place of the camera settings while the ROI is adjusted
+            Grid camSettingsGD = new Grid();
+            AddChildren(camSettingsGD, mainCameraSettingsSP, roiControlSP);
+            roiControlSP.Visibility = Visibility.Hidden;
+            camSettingsEXP.Content = camSettingsGD;
 
             // camera I/O
             StackPanel analogFormulaPanel = new StackPanel();
@@ -600,7 +607,7 @@ namespace PeltaLor
             AddChildren(roiControlSP, roifrmRateSLD, roifrmRateTB, shutterSP2, roiCanvasSP, roiSizeGD, roiControlOptionsGD1, roiControlOptionsGD2);
 
             StackPanel root = new StackPanel();
-            AddChildren(root, flashControlSP, cameraControlSP, roiControlSP);
+            AddChildren(root, flashControlSP, cameraControlSP);
             Content = root;
         }
 
