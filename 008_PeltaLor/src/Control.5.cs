@@ -506,6 +506,7 @@ namespace PeltaLor
             recordOnPowerUpCB.Content = new TextBlock { Text = "Record on power up" };
             autosaveModeCB.Content = new TextBlock { Text = "Autosave" };
             recordStandbyCB.Content = new TextBlock { Text = "Record standby" };
+            BindText(frmRateTB, frmRateSLD);
             BindText(roifrmRateTB, roifrmRateSLD);
             BindText(blacklevelTB, blacklevelSLD);
             BindText(digitalTB, digitalSLD);
@@ -514,6 +515,16 @@ namespace PeltaLor
             BindText(recordSizeTB, recordSizeSLD);
             BindText(triggerGrayValTB, triggerGrayValSLD);
             BindText(triggerChangeValTB, triggerChangeValSLD);
+            // the frame rates are read back from their text boxes as whole numbers, the gain steps
+            // by 0.5 (updateDigitalGainSlider), and the ImageBLITZ thresholds span the ranges
+            // autoTriggerBtn_Click clamps them to
+            frmRateSLD.IsSnapToTickEnabled = true;
+            roifrmRateSLD.IsSnapToTickEnabled = true;
+            digitalSLD.IsSnapToTickEnabled = true;
+            triggerGrayValSLD.Minimum = 1;
+            triggerGrayValSLD.Maximum = 255;
+            triggerChangeValSLD.Minimum = 1;
+            triggerChangeValSLD.Maximum = 100;
 
             // flash write
             AddColumns(flashSP, WriteToFlash, AbortWriteToFlash);
@@ -612,12 +623,13 @@ namespace PeltaLor
         }
 
         /// <summary>
-        /// Shows the slider's value in the text box; typed values reach the slider through the
-        /// text box's KeyDown handler.
+        /// Shows the slider's value in the text box. The binding keeps the text box's own two-way
+        /// mode, so it stays in place when the code writes the text (KeyDown handlers,
+        /// invalidateFramerate, change_roifrmRateTB).
         /// </summary>
         private static void BindText(TextBox textBox, Slider slider)
         {
-            textBox.SetBinding(TextBox.TextProperty, new System.Windows.Data.Binding("Value") { Source = slider, Mode = System.Windows.Data.BindingMode.OneWay });
+            textBox.SetBinding(TextBox.TextProperty, new System.Windows.Data.Binding("Value") { Source = slider });
         }
 
         /// <summary>
