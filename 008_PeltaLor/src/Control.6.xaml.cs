@@ -871,6 +871,7 @@ namespace PeltaLor
                                 }
                                 if (XRes >= (int)MaximumResX())
                                     break;
+                                maxFramerate = (int)getMaxFramerate_((UInt32)XRes, (UInt32)YRes);
                             }
                             if (_cameraType == SUPPORTEDCAMERAS.CUBE6 || _cameraType == SUPPORTEDCAMERAS.CUBE6L)
                             {
