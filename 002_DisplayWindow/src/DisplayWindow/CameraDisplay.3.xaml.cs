@@ -589,7 +589,7 @@ namespace DisplayWindow
         {
             if (commentSP.Visibility == Visibility.Visible)
             {
-                commentSP.Visibility = Visibility.Hidden;
+                commentSP.Visibility = Visibility.Collapsed;
             }
             else
             {

@@ -95,6 +95,8 @@ namespace HistogramControl
 			// setMode must run before setHistogramData, because only the HISTOGRAM branch
 			// allocates the 256-bin buffer that setHistogramData copies into.
 			_currentType = usedType;
+			// Both modes share the segment cache, so a mode switch rebuilds the figure.
+			_lastDataLength = -1;
 
 			if (_currentType == Type.HISTOGRAM)
 			{
@@ -488,6 +490,9 @@ namespace HistogramControl
 						figure1.Segments.Clear();
 						figure2.Segments.Clear();
 						figure3.Segments.Clear();
+
+						figure1.IsClosed = false;
+						figure1.IsFilled = false;
 
 						_lastDataLength = _drawLength;
 						_lastLineSelection = _currentLineColorSelection;
