@@ -122,8 +122,6 @@ namespace MBApplicationControl
         public void isConnected(bool connected)
         {
             _connected = connected;
-            if (!connected)
-                _roiControlMode = false;
             updateModeButtons();
         }
 
@@ -262,13 +260,9 @@ namespace MBApplicationControl
 
         #region values the playback and live threads set
 
+        // SliderControl.setSliderValue passes a call from another thread on to its own.
         public void setScrollBarValue(long value)
         {
-            if (!Dispatcher.CheckAccess())
-            {
-                Dispatcher.BeginInvoke(new Action<long>(setScrollBarValue), value);
-                return;
-            }
             scrollBar.setSliderValue(value);
         }
 
