@@ -105,7 +105,6 @@ namespace DorleDor
         private DockState _dockState = DockState.HIDDEN;
         private DockState _lastDockSide = DockState.LEFT;
         private WindowState _windowState = WindowState.DOCKED;
-        private bool _dockIconDocked = true;
         private uint _infoLineSettings = 0;
 
         public MBControl()
@@ -184,7 +183,6 @@ namespace DorleDor
         /// </summary>
         public void setDockIcon(bool docked)
         {
-            _dockIconDocked = docked;
             dockBtn.Content = docked ? "⇱" : "⇲";
         }
 
@@ -201,7 +199,7 @@ namespace DorleDor
 
         private void dockBtn_Click(object sender, RoutedEventArgs e)
         {
-            dockingStateProperty = _dockIconDocked ? DockState.EXTERNAL : _lastDockSide;
+            dockingStateProperty = (_dockState != DockState.EXTERNAL) ? DockState.EXTERNAL : _lastDockSide;
         }
 
         private void hideBtn_Click(object sender, RoutedEventArgs e)
