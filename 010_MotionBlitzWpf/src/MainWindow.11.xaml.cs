@@ -204,16 +204,14 @@ namespace MotionBlitzWpf
         /// </summary>
         private void abortRecording(RecordStopMode mode)
         {
-            if (Dispatcher.Thread != Thread.CurrentThread)
-            {
-                Dispatcher.Invoke(DispatcherPriority.Normal, new abortRecordingDelegate(abortRecording), mode);
-                return;
-            }
-
             _stopRecordRunningFlag = true;
-            _recordAbortedFlag = (mode == RecordStopMode.ABORT);
-            startWaitingControl(_recordAbortedFlag ? PLEASE_WAIT_ABORT_RECORD : PLEASE_WAIT_UNTIL_RECORD_END);
-            stopWorkerThread(_previewThreadObject);
+            startWaitingControl(mode == RecordStopMode.ABORT ? PLEASE_WAIT_ABORT_RECORD : PLEASE_WAIT_UNTIL_RECORD_END);
+            _previewThreadObject.requestStop();
+            // the workers draw through the dispatcher, so it keeps running while they finish
+            while (_basicThread.IsAlive)
+            {
+                DoEvents();
+            }
             // the record medium waits for the cameras, which report through the dispatcher
             System.Threading.Tasks.Task stopping = System.Threading.Tasks.Task.Run(() => _recModule.stopRecordingInModule(mode));
             while (!stopping.IsCompleted)
@@ -292,42 +290,40 @@ namespace MotionBlitzWpf
             }
 
             _stopProcessRunningFlag = true;
-            try
+            if (_progMode == ProgramModes.LIVE)
             {
-                if (_progMode == ProgramModes.LIVE)
+                _liveThreadObject.requestStop();
+                while (_basicThread.IsAlive)
                 {
-                    stopWorkerThread(_liveThreadObject);
-                    foreach (ICameraPlugin device in _usedDevices)
-                    {
-                        device.stopLiveMode();
-                    }
-                    releaseCameraWindows(_liveViewWnd);
-                    _progMode = ProgramModes.STOP;
+                    DoEvents();
                 }
-                else if (_progMode == ProgramModes.RECORD)
+                foreach (ICameraPlugin device in _usedDevices)
                 {
-                    abortRecording(RecordStopMode.STOP);
-                    if (showRecordedSequence)
-                    {
-                        saveLastRecordSource();
-                        openInternalFiles(_appSettings.syncRecordActivated);
-                        _lastRecordedFileDisplayed = true;
-                        StartPlayback();
-                        if (_autoSaveDevices.Count != 0 && _openedFileMode == OpenFilesMode.INTERNALFILE)
-                            startAutoSave(_autoSaveDevices);
-                    }
+                    device.stopLiveMode();
                 }
-                else if (_progMode == ProgramModes.PLAYBACK || _progMode == ProgramModes.DISPLAY)
+                releaseCameraWindows(_liveViewWnd);
+                _progMode = ProgramModes.STOP;
+            }
+            else if (_progMode == ProgramModes.RECORD)
+            {
+                abortRecording(RecordStopMode.STOP);
+                if (showRecordedSequence)
                 {
-                    stopPlaybackMode();
-                    stopPlayback();
-                    _progMode = ProgramModes.STOP;
+                    saveLastRecordSource();
+                    openInternalFiles(_appSettings.syncRecordActivated);
+                    _lastRecordedFileDisplayed = true;
+                    StartPlayback();
+                    if (_autoSaveDevices.Count != 0 && _openedFileMode == OpenFilesMode.INTERNALFILE)
+                        startAutoSave(_autoSaveDevices);
                 }
             }
-            finally
+            else if (_progMode == ProgramModes.PLAYBACK || _progMode == ProgramModes.DISPLAY)
             {
-                _stopProcessRunningFlag = false;
+                stopPlaybackMode();
+                stopPlayback();
+                _progMode = ProgramModes.STOP;
             }
+            _stopProcessRunningFlag = false;
             UpdateUserInterface();
         }
 
@@ -359,20 +355,6 @@ namespace MotionBlitzWpf
         {
             if (_dragCanvas != null)
                 _dragCanvas.stopWaitingControl();
-        }
-
-        private void stopWorkerThread(object worker)
-        {
-            if (worker is LiveImageWorker)
-                ((LiveImageWorker)worker).requestStop();
-            else if (worker is PreviewImageWorker)
-                ((PreviewImageWorker)worker).requestStop();
-
-            // the workers draw through the dispatcher, so it keeps running while they finish
-            while (_basicThread != null && _basicThread.IsAlive)
-            {
-                DoEvents();
-            }
         }
 
         #endregion
@@ -467,13 +449,8 @@ namespace MotionBlitzWpf
         /// Exports the frames around the trigger that each camera's auto-save state asks for, with
         /// the export plugin of its format, into its auto-save directory.
         /// </summary>
-        private int startAutoSave(List<ICameraPlugin> autosaveDevices)
+        private void startAutoSave(List<ICameraPlugin> autosaveDevices)
         {
-            if (Dispatcher.Thread != Thread.CurrentThread)
-            {
-                return (int)Dispatcher.Invoke(DispatcherPriority.Normal, new startAutoSaveDelegate(startAutoSave), autosaveDevices);
-            }
-
             int result = 0;
             _autoSaveRunningFlag = true;
             enableAppControl(false);
@@ -527,7 +504,6 @@ namespace MotionBlitzWpf
                 MessageBox.Show(AUTOSAVE_FINISHED, INFO_STRING, MessageBoxButton.OK, MessageBoxImage.Information);
             else
                 MessageBox.Show(CANT_START_AUTOSAVE, ERROR_STRING, MessageBoxButton.OK, MessageBoxImage.Error);
-            return result;
         }
 
         #endregion
@@ -667,12 +643,6 @@ namespace MotionBlitzWpf
         /// </summary>
         public void UpdateUserInterface()
         {
-            if (Dispatcher.Thread != Thread.CurrentThread)
-            {
-                Dispatcher.Invoke(new Action(UpdateUserInterface));
-                return;
-            }
-
             bool recording = (_progMode == ProgramModes.RECORD);
             bool live = (_progMode == ProgramModes.LIVE);
             if (recording)
