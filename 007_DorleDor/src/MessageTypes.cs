@@ -122,7 +122,7 @@ internal class CL_Finder : IDeviceFinder
         try{
             // A missing or non-numeric "Grabber" setting leaves boardID at -1, which means no
             // fixed board.
-            boardID = Convert.ToInt32((string)System.Windows.Application.Current.Properties["Grabber"]);
+            boardID = int.Parse((string)System.Windows.Application.Current.Properties["Grabber"]);
         }catch(Exception){
             boardID = -1;
         }

@@ -27,7 +27,24 @@ namespace MotionBlitzWpf
 
             Properties["AvailableLanguages"] = "English";
             Properties["SelectedLanguage"] = "English";
-            Properties["AssignedFile"] = e.Args.Length > 0 ? e.Args[0] : "";
+            Properties["AssignedFile"] = "";
+
+            // An argument Name=Value sets that application property (OperationMode as a number,
+            // the others as text); any other argument is the file to open.
+            foreach (string arg in e.Args)
+            {
+                int split = arg.IndexOf('=');
+                if (split > 0)
+                {
+                    string name = arg.Substring(0, split);
+                    string value = arg.Substring(split + 1);
+                    Properties[name] = name == "OperationMode" ? int.Parse(value) : value;
+                }
+                else
+                {
+                    Properties["AssignedFile"] = arg;
+                }
+            }
 
             MainWindow = new MainWindow();
             MainWindow.Show();

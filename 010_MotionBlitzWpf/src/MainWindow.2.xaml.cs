@@ -69,9 +69,10 @@ namespace MotionBlitzWpf
                 {
                     splash.setMode("LTR CXP");
                 }
-                // This call runs unconditionally after the mode chain, so any mode text set above
-                // is replaced by an empty one.
-                splash.setMode("");
+                else
+                {
+                    splash.setMode("");
+                }
 
                 Trace.WriteLine("MainWindow (-3.1-)");
                 splash.setTitle(currentWindowName);
