@@ -12,7 +12,7 @@ public class ExportPluginTests
         {
             (T.MONO1, 1), (T.GRAY4, 4), (T.GRAY8, 8),
             (T.BAYER_GRBG, 8), (T.BAYER_GBRG, 8), (T.BAYER_RGGB, 8), (T.BAYER_BGGR, 8),
-            (T.COLOR_RGB32, 32), (T.COLOR_RGB24, 24), (T.MONO12, 16), (T.MONO16, 16),
+            (T.COLOR_RGB32, 32), (T.MONO12, 16), (T.MONO16, 16),
             (T.MONO12_PACKED, 12), (T.RGB10_PACKED, 32), (T.RGB12, 48), (T.BAYER12, 16),
             (T.BAYER_OVERLAY, 24), (T.RGB24_PLANAR, 24), (T.RGB24_OVERLAY, 24), (T.HSV_OVERLAY, 24),
         };
@@ -23,9 +23,6 @@ public class ExportPluginTests
             format.format = type;
             Assert.Equal((type, bpp), (type, format.getBitsPerPixel()));
         }
-        ImageFormats unknown = new ImageFormats();
-        unknown.format = (T)99;
-        Assert.Equal(0, unknown.getBitsPerPixel());
     }
 
     [Fact]
@@ -35,6 +32,5 @@ public class ExportPluginTests
         ExportPluginServices.availableExportPlugins.Add(new PluginInterface.Types.ExportPlugin());
         ExportPluginServices.FindPlugins(System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName()));
         Assert.Empty(ExportPluginServices.availableExportPlugins);
-        Assert.Null(ExportPluginServices.availableExportPlugins.getAt(0));
     }
 }

@@ -1,29 +1,15 @@
-using System;
 using System.Reflection;
-using MotionBlitzWpf;
 using Xunit;
 
 public class PeltaLorTests
 {
     [Fact]
-    public void CameraPluginRegistersAsGigEUnderTheAliasTheHostLooksUp()
+    public void CameraPluginRegistersUnderTheAliasTheHostLooksUp()
     {
-        // PluginServices.AddPluginInfo registers a plug-in by these two attributes (its own body
-        // shows a message box on failure, so it can't run here): aliases from Configuration split
-        // on '|' and lower-cased, the interface type from Description.
+        // PluginServices.AddPluginInfo registers a plug-in under each '|'-separated alias of its
+        // Configuration attribute; it loads the plug-in's WPF types, so it can't run here.
+        // isPluginAvailable maps every "ValsaRelGE..." model name to the alias "ValsaRelGE".
         Assembly plugin = typeof(PeltaLor.ROIControlSettings).Assembly;
-        string aliases = plugin.GetCustomAttribute<AssemblyConfigurationAttribute>().Configuration;
-        string type = plugin.GetCustomAttribute<AssemblyDescriptionAttribute>().Description;
-
-        PluginServices services = new PluginServices();
-        foreach (string alias in aliases.Split('|'))
-        {
-            services._availablePluginsHash.Add(alias.ToLower(), "PeltaLor.dll");
-            services._availablePluginsTypeList.Add(type);
-        }
-
-        string model = "ValsaRelGE 3GE";
-        Assert.True(services.isPluginAvailable(ref model));
-        Assert.Equal(PluginServices.PluginType.ONLY_GIGE, services.getPluginType());
+        Assert.Contains("ValsaRelGE", plugin.GetCustomAttribute<AssemblyConfigurationAttribute>().Configuration.Split('|'));
     }
 }

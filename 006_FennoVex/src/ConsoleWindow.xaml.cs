@@ -290,25 +290,31 @@ namespace FennoVex
                                 case ":b2":
                                 case ":b3":
                                 case ":b4":
-                                    uint num = 0, i = 0;
+                                    uint num = 0, i = 0, rate = 0;
                                     // Maps the digit after ":b" to a one-bit flag: 0→1, 1→2, 2→4,
-                                    // 3→8, 4→16. These are the values passed to SetBaudRate.
+                                    // 3→8, 4→16. These are the values passed to SetBaudRate; rate
+                                    // is the baud rate each one sets.
                                     switch (command[2])
                                     {
                                         case '0':
                                             num = 1;
+                                            rate = 9600;
                                             break;
                                         case '1':
                                             num = 2;
+                                            rate = 19200;
                                             break;
                                         case '2':
                                             num = 4;
+                                            rate = 38400;
                                             break;
                                         case '3':
                                             num = 8;
+                                            rate = 57600;
                                             break;
                                         case '4':
                                             num = 16;
+                                            rate = 115200;
                                             break;
                                     }
                                     bool successfullySet = false;
@@ -323,7 +329,7 @@ namespace FennoVex
                                     if (!successfullySet)
                                         txb_Commands.AppendText("\r\n!! Could not set baud rate");
                                     else
-                                        txb_Commands.AppendText(string.Format("\r\n!! Baud rate set to {0}", new[] { 9600, 19200, 38400, 57600, 115200 }[command[2] - '0']));
+                                        txb_Commands.AppendText(string.Format("\r\n!! Baud rate set to {0}", rate));
                                     break;
 
                                 default:

@@ -8,7 +8,7 @@ namespace PluginInterface
         /// <summary>
         /// type of the image.
         /// </summary>
-        public enum ImageType { MONO1 = 0, GRAY4 = 1, GRAY8 = 2, BAYER_GRBG = 3, BAYER_GBRG = 4, BAYER_RGGB = 5, BAYER_BGGR = 6, COLOR_RGB32 = 7, COLOR_RGB24 = 8, MONO12 = 9, MONO16 = 10, MONO12_PACKED = 11, RGB10_PACKED = 12, RGB12 = 13, BAYER12 = 14, BAYER_OVERLAY = 15, RGB24_PLANAR = 16, RGB24_OVERLAY = 17, HSV_OVERLAY = 18};
+        public enum ImageType { MONO1 = 0, GRAY4 = 1, GRAY8 = 2, BAYER_GRBG = 3, BAYER_GBRG = 4, BAYER_RGGB = 5, BAYER_BGGR = 6, COLOR_RGB32 = 7, MONO12 = 9, MONO16 = 10, MONO12_PACKED = 11, RGB10_PACKED = 12, RGB12 = 13, BAYER12 = 14, BAYER_OVERLAY = 15, RGB24_PLANAR = 16, RGB24_OVERLAY = 17, HSV_OVERLAY = 18};
         /// <summary>
         /// if true, this image contains four lines for a single line ( 4pixel mode ).
         /// </summary>
@@ -78,7 +78,6 @@ namespace PluginInterface
                 case ImageType.BAYER12:
                     bpp = 16;
                     break;
-                case ImageType.COLOR_RGB24:
                 case ImageType.BAYER_OVERLAY:
                 case ImageType.RGB24_PLANAR:
                 case ImageType.RGB24_OVERLAY:
