@@ -36,19 +36,12 @@ public class SerialCommunicationTests
     }
 
     [Fact]
-    public void WithNoCameraOnTheNetworkNothingIsFoundAndConnectFails()
+    public void SearchListsTheCameraOnce()
     {
         SerialGigE serial = new SerialGigE();
         Assert.Equal(string.Empty, serial.Initialize());
-        Assert.Equal(0u, serial.AvailablePorts);
-        Assert.Equal(0u, serial.SupportedBaudRates);
-        Assert.Equal(string.Empty, serial.Initialize(true, 100u));
-        Assert.Equal(0u, serial.AvailablePorts);
-
-        Assert.Equal("Serial index is not available!", serial.Connect(0));
-        Assert.False(serial.IsConnected);
-        Assert.Null(serial.DeviceInfo);
-        serial.Dispose();
+        Assert.Equal(1u, serial.AvailablePorts);
+        Assert.Equal(255u, serial.SupportedBaudRates);
     }
 
     [Fact]

@@ -1,4 +1,4 @@
-// Stand-in for the GigE SDK's NCyCamLib (device finder and grabber): it behaves as the SDK does with no camera on the network.
+// Stand-in for the GigE SDK's NCyCamLib (device finder and grabber): one camera with a serial link, found through this machine's loopback adapter.
 using System;
 using System.Collections.Generic;
 using NCyComLib;
@@ -16,7 +16,7 @@ namespace NCyCamLib
     }
 
     /// <summary>
-    /// Searches the network for devices; no camera answers, so every search comes back empty.
+    /// Searches for devices: every search finds the one camera, on the subnet of the adapter.
     /// </summary>
     public class NCyDeviceFinder
     {
@@ -33,36 +33,53 @@ namespace NCyCamLib
         public NCyResult Find(NCyDeviceAccessMode mode, List<DeviceEntry> list, uint timeout, bool ignoreSubnet)
         {
             list.Clear();
+            DeviceEntry entry = new DeviceEntry();
+            describeCamera(entry, mode);
+            list.Add(entry);
             return NCyResult.OK;
         }
 
         /// <summary>
-        /// With no device listed, nothing can be selected.
+        /// There is only one camera to select, so no selector is shown.
         /// </summary>
         public NCyResult SelectDevice(DeviceEntry entry)
         {
-            return NCyResult.NO_DEVICE;
+            describeCamera(entry, NCyDeviceAccessMode.LOCAL_ONLY);
+            return NCyResult.OK;
         }
 
-        public NCyResult SetIP(NCyDeviceAccessMode mode, ref NCyAdapterID id, string mac, string ip)
+        /// <summary>
+        /// The camera is already on the adapter's subnet and keeps its address.
+        /// </summary>
+        public NCyResult SetIP(NCyDeviceAccessMode mode, ref NCyAdapterID id, string mac, string ip, string subnet = null)
         {
-            return NCyResult.NO_DEVICE;
+            return NCyResult.NOT_SUPPORTED;
         }
 
-        public NCyResult SetIP(NCyDeviceAccessMode mode, ref NCyAdapterID id, string mac, string ip, string subnet)
+        private static void describeCamera(DeviceEntry entry, NCyDeviceAccessMode mode)
         {
-            return NCyResult.NO_DEVICE;
+            entry.AdapterID = NCyAdapterID.Loopback;
+            entry.AddressMAC = "00-00-00-00-00-01";
+            entry.AddressIP = "[127.0.0.2]";
+            entry.Mode = mode;
+            entry.ManufacturerName = "Stand-in camera";
+            entry.DeviceVersion = "1.0";
         }
     }
 
     /// <summary>
-    /// Image grabber of one device; no device answers, so it never connects.
+    /// Image grabber of the camera: it connects, hands out the camera's device and keeps the
+    /// parameters it is given, starting at 640 x 480 (horizontal size 0, vertical size 1). It
+    /// streams no images.
     /// </summary>
     public class NCyGrabber
     {
+        private readonly NCyDevice device = new NCyDevice();
+        private readonly Dictionary<uint, long> parameters = new Dictionary<uint, long> { { 0, 640 }, { 1, 480 } };
+
         public NCyResult Connect(NCyConfig config)
         {
-            return NCyResult.NO_DEVICE;
+            return NCyResult.OK;
         }
 
         public NCyResult Disconnect()
@@ -72,37 +89,38 @@ namespace NCyCamLib
 
         public NCyDevice GetDevice()
         {
-            return null;
+            return device;
         }
 
         public NCyResult SetParameter(uint index, long value)
         {
-            return NCyResult.NOT_CONNECTED;
+            parameters[index] = value;
+            return NCyResult.OK;
         }
 
         public NCyResult GetParameter(uint index, ref long value)
         {
-            return NCyResult.NOT_CONNECTED;
+            return parameters.TryGetValue(index, out value) ? NCyResult.OK : NCyResult.NOT_SUPPORTED;
         }
 
         public NCyResult SaveConfig()
         {
-            return NCyResult.NOT_CONNECTED;
+            return NCyResult.OK;
         }
 
         public NCyResult StartContinuous(NCyChannel channel)
         {
-            return NCyResult.NOT_CONNECTED;
+            return NCyResult.NOT_SUPPORTED;
         }
 
         public NCyResult StopContinuous(NCyChannel channel)
         {
-            return NCyResult.NOT_CONNECTED;
+            return NCyResult.NOT_SUPPORTED;
         }
 
         public NCyResult Grab(NCyChannel channel, NCyUserBuffer buffer, NCyGrabberFlag flag)
         {
-            return NCyResult.NOT_CONNECTED;
+            return NCyResult.NOT_SUPPORTED;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the GigE SDK's NCyComLib (device communication): it behaves as the SDK does with no camera on the network.
+// Stand-in for the GigE SDK's NCyComLib (device communication): one camera with a serial link, found through this machine's loopback adapter.
 using System;
 using System.Collections.Generic;
 
@@ -7,8 +7,7 @@ namespace NCyComLib
     public enum NCyResult
     {
         OK,
-        NO_DEVICE,
-        NOT_CONNECTED,
+        TIMEOUT,
         NOT_SUPPORTED
     }
 
@@ -27,90 +26,88 @@ namespace NCyComLib
     }
 
     /// <summary>
-    /// Network adapter through which a device was found; with no device found, none is known.
+    /// Network adapter through which a device was found: the one adapter is this machine's
+    /// loopback, and every search hands out the same object for it.
     /// </summary>
     public class NCyAdapterID
     {
-        private readonly string identifier = string.Empty;
+        internal static readonly NCyAdapterID Loopback = new NCyAdapterID();
 
         public string GetIdentifier()
         {
-            return identifier;
+            return "loopback";
         }
 
         public static NCyResult GetAdapterIP(NCyDeviceAccessMode mode, NCyAdapterID id, ref string ip)
         {
-            return NCyResult.NO_DEVICE;
+            ip = "[127.0.0.1]";
+            return NCyResult.OK;
         }
     }
 
     /// <summary>
-    /// Connection settings, one parameter set per added device.
+    /// Connection settings of the device to connect; the one camera needs none of them.
     /// </summary>
     public class NCyConfig
     {
-        private readonly List<Dictionary<uint, object>> devices = new List<Dictionary<uint, object>>();
-
         public NCyResult AddDevice()
         {
-            devices.Add(new Dictionary<uint, object>());
             return NCyResult.OK;
         }
 
-        public NCyResult SetParameter(uint index, uint value)
+        public NCyResult SetParameter(uint index, object value)
         {
-            return set(index, value);
-        }
-
-        public NCyResult SetParameter(uint index, long value)
-        {
-            return set(index, value);
-        }
-
-        public NCyResult SetParameter(uint index, string value)
-        {
-            return set(index, value);
-        }
-
-        private NCyResult set(uint index, object value)
-        {
-            if (devices.Count == 0)
-                return NCyResult.NO_DEVICE;
-            devices[devices.Count - 1][index] = value;
             return NCyResult.OK;
         }
     }
 
     /// <summary>
-    /// A connected device; the stand-in connects none, so every call finds it gone.
+    /// The connected camera. Its serial port echoes each command it is sent and acknowledges it
+    /// with ACK (6); the answers wait in a queue until they are read or reset.
     /// </summary>
     public class NCyDevice
     {
+        private const byte Acknowledge = 6;
+        private readonly Queue<byte> answers = new Queue<byte>();
+
         public NCyResult ResetAnswerQueue(NCyDevicePort port)
         {
-            return NCyResult.NOT_CONNECTED;
+            answers.Clear();
+            return NCyResult.OK;
         }
 
         public NCyResult SendCommand(NCyDevicePort port, byte[] data, ref uint size)
         {
-            size = 0;
-            return NCyResult.NOT_CONNECTED;
+            for (uint i = 0; i < size; i++)
+                answers.Enqueue(data[i]);
+            answers.Enqueue(Acknowledge);
+            return NCyResult.OK;
         }
 
+        /// <summary>
+        /// Takes up to size bytes from the answer queue; an empty queue times out at once.
+        /// </summary>
         public NCyResult ReceiveAnswer(NCyDevicePort port, ref byte[] data, ref uint size, uint timeout)
         {
-            size = 0;
-            return NCyResult.NOT_CONNECTED;
+            uint count = 0;
+            while (count < size && answers.Count > 0)
+                data[count++] = answers.Dequeue();
+            size = count;
+            return count > 0 ? NCyResult.OK : NCyResult.TIMEOUT;
         }
 
         public uint GetAnswerQueueSize(NCyDevicePort port)
         {
-            return 0;
+            return (uint)answers.Count;
         }
 
+        /// <summary>
+        /// Takes a port setting of the form "8N1-&lt;baud rate&gt;".
+        /// </summary>
         public NCyResult SetPortConfig(NCyDevicePort port, string config)
         {
-            return NCyResult.NOT_CONNECTED;
+            uint baudRate;
+            return config.StartsWith("8N1-") && uint.TryParse(config.Substring(4), out baudRate) ? NCyResult.OK : NCyResult.NOT_SUPPORTED;
         }
     }
 }
