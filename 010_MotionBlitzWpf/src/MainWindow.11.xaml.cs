@@ -226,7 +226,7 @@ namespace MotionBlitzWpf
 
         /// <summary>
         /// The record module ends a recording by itself (trailer recorded, medium full); with
-        /// restart set it asks for the next recording right away.
+        /// restart set it asks for the next recording right away, else it ends as Stop does.
         /// </summary>
         private void _recModule_stopCurrentRunningMode(object sender, StopEventArgs e)
         {
@@ -238,9 +238,13 @@ namespace MotionBlitzWpf
             if (_progMode != ProgramModes.RECORD || _stopRecordRunningFlag)
                 return;
 
-            stopCurrentRunningMode(!e._restart);
             if (e._restart)
+            {
+                stopCurrentRunningMode(false);
                 startRecordMode(-1);
+            }
+            else
+                appControl_stopClicked(null, EventArgs.Empty);
         }
 
         private void _recModule_recordMediumInvalidate(object sender, EventArgs e)
@@ -270,6 +274,13 @@ namespace MotionBlitzWpf
                 stopPlaybackMode();
                 UpdateUserInterface();
             }
+            else if (_progMode == ProgramModes.RECORD)
+            {
+                stopCurrentRunningMode(true);
+                StartPlayback();
+                if (_autoSaveDevices.Count != 0 && _openedFileMode == OpenFilesMode.INTERNALFILE)
+                    startAutoSave(_autoSaveDevices);
+            }
             else if (_progMode != ProgramModes.DISPLAY)
             {
                 stopCurrentRunningMode(true);
@@ -278,8 +289,8 @@ namespace MotionBlitzWpf
 
         /// <summary>
         /// Stops whatever runs (live view, recording, playback) and frees its panes; the program is
-        /// then in STOP mode. A stopped recording is opened and shown (and auto-saved where its
-        /// camera asks for it) when showRecordedSequence is set.
+        /// then in STOP mode. A stopped recording is opened when showRecordedSequence is set; the
+        /// caller shows it with StartPlayback.
         /// </summary>
         public void stopCurrentRunningMode(bool showRecordedSequence)
         {
@@ -312,9 +323,6 @@ namespace MotionBlitzWpf
                     saveLastRecordSource();
                     openInternalFiles(_appSettings.syncRecordActivated);
                     _lastRecordedFileDisplayed = true;
-                    StartPlayback();
-                    if (_autoSaveDevices.Count != 0 && _openedFileMode == OpenFilesMode.INTERNALFILE)
-                        startAutoSave(_autoSaveDevices);
                 }
             }
             else if (_progMode == ProgramModes.PLAYBACK || _progMode == ProgramModes.DISPLAY)
