@@ -64,6 +64,8 @@ namespace MotionBlitzWpf
                 _progMode = ProgramModes.LIVE;
                 _basicThread.Start();
             }
+            if (_appSettings.infoPanelActive)
+                createCameraInfoPanel();
             UpdateUserInterface();
         }
 
@@ -171,6 +173,8 @@ namespace MotionBlitzWpf
             _basicThread = new Thread(_previewThreadObject.Grabbing);
             _progMode = ProgramModes.RECORD;
             _basicThread.Start();
+            if (_appSettings.infoPanelActive)
+                createCameraInfoPanel();
             UpdateUserInterface();
         }
 
@@ -259,6 +263,8 @@ namespace MotionBlitzWpf
             {
                 closeOpenedFiles(true);
                 _appControl.enableCloseBtn(false);
+                if (_appSettings.infoPanelActive)
+                    createCameraInfoPanel();
             }
             UpdateUserInterface();
         }
