@@ -259,7 +259,7 @@ namespace MotionBlitzWpf
                 return;
             }
             clearLastRecordSource();
-            if (_openedFileMode == OpenFilesMode.INTERNALFILE && _externalRecordFiles.Count == 0)
+            if (_openedFileMode == OpenFilesMode.INTERNALFILE)
             {
                 closeOpenedFiles(true);
                 _appControl.enableCloseBtn(false);
