@@ -672,6 +672,7 @@ namespace MotionBlitzWpf
             }
             _appControl.enableDeleteBtn(!recording && !live && _openedFileMode == OpenFilesMode.INTERNALFILE && _externalRecordFiles.Count == 0 &&
                 (int)Application.Current.Properties["OperationMode"] >= (int)MBConstants.SOFTWARE_MODI.LTR);
+            _appControl.enableTimeSearch(!recording && !live && _openedFileMode == OpenFilesMode.INTERNALFILE);
         }
 
         #endregion

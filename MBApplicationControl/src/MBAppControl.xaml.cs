@@ -94,6 +94,7 @@ namespace MBApplicationControl
             scrollBar.editModeActive += scrollBar_editModeActive;
             setDockIcon(true);
             enableScrollBar(false);
+            enableTimeSearch(false);
         }
 
         private void raise(EventHandler<EventArgs> handler)
@@ -177,16 +178,24 @@ namespace MBApplicationControl
         }
 
         /// <summary>
-        /// The scroll bar and everything that works on the opened images (position, time, span,
-        /// save) are switched together; the host enables saving again for a single image.
+        /// The scroll bar and everything that works on the opened images (position, span, save)
+        /// are switched together; the host enables saving again for a single image.
         /// </summary>
         public void enableScrollBar(bool enable)
         {
             scrollBar.enableControl(enable);
             posTB.IsEnabled = enable;
-            timeTB.IsEnabled = enable;
             timeSpanBtn.IsEnabled = enable;
             saveBtn.IsEnabled = enable;
+        }
+
+        /// <summary>
+        /// A time typed into the box searches the frames of the opened recording; the host enables
+        /// it only for recordings.
+        /// </summary>
+        public void enableTimeSearch(bool enable)
+        {
+            timeTB.IsEnabled = enable;
         }
 
         public void enableJumpToTrigger(bool enable)
