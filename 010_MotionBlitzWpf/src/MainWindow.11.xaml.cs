@@ -673,6 +673,9 @@ namespace MotionBlitzWpf
             _appControl.enableDeleteBtn(!recording && !live && _openedFileMode == OpenFilesMode.INTERNALFILE && _externalRecordFiles.Count == 0 &&
                 (int)Application.Current.Properties["OperationMode"] >= (int)MBConstants.SOFTWARE_MODI.LTR);
             _appControl.enableTimeSearch(!recording && !live && _openedFileMode == OpenFilesMode.INTERNALFILE);
+            // Close closes what Open opened (closeExternalFiles)
+            _appControl.enableCloseBtn(!recording && !live && (_openedFileMode == OpenFilesMode.SDCARD || _openedFileMode == OpenFilesMode.EXTERNALFILE ||
+                (_openedFileMode == OpenFilesMode.INTERNALFILE && _externalRecordFiles.Count != 0)));
         }
 
         #endregion
