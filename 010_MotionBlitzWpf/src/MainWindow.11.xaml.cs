@@ -342,7 +342,8 @@ namespace MotionBlitzWpf
         }
 
         /// <summary>
-        /// Stops the playback thread; the current image stays shown (DISPLAY).
+        /// Stops the playback thread; the current image stays shown (DISPLAY) and can be edited
+        /// again, as after StartPlayback.
         /// </summary>
         public void stopPlaybackMode()
         {
@@ -355,6 +356,7 @@ namespace MotionBlitzWpf
                     DoEvents();
                 }
             }
+            enableEditMode(true);
             _playbackMode = PlaybackModes.STOPPED;
             _progMode = ProgramModes.DISPLAY;
         }
