@@ -357,6 +357,7 @@ namespace MotionBlitzWpf
                 }
             }
             enableEditMode(true);
+            _appControl.playbackRunning(false);
             _playbackMode = PlaybackModes.STOPPED;
             _progMode = ProgramModes.DISPLAY;
         }
@@ -648,6 +649,7 @@ namespace MotionBlitzWpf
                 burst = Math.Min(Math.Max(e.value - 1, 0), bursts - 1);
 
             _currentPlaybackImage = burst * burstLength;
+            _appControl.setBurstValue(burst + 1);
             if (_progMode == ProgramModes.DISPLAY)
             {
                 displayPlaybackImage();

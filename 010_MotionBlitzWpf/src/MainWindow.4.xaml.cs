@@ -732,6 +732,7 @@ namespace MotionBlitzWpf
             _playbackThreadObject = new PlaybackImageWorker(this);
             _basicThread = new System.Threading.Thread(_playbackThreadObject.Grabbing);
             _basicThread.Start();
+            _appControl.playbackRunning(true);
         }
 
         /// <summary>

@@ -265,6 +265,19 @@ namespace MBApplicationControl
             markerTB.Text = marker.ToString();
         }
 
+        public void setBurstValue(long burst)
+        {
+            burstTB.Text = burst.ToString();
+        }
+
+        /// <summary>
+        /// While playback runs, the slider's step buttons and its edit key (C) do nothing.
+        /// </summary>
+        public void playbackRunning(bool running)
+        {
+            scrollBar.playbackRunning(running);
+        }
+
         #endregion
 
         #region values the playback and live threads set
