@@ -339,6 +339,7 @@ namespace MBApplicationControl
         {
             scrollBar.setSliderRange(min, max);
             scrollBar.setSliderValue(value);
+            posTB.Text = value.ToString();
         }
 
         public long getSliderValue()
@@ -379,8 +380,10 @@ namespace MBApplicationControl
             return scrollBar.getCurrentSelections();
         }
 
+        // The frame-number box follows the slider; the host draws the frame.
         void scrollBar_ValueChangedEvent(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
+            posTB.Text = ((long)e.NewValue).ToString();
             if (scroll != null)
                 scroll(this, new ValueArgs(e.NewValue));
         }
