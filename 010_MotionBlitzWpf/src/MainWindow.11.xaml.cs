@@ -262,7 +262,6 @@ namespace MotionBlitzWpf
             if (_openedFileMode == OpenFilesMode.INTERNALFILE)
             {
                 closeOpenedFiles(true);
-                _appControl.enableCloseBtn(false);
                 if (_appSettings.infoPanelActive)
                     createCameraInfoPanel();
             }
