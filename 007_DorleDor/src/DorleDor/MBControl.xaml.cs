@@ -564,11 +564,11 @@ namespace DorleDor
 
         /// <summary>
         /// Locks the panel while a plugin sends settings to its camera; disconnecting may stay
-        /// possible.
+        /// possible. The plugin's control locks its own settings, keeping what it needs (an abort).
         /// </summary>
         public void disableUserInterface(bool allowDisconnect)
         {
-            setUserInterfaceState(false, false, allowDisconnect);
+            setUserInterfaceState(false, allowDisconnect);
         }
 
         /// <summary>
@@ -577,21 +577,20 @@ namespace DorleDor
         /// </summary>
         public void roiControlModeSelected()
         {
-            setUserInterfaceState(false, true, false);
+            setUserInterfaceState(false, false);
         }
 
         public void stopModeSelected()
         {
-            setUserInterfaceState(true, true, true);
+            setUserInterfaceState(true, true);
         }
 
-        private void setUserInterfaceState(bool settings, bool cameraControl, bool disconnect)
+        private void setUserInterfaceState(bool settings, bool disconnect)
         {
             cameraLV.IsEnabled = settings;
             connectBtn.IsEnabled = settings;
             recordControlHost.IsEnabled = settings;
             optionsSP.IsEnabled = settings;
-            cameraControlHost.IsEnabled = cameraControl;
             disconnectBtn.IsEnabled = disconnect;
         }
 
