@@ -421,15 +421,17 @@ namespace DorleDor
                 }
                 plugin.Initialize();
 
-                string configurationFile = getConfigurationFile(item);
-                if (loadConfiguration && File.Exists(configurationFile))
-                {
-                    plugin.loadConfiguration(configurationFile, true);
-                }
-
                 item.plugin = plugin;
                 updateItemText(item);
                 if (cameraConnected != null) cameraConnected(this, new ConnectionArgs(plugin, (ret == 1) ? ConnectionArgs.Mode.RECORDING : ConnectionArgs.Mode.STOPPED, lastCamera));
+
+                // through the host's profile path, once it has joined the plugin's events; a
+                // camera found recording keeps its settings
+                string configurationFile = getConfigurationFile(item);
+                if (loadConfiguration && ret != 1 && File.Exists(configurationFile) && profileLoadSaveHandler != null)
+                {
+                    profileLoadSaveHandler(this, new ProfileArgs(configurationFile, true));
+                }
             }
             finally
             {
