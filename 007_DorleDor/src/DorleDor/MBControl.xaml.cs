@@ -294,6 +294,7 @@ namespace DorleDor
                 {
                     // a connected camera keeps the data it was connected with
                     if (item.plugin == null) item.gige = camera;
+                    updateItemText(item);
                     item.found = true;
                     item.detected = true;
                     return;
@@ -319,6 +320,7 @@ namespace DorleDor
                 if (item.cl != null && item.cl.cardID == camera.cardID && item.cl.portID == camera.portID)
                 {
                     if (item.plugin == null) item.cl = camera;
+                    updateItemText(item);
                     item.found = true;
                     item.detected = true;
                     return;
@@ -361,12 +363,17 @@ namespace DorleDor
 
         private void updateItemText(CameraItem item)
         {
+            string text;
             if (item.gige != null)
-                item.text = item.gige.modelCAM + " " + item.gige.userDefName + " (" + item.gige.ipCAM + ")";
+                text = item.gige.modelCAM + " " + item.gige.userDefName + " (" + item.gige.ipCAM + ")";
             else
-                item.text = item.cl.modelCAM + " (" + item.cl.cardID + "/" + item.cl.portID + ")";
+                text = item.cl.modelCAM + " (" + item.cl.cardID + "/" + item.cl.portID + ")";
             if (item.plugin != null)
-                item.text = item.text + " " + CONNECTED_STRING;
+                text = text + " " + CONNECTED_STRING;
+            // each search hands the listed cameras in again; the list is redrawn only for a change
+            if (text == item.text)
+                return;
+            item.text = text;
             cameraLV.Items.Refresh();
         }
 
