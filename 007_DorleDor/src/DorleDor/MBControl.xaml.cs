@@ -178,12 +178,13 @@ namespace DorleDor
         }
 
         /// <summary>
-        /// true: the panel is docked and its button takes it out into a window; false: the button
-        /// docks it again on the side it came from.
+        /// true: the panel is docked and its button takes it out into a window, the side button
+        /// moves it to the other side; false: the button docks it again on the side it came from.
         /// </summary>
         public void setDockIcon(bool docked)
         {
             dockBtn.Content = docked ? "⇱" : "⇲";
+            dockSideBtn.Visibility = docked ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public WindowState getCurrentWindowState()
@@ -200,6 +201,11 @@ namespace DorleDor
         private void dockBtn_Click(object sender, RoutedEventArgs e)
         {
             dockingStateProperty = (_dockState != DockState.EXTERNAL) ? DockState.EXTERNAL : _lastDockSide;
+        }
+
+        private void dockSideBtn_Click(object sender, RoutedEventArgs e)
+        {
+            dockingStateProperty = (_dockState == DockState.LEFT) ? DockState.RIGHT : DockState.LEFT;
         }
 
         private void hideBtn_Click(object sender, RoutedEventArgs e)
