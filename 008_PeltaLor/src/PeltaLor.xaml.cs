@@ -859,7 +859,9 @@ namespace PeltaLor
         {
             if (_colorCamera)
             {
-                formats.format = ImageFormats.ImageType.COLOR_RGB32;
+                // raw Bayer frames, one byte a pixel; the display converts them with the camera's
+                // Bayer factors
+                formats.format = ImageFormats.ImageType.BAYER_GRBG;
             }
             else
             {
