@@ -34,13 +34,13 @@ namespace PeltaLor
                     // the current edge.
                     if (polarity == (int)POLARITY.FALLING_EDGE)
                     {
-                        syncInIOPolarityBtn.Visibility = Visibility.Hidden;
+                        syncInIOPolarityBtn.Visibility = Visibility.Collapsed;
                         syncInIOPolarityBtn1.Visibility = Visibility.Visible;
                     }
                     else
                     {
                         syncInIOPolarityBtn.Visibility = Visibility.Visible;
-                        syncInIOPolarityBtn1.Visibility = Visibility.Hidden;
+                        syncInIOPolarityBtn1.Visibility = Visibility.Collapsed;
                     }
                 }
             }
@@ -52,7 +52,7 @@ namespace PeltaLor
             // The visible button stands for the current edge, so a click switches to the other
             // edge. The visibility changes before the camera call and is not undone if the call
             // fails.
-            if (positiveARMBtn.Visibility == Visibility.Collapsed)
+            if (positiveARMBtn.Visibility == Visibility.Hidden)
             {
                 positiveARMBtn.Visibility = Visibility.Visible;
                 negativeARMBtn.Visibility = Visibility.Hidden;
