@@ -1,6 +1,9 @@
 using System;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
+
+using PluginInterface;
 
 namespace ObnoBex
 {
@@ -9,7 +12,7 @@ namespace ObnoBex
     /// field to its own settings controls (Control.createInfoControl); the column widths follow
     /// the shared InfoHeader.
     /// </summary>
-    public partial class InfoPanel : UserControl
+    public partial class InfoPanel : UserControl, IInfoPanel
     {
         /// <summary>
         /// Raised when the user clicks the row, so the plug-in can tell the host that this camera
@@ -20,6 +23,14 @@ namespace ObnoBex
         public InfoPanel()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// The host marks the row of the selected camera.
+        /// </summary>
+        public void highlight(bool highlight)
+        {
+            Background = highlight ? Brushes.LightSteelBlue : null;
         }
 
         private void InfoPanel_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
