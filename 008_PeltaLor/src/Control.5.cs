@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using PluginInterface;
 using Microsoft.Win32;
 using System.Collections.Generic;
@@ -617,6 +618,12 @@ namespace PeltaLor
             AddColumns(roiControlOptionsGD2, revertRoiBtn, setRoiBtn);
             AddChildren(roiControlSP, roifrmRateSLD, roifrmRateTB, shutterSP2, roiCanvasSP, roiSizeGD, roiControlOptionsGD1, roiControlOptionsGD2);
 
+            // plain drawn icons: a grey dot for the help tool tips, a green dot and a red triangle
+            // for the temperature state
+            SetIcon(Brushes.Gray, "M0,8 A8,8 0 1 1 16,8 A8,8 0 1 1 0,8 Z", camSettingsHelp, IOToolTip, AdvancedToolTip, RecordSettingsToolTip, IBLITZToolTip);
+            SetIcon(Brushes.Green, "M0,8 A8,8 0 1 1 16,8 A8,8 0 1 1 0,8 Z", TempOkImg);
+            SetIcon(Brushes.Red, "M8,0 L16,16 H0 Z", TempWarningImg);
+
             StackPanel root = new StackPanel();
             AddChildren(root, flashControlSP, cameraControlSP);
             Content = root;
@@ -630,6 +637,19 @@ namespace PeltaLor
         private static void BindText(TextBox textBox, Slider slider)
         {
             textBox.SetBinding(TextBox.TextProperty, new System.Windows.Data.Binding("Value") { Source = slider });
+        }
+
+        /// <summary>
+        /// Draws the figure as the images' 16 by 16 icon.
+        /// </summary>
+        private static void SetIcon(Brush brush, string figure, params Image[] images)
+        {
+            foreach (Image image in images)
+            {
+                image.Source = new DrawingImage(new GeometryDrawing(brush, null, Geometry.Parse(figure)));
+                image.Width = 16;
+                image.Height = 16;
+            }
         }
 
         /// <summary>
