@@ -393,6 +393,7 @@ namespace MotionBlitzWpf
                 PluginSettings settings = new PluginSettings();
                 getGlobalPluginSettings(ref settings);
                 e.plugin.setPluginSettings(settings);
+                _camControl.loadLastConfiguration(e.plugin);
 
                 _appControl.isConnected(true);
 

@@ -106,6 +106,7 @@ namespace DorleDor
         private DockState _lastDockSide = DockState.LEFT;
         private WindowState _windowState = WindowState.DOCKED;
         private uint _infoLineSettings = 0;
+        private string _lastConfigurationFile;
 
         public MBControl()
         {
@@ -436,21 +437,27 @@ namespace DorleDor
 
                 item.plugin = plugin;
                 updateItemText(item);
+                // loaded by loadLastConfiguration; a camera found recording keeps its settings
+                _lastConfigurationFile = (loadConfiguration && ret != 1) ? getConfigurationFile(item) : null;
                 if (cameraConnected != null) cameraConnected(this, new ConnectionArgs(plugin, (ret == 1) ? ConnectionArgs.Mode.RECORDING : ConnectionArgs.Mode.STOPPED, lastCamera));
-
-                // through the host's profile path, once it has joined the plugin's events; a
-                // camera found recording keeps its settings
-                string configurationFile = getConfigurationFile(item);
-                if (loadConfiguration && ret != 1 && File.Exists(configurationFile) && profileLoadSaveHandler != null)
-                {
-                    profileLoadSaveHandler(this, new ProfileArgs(configurationFile, true));
-                }
             }
             finally
             {
                 _pauseHandle.Set();
                 if (connectionProcessRunning != null) connectionProcessRunning(this, new BooleanArgs(false));
             }
+        }
+
+        /// <summary>
+        /// Loads the last configuration of the camera being connected as the plugin's start-up
+        /// profile, when its connect asked for it. The host calls it from cameraConnected once it
+        /// has joined the plugin's events, before it picks the start mode.
+        /// </summary>
+        public void loadLastConfiguration(ICameraPlugin plugin)
+        {
+            if (_lastConfigurationFile != null && File.Exists(_lastConfigurationFile))
+                plugin.loadConfiguration(_lastConfigurationFile, true);
+            _lastConfigurationFile = null;
         }
 
         private void connectBtn_Click(object sender, RoutedEventArgs e)
