@@ -298,6 +298,11 @@ namespace DisplayWindow
                         // fit to width
                         targetWidth = availableWidth;
                         targetHeight = availableWidth / imgRatio;
+                        if (targetHeight > availableHeight)
+                        {
+                            targetHeight = availableHeight;
+                            targetWidth = availableHeight * imgRatio;
+                        }
                     }
                     else
                     {
