@@ -176,7 +176,14 @@ namespace DisplayWindow
 
         private void applyGrid_Click(object sender, RoutedEventArgs e)
         {
-            enableGridLines();
+            try
+            {
+                enableGridLines();
+            }
+            catch (System.Exception)
+            {
+                disableGridLines();
+            }
         }
 
         private void disableGrid_Click(object sender, RoutedEventArgs e)
@@ -185,8 +192,8 @@ namespace DisplayWindow
         }
 
         /// <summary>
-        /// Throws if either grid box does not parse as an integer; gridTB_KeyDown catches this and
-        /// clears the grid, while applyGrid_Click lets the exception propagate.
+        /// Throws if either grid box does not parse as an integer; gridTB_KeyDown and
+        /// applyGrid_Click catch this and clear the grid.
         /// </summary>
         private void enableGridLines()
         {
