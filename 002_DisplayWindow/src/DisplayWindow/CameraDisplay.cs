@@ -49,6 +49,10 @@ namespace DisplayWindow
                 // this frame is processed affects only the next frame, and every step of this
                 // frame sees the same value.
                 bool displayChange = _displayDimensionsChanged;
+                if (displayChange)
+                {
+                    _displayDimensionsChanged = false;
+                }
                 bool infoLineEnabled = _infoLineTextEnabled;
                 
                 // The rotation is latched for this frame; the bitmap size, the turn and the window
@@ -188,8 +192,6 @@ namespace DisplayWindow
                 {
                     // change display size accordingly
                     turnImage();
-
-                    _displayDimensionsChanged = false;
                 }
 
 
@@ -291,6 +293,10 @@ namespace DisplayWindow
                 bool multicore = Convert.ToBoolean(Application.Current.Properties["MultiCore"]);
 
                 bool displayChange = _displayDimensionsChanged;
+                if (displayChange)
+                {
+                    _displayDimensionsChanged = false;
+                }
                 bool infoLineEnabled = _infoLineTextEnabled;
 
                 _usedDisplayRotation = _currentDisplayRotation;
@@ -380,8 +386,6 @@ namespace DisplayWindow
                 {
                     // change display size accordingly
                     turnImage();
-
-                    _displayDimensionsChanged = false;
                 }
 
                 // do the color gamma correction if changed
@@ -1114,9 +1118,9 @@ namespace DisplayWindow
                     width  = _imgWidthSource / 2;
                     height = _imgHeightSource / 2;
                     bpp    = _imgBppSource;
-                    // The stride is the full source width in both modes, not the width times bytes
-                    // per pixel.
-                    stride = _imgWidthSource;
+                    // The stride is the width of the returned frame in both modes, not the width
+                    // times bytes per pixel.
+                    stride = _imgWidthSource / 2;
                     buffersize = _imgWidthSource * _imgHeightSource / 4;
                 }
                 else
