@@ -802,7 +802,8 @@ namespace DisplayWindow
         {
             if (_histogramWnd != null)
             {
-                _histogramWnd.Close();
+                Display.HistogramWnd histogramWnd = _histogramWnd;
+                histogramWnd.Dispatcher.BeginInvoke(new Action(histogramWnd.Close));
             }
 
             freeMemory();
@@ -829,9 +830,12 @@ namespace DisplayWindow
                 _controlRoi = (int)this._displayPanel.addROI(string.Empty);
             }
 
-            // This raises the event without a null check, so it throws if no handler has been
-            // attached before the control loads.
-            this.controlLoaded(this, System.EventArgs.Empty);
+            // The event is raised only when a handler has been attached before the control loads.
+            System.EventHandler<System.EventArgs> handler = this.controlLoaded;
+            if (handler != null)
+            {
+                handler(this, System.EventArgs.Empty);
+            }
         }
         #endregion
 
