@@ -189,7 +189,7 @@ namespace PrireTro.SerialCommunication
                     {
                         // Each source byte expands to 8 pixels, least significant bit first, as
                         // 255 for a set bit and 0 otherwise; byte i fills pixels i*8 to i*8+7.
-                        for (int i = 0; i < (buffer.GetBufferSize() / 64); i++)
+                        for (int i = 0; i < (buffer.GetBufferSize() / 8); i++)
                         {
                             byte b = *((byte*)buffer.GetBuffer() + i);
                             byte mask = 1;
