@@ -427,7 +427,7 @@ namespace PeltaLor
                             if (fpsUsed >= fps)
                             {
                                 width   = x;
-                                height  = _lowLightAndRoiControlFramerate;
+                                height  = 20;
                                 return;
                             }
                         }
