@@ -795,7 +795,7 @@ namespace PeltaLor
                         }
                         else
                         {
-                            XRes = XRes + (16 - XRes % 32);
+                            XRes = XRes + (32 - XRes % 32);
                         }
                         if (XRes > (int)MaximumResX())
                             XRes = (int)MaximumResX();
