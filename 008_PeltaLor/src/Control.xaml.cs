@@ -591,6 +591,7 @@ namespace PeltaLor
                     if (Convert.ToInt32(offsetYTB.Text) == offsetY)
                     {
                         offsetY += height - height_fpsfix;
+                        offsetYTB.Text = offsetY.ToString();
                     }
                     height = height_fpsfix;
                 }
