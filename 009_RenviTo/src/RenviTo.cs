@@ -203,12 +203,12 @@ namespace RenviTo
                 Marshal.Copy(StringToByteArray(dest), 0, new IntPtr(rawdb.ToInt64() + offset), 32);
                 offset += dest.Length;
 
-                dest = string.Format("{0}={1:d}", "FrameTopInPixel", info.offsetX);
+                dest = string.Format("{0}={1:d}", "FrameTopInPixel", info.offsetY);
                 dest = dest.PadRight(30, ' ') + "\r\n";
                 Marshal.Copy(StringToByteArray(dest), 0, new IntPtr(rawdb.ToInt64() + offset), 32);
                 offset += dest.Length;
 
-                dest = string.Format("{0}={1:d}", "FrameLeftInPixel", info.offsetY);
+                dest = string.Format("{0}={1:d}", "FrameLeftInPixel", info.offsetX);
                 dest = dest.PadRight(30, ' ') + "\r\n";
                 Marshal.Copy(StringToByteArray(dest), 0, new IntPtr(rawdb.ToInt64() + offset), 32);
                 offset += dest.Length;
@@ -395,7 +395,11 @@ namespace RenviTo
 
                 dest = string.Format("{0}={1}", "InfoText", info.exportComment);
                 // "InfoText=" takes 9 of the 126 characters, leaving 117 for the comment inside
-                // its 128-byte slot.
+                // its 128-byte slot. A longer comment is cut at 126 characters.
+                if (dest.Length > 126)
+                {
+                    dest = dest.Substring(0, 126);
+                }
                 dest = dest.PadRight(126, ' ') + "\r\n";
                 Marshal.Copy(StringToByteArray(dest), 0, new IntPtr(rawdb.ToInt64() + offset), 128);
                 offset += dest.Length;
