@@ -566,9 +566,9 @@ namespace MotionBlitzWpf
 
                 camDisplay.setInternalWindow();
 
-                // CanvasPosition is used as the Children index, so it must be no larger than
-                // Children.Count at this point. This waits for the window to load again.
-                InsertElementToCanvas(camDisplay, camDisplay.CanvasPosition);
+                // CanvasPosition is used as the Children index, capped at Children.Count so it
+                // stays in range. This waits for the window to load again.
+                InsertElementToCanvas(camDisplay, Math.Min(camDisplay.CanvasPosition, this.Children.Count));
             }
 
             // Both branches end by notifying subscribers and re-laying out to mainWnd.mainCanvas's
