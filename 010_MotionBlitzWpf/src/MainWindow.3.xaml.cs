@@ -137,14 +137,18 @@ namespace MotionBlitzWpf
                     e2 = mid;
             }
 
-            // When searching backwards, the frame just before the lower bound is taken, so the
-            // result is the last frame at or before the requested time. In the example above that
-            // is frame 1 (-2). A forward search keeps s, the first frame at or after the requested
-            // time.
+            // When searching backwards, s is kept if its time is at or before the requested time,
+            // otherwise the frame just before it is taken, so the result is the last frame at or
+            // before the requested time. In the example above that is frame 1 (-2). A forward
+            // search keeps s, the first frame at or after the requested time.
             if (referenceTime < 0)
             {
+                _recModule.getFramePointerFromModule(s, ref actFileOffset, ref actTimeStamp, ref actFileName, _recordMasterStream, false);
+                actTimeStamp -= _recInfo[_recordMasterStream].timeStampTrigger;
+                if (actTimeStamp <= referenceTime)
+                    _currentPlaybackImage = s;
                 // If s is 0, the current playback image is left unchanged.
-                if(s>=1)
+                else if(s>=1)
                     _currentPlaybackImage = s-1;
             }
             else
