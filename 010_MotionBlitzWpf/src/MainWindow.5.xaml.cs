@@ -243,7 +243,7 @@ namespace MotionBlitzWpf
 				long triggerOnPlaybackImage = 0;
 
 				// A trigger outside the sequence falls back to the sequence start.
-				if (triggerFrame < 0 || (triggerFrame > _sdImporter.numberOfFramesInSequence[seekSeq]))
+				if (triggerFrame <= 0 || (triggerFrame > _sdImporter.numberOfFramesInSequence[seekSeq]))
 				{
 					long sequenceStartFrame = _sdImporter.startAndEndFrameInSequence[seekSeq * 2];
 					triggerOnPlaybackImage = sequenceStartFrame;
@@ -270,7 +270,7 @@ namespace MotionBlitzWpf
 				long triggerFrame = _recInfo[_recordMasterStream].sequenceInfo[seekSeq].triggerOnFrameInSequence;
 				long triggerOnPlaybackImage = 0;
 
-				if (triggerFrame < 0 || (triggerFrame > _recInfo[_recordMasterStream].sequenceInfo[seekSeq].numberOfFramesInSequence))
+				if (triggerFrame <= 0 || (triggerFrame > _recInfo[_recordMasterStream].sequenceInfo[seekSeq].numberOfFramesInSequence))
 				{
 					long sequenceStartFrame = _recInfo[_recordMasterStream].startAndEndFrameInSequence[seekSeq * 2];
 					triggerOnPlaybackImage = sequenceStartFrame;
