@@ -866,7 +866,7 @@ namespace MotionBlitzWpf
 			{
 				// The playback params start at image 0 with the flag set to true for every stream
 				// ID; new display properties are added only for IDs not already present.
-				_playbackParams.Add(_externalImageInfoList[i]._id, new PLAYBACK_PARAMS(0,true));
+				_playbackParams[_externalImageInfoList[i]._id] = new PLAYBACK_PARAMS(0,true);
 				if (!_externalDisplayPropertiesHash.ContainsKey(_externalImageInfoList[i]._id))
 				{
 					_externalDisplayPropertiesHash.Add(_externalImageInfoList[i]._id, new DisplayProperties());
