@@ -18,6 +18,7 @@ public class MotionBlitzWpfTests
             ("3-5-7", "3,7"),
             ("1\r\n2\n3;", "1,1,2,2,3,3"),
             ("30-40;1-10,,5-20", "1,20,30,40"),
+            ("\n5", "5,5"),
         };
         foreach (var (text, expected) in cases)
         {

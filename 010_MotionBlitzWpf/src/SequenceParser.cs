@@ -73,6 +73,9 @@ namespace MotionBlitzWpf
 
                 for (int i = 0; i < seqData.Length; i++)
                 {
+                    if (seqData[i].Length == 0)
+                        continue;
+
                     // A single number n becomes "n-n", a range of one frame.
                     if (!seqData[i].Contains('-'))
                         seqData[i] += "-" + seqData[i];
