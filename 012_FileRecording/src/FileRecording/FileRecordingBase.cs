@@ -277,7 +277,7 @@ namespace FileRecording
 
                         // Total buffer memory across all channels, used later to size the working
                         // set; for example 400 buffers of 4194304 bytes add 1677721600 bytes.
-                        _maxAllocatedMemory += (numberOfBuffers * bufferSize);
+                        _maxAllocatedMemory += ((long)numberOfBuffers * bufferSize);
                     }
                     catch (Exception e)
                     {
