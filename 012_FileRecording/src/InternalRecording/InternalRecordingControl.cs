@@ -82,7 +82,7 @@ namespace InternalRecording
             ref int infoHeaderHeight, ref UserControl infoControl, ref int infoControlHeight)
         {
             if (_recordDevices == null) { return 0; }
-            if (args.deviceNumber < _recordDevices.Count)
+            if (args.deviceNumber < _recordDevices.Count && _recordDevices[args.deviceNumber] != null)
             {
                 _recordDevices[args.deviceNumber].getInfoControl(ref infoHeader, ref infoHeaderHeight,
                     ref infoControl, ref infoControlHeight);
@@ -281,6 +281,7 @@ namespace InternalRecording
             // errorDevices.
             for (int c = 0; c < _recordDevices.Count(); c++)
             {
+                if (_recordDevices[c] == null) { continue; }
                 _startTime = DateTime.Now;
                 int error = _recordDevices[c].startRecordMode();
                 if (error != 0)
