@@ -217,6 +217,7 @@ namespace SliderControl
             }
             _keyDownFlag = true;
             keyUpdateEvent(_updateEvent);
+            e.Handled = true;
         }
 
         public event EventHandler<EventArgs> editSelectionChanged;
@@ -251,7 +252,7 @@ namespace SliderControl
                         _selections[i].rect.Height = _paintCanvas.ActualHeight;
                         _selections[i].rect.Fill = Brushes.LightBlue;
                         _paintCanvas.Children.Add(_selections[i].rect);
-                        Canvas.SetLeft(_selections[i].rect, _selections[i].startPos * _paintCanvas.ActualWidth / (mainSLD.Maximum - mainSLD.Minimum + 1));
+                        Canvas.SetLeft(_selections[i].rect, (_selections[i].startPos - mainSLD.Minimum) * _paintCanvas.ActualWidth / (mainSLD.Maximum - mainSLD.Minimum + 1));
                     }
                 }
                 if (_markers.Count != 0 )
@@ -277,7 +278,7 @@ namespace SliderControl
                         _markers[i].rect.Height = _markerCanvas.ActualHeight;
                         _markers[i].rect.Fill = _markers[i].rect.Fill;
                         _markerCanvas.Children.Add(_markers[i].rect);
-                        Canvas.SetLeft(_markers[i].rect, _markers[i].startPos * _markerCanvas.ActualWidth / (mainSLD.Maximum - mainSLD.Minimum) );
+                        Canvas.SetLeft(_markers[i].rect, (_markers[i].startPos - mainSLD.Minimum) * _markerCanvas.ActualWidth / (mainSLD.Maximum - mainSLD.Minimum) );
                     }
                 }
                 
@@ -448,7 +449,7 @@ namespace SliderControl
                 }
                 dr.rect.ToolTip = toolTip;
                 ToolTipService.SetInitialShowDelay(dr.rect, 0);
-                Canvas.SetLeft(dr.rect, start * _paintCanvas.ActualWidth / (mainSLD.Maximum - mainSLD.Minimum + 1));
+                Canvas.SetLeft(dr.rect, (start - mainSLD.Minimum) * _paintCanvas.ActualWidth / (mainSLD.Maximum - mainSLD.Minimum + 1));
                 // Inserting at the count of ranges that start earlier keeps both lists sorted by
                 // startPos and index-aligned.
                 int index = 0;
@@ -505,7 +506,7 @@ namespace SliderControl
                 }
                 marker.isSelected = true;
                 ToolTipService.SetInitialShowDelay(marker.rect, 0);
-                Canvas.SetLeft(marker.rect, position * _markerCanvas.ActualWidth / (mainSLD.Maximum - mainSLD.Minimum));
+                Canvas.SetLeft(marker.rect, (position - mainSLD.Minimum) * _markerCanvas.ActualWidth / (mainSLD.Maximum - mainSLD.Minimum));
                 int index = 0;
                 for (int i = 0; i < _markers.Count; ++i)
                 {
@@ -726,7 +727,7 @@ namespace SliderControl
             _mouseDownFlag = true;
             Point point = e.GetPosition(mainSLD);
             // set the value of the slider as this point..
-            mainSLD.Value = (long)(point.X / mainSLD.ActualWidth * mainSLD.Maximum);
+            mainSLD.Value = (long)(mainSLD.Minimum + point.X / mainSLD.ActualWidth * (mainSLD.Maximum - mainSLD.Minimum));
         }
         
         void mainSLD_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -872,7 +873,7 @@ namespace SliderControl
                         _currentMovingSelection.rect.Height = _paintCanvas.ActualHeight;
                         _currentMovingSelection.rect.Fill = Brushes.Blue;
                         _currentMovingSelection.isSelected = true;
-                        Canvas.SetLeft(_currentMovingSelection.rect, (_currentMovingSelection.startPos) * _paintCanvas.ActualWidth / (mainSLD.Maximum - mainSLD.Minimum + 1));
+                        Canvas.SetLeft(_currentMovingSelection.rect, (_currentMovingSelection.startPos - mainSLD.Minimum) * _paintCanvas.ActualWidth / (mainSLD.Maximum - mainSLD.Minimum + 1));
                     }
                 }
                 catch (Exception)
