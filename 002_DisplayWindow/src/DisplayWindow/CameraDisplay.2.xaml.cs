@@ -845,6 +845,10 @@ namespace DisplayWindow
                 // Both flags are read once at the start, so a change made by another thread
                 // mid-frame takes effect on the next frame instead of mixing two layouts.
                 bool rotationChanged = _displayDimensionsChanged;
+                if (rotationChanged)
+                {
+                    _displayDimensionsChanged = false;
+                }
                 bool infoLineEnabled = _infoLineTextEnabled;
 
                 // The rotation is captured here so this frame uses one consistent value
@@ -876,12 +880,10 @@ namespace DisplayWindow
                 _imgWidthDisplay = withPtr;
                 _imgHeightDisplay = heightPtr;
 
-                // Layout is updated only after the new dimensions are known. The flag is then
-                // cleared, so the relayout happens once per change.
+                // Layout is updated only after the new dimensions are known.
                 if (rotationChanged)
                 {
                     turnImage();
-                    _displayDimensionsChanged = false;
                 }
 
                 // Gamma correction is skipped when all three channels are 1.0, because the pass
