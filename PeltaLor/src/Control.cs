@@ -527,7 +527,7 @@ namespace PeltaLor
         public void dataAvailableCallbackFunction(IntPtr data, Int32 size, Int32 frames, Int32 triggerOnFrame, Int32 bpp, Int32 errors)
         {
             DataAvailableArgs eventArguments = new DataAvailableArgs(_pluginID, data, size, frames, triggerOnFrame, bpp, errors);
-            h(null, eventArguments);
+            dataAvailableHandler(null, eventArguments);
         }
 
 

@@ -221,7 +221,7 @@ namespace PeltaLor
                         // Lets the host hide the player controls for the dropped recording.
                         if (invalidate) //invalidate visibility of playercontrols
                         {
-                            j(null, new InvalidationArgs(true, _pluginID));
+                            internalStorageInvalidateHandler(null, new InvalidationArgs(true, _pluginID));
                         }
 
                     }

@@ -376,7 +376,7 @@ namespace PeltaLor
 
         private void infoPanel_cameraSelectionClicked(object sender, EventArgs e)
         {
-            this.p(this, new ValueArgs((double) this._pluginID));
+            this.cameraSelectedHandler(this, new ValueArgs((double) this._pluginID));
         }
 
         /// <summary>

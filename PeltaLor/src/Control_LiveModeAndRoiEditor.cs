@@ -269,7 +269,7 @@ namespace PeltaLor
                     // mode code -1 tells the handler that this is a cancel caused by stopping, not
                     // Set (0) or Enter (1).
                     ROIArgs e = new ROIArgs(-1, _roiCtrlWndSettings.offsetXPrev, _roiCtrlWndSettings.offsetYPrev, _roiCtrlWndSettings.imageWidthPrev, _roiCtrlWndSettings.imageHeightPrev, 0, 0, false);
-                    d(this, e);
+                    roiControlActivationStateHandler(this, e);
 
                     // Low-light mode is turned back on after the ROI is restored, the opposite of
                     // what the Set and Revert buttons do. The call order has to stay as it is so
@@ -298,7 +298,7 @@ namespace PeltaLor
 
         public void DllCallback()
         {
-            m(null, EventArgs.Empty);
+            connectionToDeviceLostHandler(null, EventArgs.Empty);
         }
 
         private void inkCanvas_SelectionMoved(object sender, EventArgs e)
@@ -540,7 +540,7 @@ namespace PeltaLor
                 _valueFpsEingabe = Convert.ToInt32(roifrmRateTB.Text);                   // Text-box  from event
                 _currentRoiFrameRate = (int)_valueFpsEingabe;
             }
-            f(null, args);
+            roiControlSizeChangedHandler(null, args);
 
         }
 
@@ -796,7 +796,7 @@ namespace PeltaLor
 
             if (clearSequenceCalled)
             {
-                j(null, new InvalidationArgs(true, _pluginID));
+                internalStorageInvalidateHandler(null, new InvalidationArgs(true, _pluginID));
             }
 
             disableFrameTrigger();
@@ -836,7 +836,7 @@ namespace PeltaLor
                                             _roiCtrlWndSettings.roiControlWidth,
                                             _roiCtrlWndSettings.roiControlHeight, 640, 512, isCenterRoiChecked()); //simulate decimation for pretty screenshot when recording
 
-                d(null, args);
+                roiControlActivationStateHandler(null, args);
             }
             else
             {
@@ -849,7 +849,7 @@ namespace PeltaLor
                                             isCenterRoiChecked());
 
 
-                d(null, args);
+                roiControlActivationStateHandler(null, args);
             }
 
             _roiControlModeActive = true;
@@ -977,7 +977,7 @@ namespace PeltaLor
                                             0,
                                             false);
 
-            d(null, args);
+            roiControlActivationStateHandler(null, args);
 
             setCameraControlOnTopAnim();
 
@@ -1004,7 +1004,7 @@ namespace PeltaLor
                                             0,
                                             false);
 
-            d(null, args);
+            roiControlActivationStateHandler(null, args);
 
             setCameraControlOnTopAnim();
 

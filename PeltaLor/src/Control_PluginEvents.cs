@@ -14,21 +14,21 @@ namespace PeltaLor
     public partial class Control : System.Windows.Controls.UserControl, ICameraPlugin
     {
         // Backing fields of the ICameraPlugin events below; the plug-in raises the events through them.
-        private EventHandler<ImageBLITZArgs> c;
-        private EventHandler<ROIArgs> d;
-        private EventHandler<DimensionArgs> f;
-        private EventHandler<EventArgs> g;
-        private EventHandler<DataAvailableArgs> h;
-        private EventHandler<EventArgs> i;
-        private EventHandler<InvalidationArgs> j;
-        private EventHandler<DisableUIArgs> k;
-        private EventHandler<StringArgs> l;
-        private EventHandler<EventArgs> m;
-        private EventHandler<EventArgs> n;
-        private EventHandler<RecordTimeDependsArgs> o;
-        private EventHandler<ValueArgs> p;
-        private EventHandler<AppModeArgs> q;
-        private EventHandler<AppModeArgs> r;
+        private EventHandler<ImageBLITZArgs> frameTriggerActivatedHandler;
+        private EventHandler<ROIArgs> roiControlActivationStateHandler;
+        private EventHandler<DimensionArgs> roiControlSizeChangedHandler;
+        private EventHandler<EventArgs> triggerOccuredHandler;
+        private EventHandler<DataAvailableArgs> dataAvailableHandler;
+        private EventHandler<EventArgs> recordingStoppedHandler;
+        private EventHandler<InvalidationArgs> internalStorageInvalidateHandler;
+        private EventHandler<DisableUIArgs> disableUserInterfaceHandler;
+        private EventHandler<StringArgs> updateRecordStopInformationHandler;
+        private EventHandler<EventArgs> connectionToDeviceLostHandler;
+        private EventHandler<EventArgs> recordingStartedHandler;
+        private EventHandler<RecordTimeDependsArgs> recordDependsChangedHandler;
+        private EventHandler<ValueArgs> cameraSelectedHandler;
+        private EventHandler<AppModeArgs> stopSelectedModeHandler;
+        private EventHandler<AppModeArgs> startSelectedModeHandler;
 
         /// <summary>
         /// Every event below uses the same pattern as this one: a private delegate field updated
@@ -39,7 +39,7 @@ namespace PeltaLor
         {
             add
             {
-                EventHandler<ImageBLITZArgs> eventHandler = c;
+                EventHandler<ImageBLITZArgs> eventHandler = frameTriggerActivatedHandler;
                 EventHandler<ImageBLITZArgs> eventHandler2;
                 do
                 {
@@ -49,13 +49,13 @@ namespace PeltaLor
                     // directly could drop a concurrent subscription.
                     eventHandler2 = eventHandler;
                     EventHandler<ImageBLITZArgs> value2 = (EventHandler<ImageBLITZArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ImageBLITZArgs>>(ref c, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ImageBLITZArgs>>(ref frameTriggerActivatedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<ImageBLITZArgs> eventHandler = c;
+                EventHandler<ImageBLITZArgs> eventHandler = frameTriggerActivatedHandler;
                 EventHandler<ImageBLITZArgs> eventHandler2;
                 do
                 {
@@ -63,7 +63,7 @@ namespace PeltaLor
                     // add or another removal is retried instead of overwriting the other change.
                     eventHandler2 = eventHandler;
                     EventHandler<ImageBLITZArgs> value2 = (EventHandler<ImageBLITZArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ImageBLITZArgs>>(ref c, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ImageBLITZArgs>>(ref frameTriggerActivatedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
@@ -73,25 +73,25 @@ namespace PeltaLor
         {
             add
             {
-                EventHandler<ROIArgs> eventHandler = d;
+                EventHandler<ROIArgs> eventHandler = roiControlActivationStateHandler;
                 EventHandler<ROIArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<ROIArgs> value2 = (EventHandler<ROIArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ROIArgs>>(ref d, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ROIArgs>>(ref roiControlActivationStateHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<ROIArgs> eventHandler = d;
+                EventHandler<ROIArgs> eventHandler = roiControlActivationStateHandler;
                 EventHandler<ROIArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<ROIArgs> value2 = (EventHandler<ROIArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ROIArgs>>(ref d, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ROIArgs>>(ref roiControlActivationStateHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
@@ -101,25 +101,25 @@ namespace PeltaLor
         {
             add
             {
-                EventHandler<DimensionArgs> eventHandler = f;
+                EventHandler<DimensionArgs> eventHandler = roiControlSizeChangedHandler;
                 EventHandler<DimensionArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<DimensionArgs> value2 = (EventHandler<DimensionArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DimensionArgs>>(ref f, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DimensionArgs>>(ref roiControlSizeChangedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<DimensionArgs> eventHandler = f;
+                EventHandler<DimensionArgs> eventHandler = roiControlSizeChangedHandler;
                 EventHandler<DimensionArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<DimensionArgs> value2 = (EventHandler<DimensionArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DimensionArgs>>(ref f, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DimensionArgs>>(ref roiControlSizeChangedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
@@ -129,25 +129,25 @@ namespace PeltaLor
         {
             add
             {
-                EventHandler<EventArgs> eventHandler = g;
+                EventHandler<EventArgs> eventHandler = triggerOccuredHandler;
                 EventHandler<EventArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref g, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref triggerOccuredHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<EventArgs> eventHandler = g;
+                EventHandler<EventArgs> eventHandler = triggerOccuredHandler;
                 EventHandler<EventArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref g, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref triggerOccuredHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
@@ -157,25 +157,25 @@ namespace PeltaLor
         {
             add
             {
-                EventHandler<DataAvailableArgs> eventHandler = h;
+                EventHandler<DataAvailableArgs> eventHandler = dataAvailableHandler;
                 EventHandler<DataAvailableArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<DataAvailableArgs> value2 = (EventHandler<DataAvailableArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DataAvailableArgs>>(ref h, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DataAvailableArgs>>(ref dataAvailableHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<DataAvailableArgs> eventHandler = h;
+                EventHandler<DataAvailableArgs> eventHandler = dataAvailableHandler;
                 EventHandler<DataAvailableArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<DataAvailableArgs> value2 = (EventHandler<DataAvailableArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DataAvailableArgs>>(ref h, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DataAvailableArgs>>(ref dataAvailableHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
@@ -185,25 +185,25 @@ namespace PeltaLor
         {
             add
             {
-                EventHandler<EventArgs> eventHandler = i;
+                EventHandler<EventArgs> eventHandler = recordingStoppedHandler;
                 EventHandler<EventArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref i, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref recordingStoppedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<EventArgs> eventHandler = i;
+                EventHandler<EventArgs> eventHandler = recordingStoppedHandler;
                 EventHandler<EventArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref i, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref recordingStoppedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
@@ -213,25 +213,25 @@ namespace PeltaLor
         {
             add
             {
-                EventHandler<InvalidationArgs> eventHandler = j;
+                EventHandler<InvalidationArgs> eventHandler = internalStorageInvalidateHandler;
                 EventHandler<InvalidationArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<InvalidationArgs> value2 = (EventHandler<InvalidationArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<InvalidationArgs>>(ref j, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<InvalidationArgs>>(ref internalStorageInvalidateHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<InvalidationArgs> eventHandler = j;
+                EventHandler<InvalidationArgs> eventHandler = internalStorageInvalidateHandler;
                 EventHandler<InvalidationArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<InvalidationArgs> value2 = (EventHandler<InvalidationArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<InvalidationArgs>>(ref j, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<InvalidationArgs>>(ref internalStorageInvalidateHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
@@ -241,25 +241,25 @@ namespace PeltaLor
         {
             add
             {
-                EventHandler<DisableUIArgs> eventHandler = k;
+                EventHandler<DisableUIArgs> eventHandler = disableUserInterfaceHandler;
                 EventHandler<DisableUIArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<DisableUIArgs> value2 = (EventHandler<DisableUIArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DisableUIArgs>>(ref k, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DisableUIArgs>>(ref disableUserInterfaceHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<DisableUIArgs> eventHandler = k;
+                EventHandler<DisableUIArgs> eventHandler = disableUserInterfaceHandler;
                 EventHandler<DisableUIArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<DisableUIArgs> value2 = (EventHandler<DisableUIArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DisableUIArgs>>(ref k, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DisableUIArgs>>(ref disableUserInterfaceHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
@@ -269,25 +269,25 @@ namespace PeltaLor
         {
             add
             {
-                EventHandler<StringArgs> eventHandler = l;
+                EventHandler<StringArgs> eventHandler = updateRecordStopInformationHandler;
                 EventHandler<StringArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<StringArgs> value2 = (EventHandler<StringArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<StringArgs>>(ref l, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<StringArgs>>(ref updateRecordStopInformationHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<StringArgs> eventHandler = l;
+                EventHandler<StringArgs> eventHandler = updateRecordStopInformationHandler;
                 EventHandler<StringArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<StringArgs> value2 = (EventHandler<StringArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<StringArgs>>(ref l, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<StringArgs>>(ref updateRecordStopInformationHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
@@ -297,25 +297,25 @@ namespace PeltaLor
         {
             add
             {
-                EventHandler<EventArgs> eventHandler = m;
+                EventHandler<EventArgs> eventHandler = connectionToDeviceLostHandler;
                 EventHandler<EventArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref m, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref connectionToDeviceLostHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<EventArgs> eventHandler = m;
+                EventHandler<EventArgs> eventHandler = connectionToDeviceLostHandler;
                 EventHandler<EventArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref m, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref connectionToDeviceLostHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
@@ -325,25 +325,25 @@ namespace PeltaLor
         {
             add
             {
-                EventHandler<EventArgs> eventHandler = n;
+                EventHandler<EventArgs> eventHandler = recordingStartedHandler;
                 EventHandler<EventArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref n, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref recordingStartedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<EventArgs> eventHandler = n;
+                EventHandler<EventArgs> eventHandler = recordingStartedHandler;
                 EventHandler<EventArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref n, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref recordingStartedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
@@ -353,25 +353,25 @@ namespace PeltaLor
         {
             add
             {
-                EventHandler<RecordTimeDependsArgs> eventHandler = o;
+                EventHandler<RecordTimeDependsArgs> eventHandler = recordDependsChangedHandler;
                 EventHandler<RecordTimeDependsArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<RecordTimeDependsArgs> value2 = (EventHandler<RecordTimeDependsArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<RecordTimeDependsArgs>>(ref o, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<RecordTimeDependsArgs>>(ref recordDependsChangedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<RecordTimeDependsArgs> eventHandler = o;
+                EventHandler<RecordTimeDependsArgs> eventHandler = recordDependsChangedHandler;
                 EventHandler<RecordTimeDependsArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<RecordTimeDependsArgs> value2 = (EventHandler<RecordTimeDependsArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<RecordTimeDependsArgs>>(ref o, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<RecordTimeDependsArgs>>(ref recordDependsChangedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
@@ -381,25 +381,25 @@ namespace PeltaLor
         {
             add
             {
-                EventHandler<ValueArgs> eventHandler = p;
+                EventHandler<ValueArgs> eventHandler = cameraSelectedHandler;
                 EventHandler<ValueArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<ValueArgs> value2 = (EventHandler<ValueArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ValueArgs>>(ref p, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ValueArgs>>(ref cameraSelectedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<ValueArgs> eventHandler = p;
+                EventHandler<ValueArgs> eventHandler = cameraSelectedHandler;
                 EventHandler<ValueArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<ValueArgs> value2 = (EventHandler<ValueArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ValueArgs>>(ref p, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ValueArgs>>(ref cameraSelectedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
@@ -409,25 +409,25 @@ namespace PeltaLor
         {
             add
             {
-                EventHandler<AppModeArgs> eventHandler = q;
+                EventHandler<AppModeArgs> eventHandler = stopSelectedModeHandler;
                 EventHandler<AppModeArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<AppModeArgs> value2 = (EventHandler<AppModeArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<AppModeArgs>>(ref q, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<AppModeArgs>>(ref stopSelectedModeHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<AppModeArgs> eventHandler = q;
+                EventHandler<AppModeArgs> eventHandler = stopSelectedModeHandler;
                 EventHandler<AppModeArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<AppModeArgs> value2 = (EventHandler<AppModeArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<AppModeArgs>>(ref q, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<AppModeArgs>>(ref stopSelectedModeHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
@@ -437,25 +437,25 @@ namespace PeltaLor
         {
             add
             {
-                EventHandler<AppModeArgs> eventHandler = r;
+                EventHandler<AppModeArgs> eventHandler = startSelectedModeHandler;
                 EventHandler<AppModeArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<AppModeArgs> value2 = (EventHandler<AppModeArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<AppModeArgs>>(ref r, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<AppModeArgs>>(ref startSelectedModeHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }
             remove
             {
-                EventHandler<AppModeArgs> eventHandler = r;
+                EventHandler<AppModeArgs> eventHandler = startSelectedModeHandler;
                 EventHandler<AppModeArgs> eventHandler2;
                 do
                 {
                     eventHandler2 = eventHandler;
                     EventHandler<AppModeArgs> value2 = (EventHandler<AppModeArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
-                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<AppModeArgs>>(ref r, value2, eventHandler2);
+                    eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<AppModeArgs>>(ref startSelectedModeHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
             }

@@ -621,7 +621,7 @@ namespace PeltaLor
                         InvalidationArgs ePlugin = new InvalidationArgs(true, _pluginID);
                         // The invalidation event is raised only in Stop mode.
                         if (_currentMode == ProgramModes.Stop)
-                            j(null, ePlugin);
+                            internalStorageInvalidateHandler(null, ePlugin);
                     }
                 }
                 // Frame trigger is reset before the new mode is applied; ring mode turns it back
@@ -797,10 +797,10 @@ namespace PeltaLor
                     {
                         // Write to SD
                         hideFlashWriteOptions(false);
-                        l(null, new StringArgs((string)Application.Current.FindResource("Dict_GEV_WriteToSDProgress")));
+                        updateRecordStopInformationHandler(null, new StringArgs((string)Application.Current.FindResource("Dict_GEV_WriteToSDProgress")));
                         startWriteToFlash(true);
                         error = expStopRecordMode(_pluginID);
-                        l(null, new StringArgs((string)Application.Current.FindResource("Dict_GEV_Msg_Please_Wait")));
+                        updateRecordStopInformationHandler(null, new StringArgs((string)Application.Current.FindResource("Dict_GEV_Msg_Please_Wait")));
                         hideFlashWriteOptions(true);
                     }
 
@@ -899,7 +899,7 @@ namespace PeltaLor
            _connectionToDeviceLost = true;
            // Raised on a pool thread so the device-lost callback returns at once and does not wait
            // for the handlers to run.
-           System.Threading.Tasks.Task.Run(() => m(this, EventArgs.Empty));
+           System.Threading.Tasks.Task.Run(() => connectionToDeviceLostHandler(this, EventArgs.Empty));
         }
         #endregion
         #region Transfer

@@ -205,13 +205,13 @@ namespace PeltaLor
             {
                 updateRoiControlPosition(_roiCtrlWndSettings.roiControlOffsetX, _roiCtrlWndSettings.roiControloffsetY, _roiCtrlWndSettings.roiControlWidth, _roiCtrlWndSettings.roiControlHeight);
                 ROIArgs newRoiArgs = new ROIArgs((int)ROICHANGEAGENTSTATE.CHANGE_AGENT_CENTER, _roiCtrlWndSettings.roiControlOffsetX, _roiCtrlWndSettings.roiControloffsetY, _roiCtrlWndSettings.roiControlWidth, _roiCtrlWndSettings.roiControlHeight, 0, 0, true);
-                d(null, newRoiArgs);
+                roiControlActivationStateHandler(null, newRoiArgs);
                 centerROIChanged(true);
             }
             else
             {
                 ROIArgs newRoiArgs = new ROIArgs((int)ROICHANGEAGENTSTATE.CHANGE_AGENT_CENTER, 0, 0, 0, 0, 0, 0, false);
-                d(null, newRoiArgs);
+                roiControlActivationStateHandler(null, newRoiArgs);
                 centerROIChanged(false);
             }
         }

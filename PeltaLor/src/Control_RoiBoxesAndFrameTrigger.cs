@@ -505,7 +505,7 @@ namespace PeltaLor
                     _frameTriggerActivated = true;
                     // 20480 is the same area limit that checkFrameTriggerPosition enforces.
                     ImageBLITZArgs e2 = new ImageBLITZArgs(_frameTriggerActivated, 20480);
-                    c(this, e2);
+                    frameTriggerActivatedHandler(this, e2);
                 }
             }
             else
@@ -524,7 +524,7 @@ namespace PeltaLor
                 {
                     _frameTriggerActivated = false;
                     ImageBLITZArgs e2 = new ImageBLITZArgs(_frameTriggerActivated, 20480);
-                    c(this, e2);
+                    frameTriggerActivatedHandler(this, e2);
                 }
 
             }
@@ -634,7 +634,7 @@ namespace PeltaLor
                     return;
                 }
                 ImageBLITZArgs e2 = new ImageBLITZArgs(false, 20480);
-                c(this, e2);
+                frameTriggerActivatedHandler(this, e2);
                 frameTriggerCB.IsChecked = false;
                 frameTriggerSP.Visibility = Visibility.Hidden;
                 _frameTriggerActivated = false;

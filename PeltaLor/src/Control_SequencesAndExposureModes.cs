@@ -373,7 +373,7 @@ namespace PeltaLor
                         // Other listeners are told about the lost record right away only while
                         // stopped.
                         if (_currentMode == ProgramModes.Stop)
-                            j(null, args);
+                            internalStorageInvalidateHandler(null, args);
                     }
                 }
 
@@ -495,8 +495,8 @@ namespace PeltaLor
             if (this.Dispatcher.Thread == Thread.CurrentThread)
             {
                 stopCheckStateWorker();
-                if (i != null)
-                    i(this, new EventArgs());
+                if (recordingStoppedHandler != null)
+                    recordingStoppedHandler(this, new EventArgs());
             }
             else
             {

@@ -337,7 +337,7 @@ namespace PeltaLor
                 if (_currentMode == ProgramModes.Live)
                 {
                     appModeMustReset = true;
-                    q(null, new PluginInterface.AppModeArgs(PluginInterface.AppModeArgs.AppMode.LIVE));
+                    stopSelectedModeHandler(null, new PluginInterface.AppModeArgs(PluginInterface.AppModeArgs.AppMode.LIVE));
                 }
 
                 // Changing the mode throws away any recorded sequence, so the user is asked first
@@ -362,7 +362,7 @@ namespace PeltaLor
 
                     // Listeners are told to drop the old sequence straight away only in Stop mode.
                     // In Live mode, playback was already stopped above.
-                    if (_currentMode == ProgramModes.Stop) j(null, args);
+                    if (_currentMode == ProgramModes.Stop) internalStorageInvalidateHandler(null, args);
                 }
 
                 //disable Flash options
@@ -475,7 +475,7 @@ namespace PeltaLor
             finally
             {
                 disableUserInterfaceFunc(false, false);
-                if (appModeMustReset) r(null, new PluginInterface.AppModeArgs(PluginInterface.AppModeArgs.AppMode.LIVE));
+                if (appModeMustReset) startSelectedModeHandler(null, new PluginInterface.AppModeArgs(PluginInterface.AppModeArgs.AppMode.LIVE));
                 setLockFunc(false);
                 
             }
@@ -484,7 +484,7 @@ namespace PeltaLor
         private void disableUserInterfaceFunc(bool value, bool allowDisconnect)
         {
             _disableUserInterfaceFlag = value;
-            if(k != null) k(null, new PluginInterface.DisableUIArgs(value, allowDisconnect));
+            if(disableUserInterfaceHandler != null) disableUserInterfaceHandler(null, new PluginInterface.DisableUIArgs(value, allowDisconnect));
             
         }
 
@@ -853,7 +853,7 @@ namespace PeltaLor
             // must click again to compute thresholds.
             if (_currentMode != ProgramModes.Live)
             {
-                r(null, new PluginInterface.AppModeArgs(PluginInterface.AppModeArgs.AppMode.LIVE));
+                startSelectedModeHandler(null, new PluginInterface.AppModeArgs(PluginInterface.AppModeArgs.AppMode.LIVE));
                 return;
             }
             
