@@ -290,30 +290,30 @@ namespace FennoVex
                                 case ":b2":
                                 case ":b3":
                                 case ":b4":
-                                    uint num = 0, i = 0, rate = 0;
+                                    uint baudRateFlag = 0, i = 0, rate = 0;
                                     // Maps the digit after ":b" to a one-bit flag: 0→1, 1→2, 2→4,
                                     // 3→8, 4→16. These are the values passed to SetBaudRate; rate
                                     // is the baud rate each one sets.
                                     switch (command[2])
                                     {
                                         case '0':
-                                            num = 1;
+                                            baudRateFlag = 1;
                                             rate = 9600;
                                             break;
                                         case '1':
-                                            num = 2;
+                                            baudRateFlag = 2;
                                             rate = 19200;
                                             break;
                                         case '2':
-                                            num = 4;
+                                            baudRateFlag = 4;
                                             rate = 38400;
                                             break;
                                         case '3':
-                                            num = 8;
+                                            baudRateFlag = 8;
                                             rate = 57600;
                                             break;
                                         case '4':
-                                            num = 16;
+                                            baudRateFlag = 16;
                                             rate = 115200;
                                             break;
                                     }
@@ -322,7 +322,7 @@ namespace FennoVex
                                     // success.
                                     for (i = 0; i < 15; i++)
                                     {
-                                        successfullySet = comClass.SetBaudRate(num);
+                                        successfullySet = comClass.SetBaudRate(baudRateFlag);
                                         if (successfullySet)
                                             break;
                                     }

@@ -331,41 +331,39 @@ namespace PeltaLor
         /// </summary>
         public int getRecordedFrameBlockInfo(int bufferID, int frame, ref double timeStampInMS, ref string ioValues)
         {
-            byte temp1                  = 0x00;
-            byte temp2                  = 0x00;
+            byte ios                    = 0x00;
+            byte analogIN               = 0x00;
             long timestamp              = 0;
                           
             //get block data buffer
-            IntPtr blockDataBuffer = expGetRecordedFrameBlockInfo(bufferID, frame, ref timestamp, ref temp1, ref temp2, _pluginID);
+            IntPtr blockDataBuffer = expGetRecordedFrameBlockInfo(bufferID, frame, ref timestamp, ref ios, ref analogIN, _pluginID);
 
             //check digital inputs
-            int temp12                  = 0x00;
-            int temp13                  = 0x00;
-            int temp14                  = 0x00;
-            int temp15                  = 0x00;
+            int d1                      = 0x00;
+            int d2                      = 0x00;
+            int d3                      = 0x00;
+            int d4                      = 0x00;
 
-            checkIOs(temp1, ref temp12, ref temp13, ref temp14, ref temp15);
+            checkIOs(ios, ref d1, ref d2, ref d3, ref d4);
             
             //calc timestamp in ms
-            double temp                 = (double)((timestamp * TIMER_BASIS) * Math.Pow(10, -3));
-            
             //integrate bandwidth in time basis
-            timeStampInMS               = temp;
+            timeStampInMS               = (timestamp * TIMER_BASIS) * Math.Pow(10, -3);
 
             // The analog byte is turned into a physical value with the linear scale _analogInputA
             // and offset _analogInputB, and shown in _analogFormat with _analogInputUnit.
-            double temp16 = _analogInputA * temp2 + _analogInputB;
+            double a1 = _analogInputA * analogIN + _analogInputB;
 
             if(_isMiniCamera)
             {
                 // A mini camera shows only one digital input, taken from the fourth value checkIOs
                 // returns.
-                ioValues = string.Format("IO: D1:{0:d}", temp15);
+                ioValues = string.Format("IO: D1:{0:d}", d4);
             }
             else
             {
                 //show IO Values
-                ioValues = string.Format("IOs: D1:{0:d} D2:{1:d} D3:{2:d} D4:{3:d} A1:{4:" + _analogFormat + "} {5}", temp12, temp13, temp14, temp15, temp16, _analogInputUnit);
+                ioValues = string.Format("IOs: D1:{0:d} D2:{1:d} D3:{2:d} D4:{3:d} A1:{4:" + _analogFormat + "} {5}", d1, d2, d3, d4, a1, _analogInputUnit);
             }
             
             // The IRIG-B text comes from the block buffer returned above; it is appended only when

@@ -28,26 +28,26 @@ namespace PeltaLor
                 {
                     // The same flag is reused for all three queries; it is only read after each
                     // call, so each branch sees just the result of the call before it.
-                    bool flag = false;
+                    bool state = false;
                     // Idle, trailer recording and flash write are each treated as "recording has
                     // stopped"; the checks run in this order and the first one that reports true
                     // ends the tick.
-                    expIsStateIdle(ref flag, this._pluginID);
-                    if (flag)
+                    expIsStateIdle(ref state, this._pluginID);
+                    if (state)
                     {
                         this.recordingStoppedByTrigger();
                     }
                     else
                     {
-                        expIsTrailerRecordingActive(ref flag, this._pluginID);
-                        if (flag)
+                        expIsTrailerRecordingActive(ref state, this._pluginID);
+                        if (state)
                         {
                             this.recordingStoppedByTrigger();
                         }
                         else
                         {
-                            expIsStateFlashWrite(ref flag, this._pluginID);
-                            if (flag)
+                            expIsStateFlashWrite(ref state, this._pluginID);
+                            if (state)
                             {
                                 this.recordingStoppedByTrigger();
                             }
@@ -229,12 +229,12 @@ namespace PeltaLor
                 // ends the loop.
                 while (!this._connectionToDeviceLost && this._connected)
                 {
-                    bool flag2 = false;
+                    bool isIdle = false;
                     // DoEvents runs on this worker thread, so it only pumps Windows Forms messages
                     // belonging to this thread.
                     System.Windows.Forms.Application.DoEvents();
-                    expIsStateIdle(ref flag2, this._pluginID);
-                    if (flag2)
+                    expIsStateIdle(ref isIdle, this._pluginID);
+                    if (isIdle)
                     {
                         break;
                     }
@@ -413,15 +413,15 @@ namespace PeltaLor
         {
             // Snaps the value to a supported frame rate first, then clamps it to the slider range.
             valueFps = this.seeToFixFrameRateFunctions(valueFps);
-            int num3 = (int) this.roifrmRateSLD.Minimum;
-            int num4 = (int) this.roifrmRateSLD.Maximum;
-            if (valueFps > num4)
+            int minFps = (int) this.roifrmRateSLD.Minimum;
+            int maxFps = (int) this.roifrmRateSLD.Maximum;
+            if (valueFps > maxFps)
             {
-                valueFps = num4;
+                valueFps = maxFps;
             }
-            else if (valueFps < num3)
+            else if (valueFps < minFps)
             {
-                valueFps = num3;
+                valueFps = minFps;
             }
             // Text and slider are written only when they differ, to limit the change events raised
             // by the write.
@@ -441,11 +441,11 @@ namespace PeltaLor
             {
                 try
                 {
-                    int num = Convert.ToInt32(this.roifrmRateTB.Text);
+                    int valueFps = Convert.ToInt32(this.roifrmRateTB.Text);
                     // The guard flag keeps roifrmRateSLD_ValueChanged from handling the slider
                     // change made inside change_roifrmRateTB.
                     this.bfromcheckfixFps = true;
-                    this.change_roifrmRateTB(num);
+                    this.change_roifrmRateTB(valueFps);
                     this.bfromcheckfixFps = false;
                 }
                 catch
@@ -459,30 +459,30 @@ namespace PeltaLor
 
         private void roifrmRateSLD_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            double num = this.roifrmRateSLD.Value;
+            double current = this.roifrmRateSLD.Value;
             if (e.Delta < 0)
             {
-                num -= 1.0;
-                if (num < this.roifrmRateSLD.Minimum)
+                current -= 1.0;
+                if (current < this.roifrmRateSLD.Minimum)
                 {
-                    num = this.roifrmRateSLD.Minimum;
+                    current = this.roifrmRateSLD.Minimum;
                 }
-                this.roifrmRateSLD.Value = num;
+                this.roifrmRateSLD.Value = current;
             }
             else
             {
-                num += 1.0;
-                if (num > this.roifrmRateSLD.Maximum)
+                current += 1.0;
+                if (current > this.roifrmRateSLD.Maximum)
                 {
-                    num = this.roifrmRateSLD.Maximum;
+                    current = this.roifrmRateSLD.Maximum;
                 }
-                this.roifrmRateSLD.Value = num;
+                this.roifrmRateSLD.Value = current;
             }
         }
 
         private void roifrmRateSLD_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            double num = this.roifrmRateSLD.Value;
+            double current = this.roifrmRateSLD.Value;
             // Every key is marked handled, so the slider's own key handling never runs and keys
             // with no case below only re-apply the clamped value.
             e.Handled = true;
@@ -490,8 +490,8 @@ namespace PeltaLor
             {
                 // A sets a fixed rate and toggles myDebugMode; the return skips the clamping
                 // below.
-                num = 4914.0;
-                this.roifrmRateSLD.Value = num;
+                current = 4914.0;
+                this.roifrmRateSLD.Value = current;
                 if (this.myDebugMode)
                 {
                     this.myDebugMode = false;
@@ -504,45 +504,45 @@ namespace PeltaLor
             }
             if (e.Key == Key.Right)
             {
-                num += 1.0;
+                current += 1.0;
             }
             else if (e.Key == Key.Left)
             {
-                num -= 1.0;
+                current -= 1.0;
             }
             else if (e.Key == Key.Up)
             {
-                num += 10.0;
+                current += 10.0;
             }
             else if (e.Key == Key.Down)
             {
-                num -= 10.0;
+                current -= 10.0;
             }
             else if (e.Key == Key.Prior)
             {
-                num += 100.0;
+                current += 100.0;
             }
             else if (e.Key == Key.Next)
             {
-                num -= 100.0;
+                current -= 100.0;
             }
             else if (e.Key == Key.End)
             {
-                num = this.roifrmRateSLD.Maximum;
+                current = this.roifrmRateSLD.Maximum;
             }
             else if (e.Key == Key.Home)
             {
-                num = this.roifrmRateSLD.Minimum;
+                current = this.roifrmRateSLD.Minimum;
             }
-            if (num < this.roifrmRateSLD.Minimum)
+            if (current < this.roifrmRateSLD.Minimum)
             {
-                num = this.roifrmRateSLD.Minimum;
+                current = this.roifrmRateSLD.Minimum;
             }
-            if (num > this.roifrmRateSLD.Maximum)
+            if (current > this.roifrmRateSLD.Maximum)
             {
-                num = this.roifrmRateSLD.Maximum;
+                current = this.roifrmRateSLD.Maximum;
             }
-            this.roifrmRateSLD.Value = num;
+            this.roifrmRateSLD.Value = current;
         }
 
         private void updateRecordingLabels()
@@ -659,33 +659,33 @@ namespace PeltaLor
         /// </summary>
         private void WriteLogFile(params string[] list)
         {
-            string str = "";
+            string strLogfilePath = "";
             try
             {
-                string path;
+                string message;
                 if (list.Length > 1)
                 {
-                    str = list[0];
-                    path = list[1];
+                    strLogfilePath = list[0];
+                    message = list[1];
                 }
                 else
                 {
-                    path = list[0];
+                    message = list[0];
                 }
                 // Slashes and backslashes are replaced because the short date format can contain
                 // them, and they would read as path separators.
-                string str3 = DateTime.Now.ToShortDateString().Replace("/", "-").Replace(@"\", "-") + ".log";
-                if (str == "")
+                string strDate = DateTime.Now.ToShortDateString().Replace("/", "-").Replace(@"\", "-") + ".log";
+                if (strLogfilePath == "")
                 {
-                    str = str3;
+                    strLogfilePath = strDate;
                 }
-                StreamWriter writer = new StreamWriter(str, true, Encoding.ASCII);
-                writer.Write(path);
+                StreamWriter writer = new StreamWriter(strLogfilePath, true, Encoding.ASCII);
+                writer.Write(message);
                 writer.Close();
             }
             catch (Exception exception)
             {
-                MessageBox.Show(str + "  WriteLogFile. Error  .." + exception.Message);
+                MessageBox.Show(strLogfilePath + "  WriteLogFile. Error  .." + exception.Message);
             }
         }
     }

@@ -499,13 +499,13 @@ namespace PeltaLor
 
         public void setBayerInformation(double red, double green, double blue)
         {
-            double num = 0.0;
-            double num2 = 0.0;
-            double num3 = 0.0;
+            double currentRed = 0.0;
+            double currentGreen = 0.0;
+            double currentBlue = 0.0;
             // Only calls into the camera when a channel actually differs. Equality is exact double
             // comparison, so values that differ only by rounding still cause a write.
-            getBayerInformation(ref num, ref num2, ref num3);
-            if (num != red || num2 != green || num3 != blue)
+            getBayerInformation(ref currentRed, ref currentGreen, ref currentBlue);
+            if (currentRed != red || currentGreen != green || currentBlue != blue)
             {
                 expSetColorInformation(red, green, blue, _pluginID);
             }
@@ -513,10 +513,10 @@ namespace PeltaLor
 
         public void getBayerInformation(ref double red, ref double green, ref double blue)
         {
-            // The flag is filled in by the native call but ignored; only the three channel values
+            // The colour flag is filled in by the native call but ignored; only the three channel values
             // are returned to the caller.
-            bool flag = false;
-            expGetColorInformation(ref flag, ref red, ref green, ref blue, _pluginID);
+            bool isColor = false;
+            expGetColorInformation(ref isColor, ref red, ref green, ref blue, _pluginID);
         }
 
         /// <summary>
@@ -662,12 +662,12 @@ namespace PeltaLor
                 }
                 else
                 {
-                    long num = 0;
+                    long sequenceStart = 0;
                     for (int i = 0; i < sequence; i++)
                     {
-                        num += _currentNumberOfFramesInSequence[i];
+                        sequenceStart += _currentNumberOfFramesInSequence[i];
                     }
-                    trigFrame = num + (triggerOnFrame - 1);
+                    trigFrame = sequenceStart + (triggerOnFrame - 1);
                 }
 
                 // A trailer larger than the frame count makes the index negative; the timestamp is

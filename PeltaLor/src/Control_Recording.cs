@@ -1141,17 +1141,17 @@ namespace PeltaLor
             recordedInfo.serialnumber = camInfo.m_Serial;
             recordedInfo.firmware = camInfo.m_CameraVersion;
 
-            double cara1 = 1, cara2 = 1, cara3 = 1;
-            getBayerInformation(ref cara1, ref cara2, ref cara3);
-            recordedInfo.bayerInfo.bayerRed = cara1;
-            recordedInfo.bayerInfo.bayerGreen = cara2;
-            recordedInfo.bayerInfo.bayerBlue = cara3;
+            double bayerRed = 1, bayerGreen = 1, bayerBlue = 1;
+            getBayerInformation(ref bayerRed, ref bayerGreen, ref bayerBlue);
+            recordedInfo.bayerInfo.bayerRed = bayerRed;
+            recordedInfo.bayerInfo.bayerGreen = bayerGreen;
+            recordedInfo.bayerInfo.bayerBlue = bayerBlue;
 
-            double carg1 = 1, carg2 = 1, carg3 = 1;
-            getGammaInformation(ref carg1, ref carg2, ref carg3);
-            recordedInfo.gammaInfo.gammaRed = carg1;
-            recordedInfo.gammaInfo.gammaGreen = carg2;
-            recordedInfo.gammaInfo.gammaBlue = carg3;
+            double gammaRed = 1, gammaGreen = 1, gammaBlue = 1;
+            getGammaInformation(ref gammaRed, ref gammaGreen, ref gammaBlue);
+            recordedInfo.gammaInfo.gammaRed = gammaRed;
+            recordedInfo.gammaInfo.gammaGreen = gammaGreen;
+            recordedInfo.gammaInfo.gammaBlue = gammaBlue;
             recordedInfo.analogConverterInfo.m_IOsAvailable = true;
             recordedInfo.analogConverterInfo.m_AnalogConverterA = _analogInputA;
             recordedInfo.analogConverterInfo.m_AnalogConverterB = _analogInputB;

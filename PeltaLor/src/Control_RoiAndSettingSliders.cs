@@ -232,12 +232,12 @@ namespace PeltaLor
             // setROIToCam. The values are copied back when the task has ended, and then carry
             // whatever the camera accepted.
             int x = offsetX, y = offsetY, w = width, ht = height;
-            System.Threading.Tasks.Task ar = System.Threading.Tasks.Task.Run(() => del(ref x, ref y, ref w, ref ht));
-            while (!ar.IsCompleted)
+            System.Threading.Tasks.Task task = System.Threading.Tasks.Task.Run(() => del(ref x, ref y, ref w, ref ht));
+            while (!task.IsCompleted)
             {
                 System.Windows.Forms.Application.DoEvents();
             }
-            ar.Wait();
+            task.Wait();
             offsetX = x; offsetY = y; width = w; height = ht;
 
             // Finish is the last step of a multi-plugin ROI adjustment. The frame rate that was
