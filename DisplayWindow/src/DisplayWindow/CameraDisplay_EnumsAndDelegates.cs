@@ -20,7 +20,7 @@ namespace DisplayWindow
         /// <summary>
         /// Upper limit on the number of characters in a comment.
         /// </summary>
-        private static int MAX_COMMENT_LENGTH = 110; // AU-004-009
+        private static int MAX_COMMENT_LENGTH = 110;
 
         /// <summary>
         /// Only the key can set this property, so code outside the class can read BitmapSource but
@@ -217,7 +217,7 @@ namespace DisplayWindow
             commentTB.Focus();
             // Putting the caret at the end of the copied text lets the user carry on typing after
             // it rather than typing over it.
-            commentTB.SelectionStart = commentTB.Text.Length; // AU-004-009
+            commentTB.SelectionStart = commentTB.Text.Length;
         }
 
                 
