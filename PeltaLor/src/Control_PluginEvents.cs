@@ -48,7 +48,7 @@ namespace PeltaLor
                     // loop retries with the value CompareExchange returned. Assigning the field
                     // directly could drop a concurrent subscription.
                     eventHandler2 = eventHandler;
-                    EventHandler<ImageBLITZArgs> value2 = (EventHandler<ImageBLITZArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<ImageBLITZArgs> value2 = (EventHandler<ImageBLITZArgs>)System.Delegate.Combine(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ImageBLITZArgs>>(ref frameTriggerActivatedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -62,7 +62,7 @@ namespace PeltaLor
                     // Same compare-and-swap loop as the add accessor, so a removal racing with an
                     // add or another removal is retried instead of overwriting the other change.
                     eventHandler2 = eventHandler;
-                    EventHandler<ImageBLITZArgs> value2 = (EventHandler<ImageBLITZArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<ImageBLITZArgs> value2 = (EventHandler<ImageBLITZArgs>)System.Delegate.Remove(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ImageBLITZArgs>>(ref frameTriggerActivatedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -78,7 +78,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<ROIArgs> value2 = (EventHandler<ROIArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<ROIArgs> value2 = (EventHandler<ROIArgs>)System.Delegate.Combine(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ROIArgs>>(ref roiControlActivationStateHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -90,7 +90,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<ROIArgs> value2 = (EventHandler<ROIArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<ROIArgs> value2 = (EventHandler<ROIArgs>)System.Delegate.Remove(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ROIArgs>>(ref roiControlActivationStateHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -106,7 +106,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<DimensionArgs> value2 = (EventHandler<DimensionArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<DimensionArgs> value2 = (EventHandler<DimensionArgs>)System.Delegate.Combine(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DimensionArgs>>(ref roiControlSizeChangedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -118,7 +118,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<DimensionArgs> value2 = (EventHandler<DimensionArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<DimensionArgs> value2 = (EventHandler<DimensionArgs>)System.Delegate.Remove(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DimensionArgs>>(ref roiControlSizeChangedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -134,7 +134,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)System.Delegate.Combine(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref triggerOccuredHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -146,7 +146,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)System.Delegate.Remove(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref triggerOccuredHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -162,7 +162,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<DataAvailableArgs> value2 = (EventHandler<DataAvailableArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<DataAvailableArgs> value2 = (EventHandler<DataAvailableArgs>)System.Delegate.Combine(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DataAvailableArgs>>(ref dataAvailableHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -174,7 +174,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<DataAvailableArgs> value2 = (EventHandler<DataAvailableArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<DataAvailableArgs> value2 = (EventHandler<DataAvailableArgs>)System.Delegate.Remove(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DataAvailableArgs>>(ref dataAvailableHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -190,7 +190,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)System.Delegate.Combine(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref recordingStoppedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -202,7 +202,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)System.Delegate.Remove(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref recordingStoppedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -218,7 +218,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<InvalidationArgs> value2 = (EventHandler<InvalidationArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<InvalidationArgs> value2 = (EventHandler<InvalidationArgs>)System.Delegate.Combine(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<InvalidationArgs>>(ref internalStorageInvalidateHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -230,7 +230,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<InvalidationArgs> value2 = (EventHandler<InvalidationArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<InvalidationArgs> value2 = (EventHandler<InvalidationArgs>)System.Delegate.Remove(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<InvalidationArgs>>(ref internalStorageInvalidateHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -246,7 +246,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<DisableUIArgs> value2 = (EventHandler<DisableUIArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<DisableUIArgs> value2 = (EventHandler<DisableUIArgs>)System.Delegate.Combine(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DisableUIArgs>>(ref disableUserInterfaceHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -258,7 +258,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<DisableUIArgs> value2 = (EventHandler<DisableUIArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<DisableUIArgs> value2 = (EventHandler<DisableUIArgs>)System.Delegate.Remove(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<DisableUIArgs>>(ref disableUserInterfaceHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -274,7 +274,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<StringArgs> value2 = (EventHandler<StringArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<StringArgs> value2 = (EventHandler<StringArgs>)System.Delegate.Combine(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<StringArgs>>(ref updateRecordStopInformationHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -286,7 +286,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<StringArgs> value2 = (EventHandler<StringArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<StringArgs> value2 = (EventHandler<StringArgs>)System.Delegate.Remove(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<StringArgs>>(ref updateRecordStopInformationHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -302,7 +302,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)System.Delegate.Combine(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref connectionToDeviceLostHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -314,7 +314,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)System.Delegate.Remove(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref connectionToDeviceLostHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -330,7 +330,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)System.Delegate.Combine(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref recordingStartedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -342,7 +342,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)System.Delegate.Remove(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<EventArgs>>(ref recordingStartedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -358,7 +358,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<RecordTimeDependsArgs> value2 = (EventHandler<RecordTimeDependsArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<RecordTimeDependsArgs> value2 = (EventHandler<RecordTimeDependsArgs>)System.Delegate.Combine(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<RecordTimeDependsArgs>>(ref recordDependsChangedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -370,7 +370,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<RecordTimeDependsArgs> value2 = (EventHandler<RecordTimeDependsArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<RecordTimeDependsArgs> value2 = (EventHandler<RecordTimeDependsArgs>)System.Delegate.Remove(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<RecordTimeDependsArgs>>(ref recordDependsChangedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -386,7 +386,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<ValueArgs> value2 = (EventHandler<ValueArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<ValueArgs> value2 = (EventHandler<ValueArgs>)System.Delegate.Combine(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ValueArgs>>(ref cameraSelectedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -398,7 +398,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<ValueArgs> value2 = (EventHandler<ValueArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<ValueArgs> value2 = (EventHandler<ValueArgs>)System.Delegate.Remove(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<ValueArgs>>(ref cameraSelectedHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -414,7 +414,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<AppModeArgs> value2 = (EventHandler<AppModeArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<AppModeArgs> value2 = (EventHandler<AppModeArgs>)System.Delegate.Combine(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<AppModeArgs>>(ref stopSelectedModeHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -426,7 +426,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<AppModeArgs> value2 = (EventHandler<AppModeArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<AppModeArgs> value2 = (EventHandler<AppModeArgs>)System.Delegate.Remove(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<AppModeArgs>>(ref stopSelectedModeHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -442,7 +442,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<AppModeArgs> value2 = (EventHandler<AppModeArgs>)(object)System.Delegate.Combine((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<AppModeArgs> value2 = (EventHandler<AppModeArgs>)System.Delegate.Combine(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<AppModeArgs>>(ref startSelectedModeHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);
@@ -454,7 +454,7 @@ namespace PeltaLor
                 do
                 {
                     eventHandler2 = eventHandler;
-                    EventHandler<AppModeArgs> value2 = (EventHandler<AppModeArgs>)(object)System.Delegate.Remove((System.Delegate)eventHandler2, (System.Delegate)value);
+                    EventHandler<AppModeArgs> value2 = (EventHandler<AppModeArgs>)System.Delegate.Remove(eventHandler2, value);
                     eventHandler = System.Threading.Interlocked.CompareExchange<EventHandler<AppModeArgs>>(ref startSelectedModeHandler, value2, eventHandler2);
                 }
                 while ((object)eventHandler != eventHandler2);

@@ -46,7 +46,7 @@ namespace MotionBlitzWpf.ControlHeader {
 
         public event EventHandler<LongArgs> masterClicked = null;
         private void masterCB_Click(object sender, RoutedEventArgs e) {
-           if(masterClicked != null){ masterClicked(this, new LongArgs((long)_ID)); }
+           if(masterClicked != null){ masterClicked(this, new LongArgs(_ID)); }
         }
 
         private delegate void setMasterStateDelegate(bool value, bool enabled);
@@ -111,7 +111,7 @@ namespace MotionBlitzWpf.ControlHeader {
                     playbackCB.IsChecked = true;
                 }
             }
-            if(playbackStateClicked != null){ playbackStateClicked(this, new LongArgs((long)_ID)); }
+            if(playbackStateClicked != null){ playbackStateClicked(this, new LongArgs(_ID)); }
         }
 
         private delegate bool getPlaybackStateDelegate();
@@ -160,7 +160,7 @@ namespace MotionBlitzWpf.ControlHeader {
                 _currentOffset = 0;
                 offsetTB.Text = _currentOffset.ToString();
             }
-            if(offsetStateChanged != null){ offsetStateChanged(this, new LongArgs((long)_ID)); }
+            if(offsetStateChanged != null){ offsetStateChanged(this, new LongArgs(_ID)); }
         }
 
         /// <summary>
@@ -174,7 +174,7 @@ namespace MotionBlitzWpf.ControlHeader {
                 _currentOffset--;
             }
             updateOffset(_currentOffset);
-            if (offsetStateChanged != null) { System.Threading.Tasks.Task.Run(() => offsetStateChanged(this, new LongArgs((long)_ID))); }
+            if (offsetStateChanged != null) { System.Threading.Tasks.Task.Run(() => offsetStateChanged(this, new LongArgs(_ID))); }
         }
 
         /// <summary>
@@ -184,7 +184,7 @@ namespace MotionBlitzWpf.ControlHeader {
         private void offsetMinusBtn_MouseDown(object sender, MouseButtonEventArgs e) {
             _currentOffset--;
             offsetTB.Text = _currentOffset.ToString();
-            if (offsetStateChanged != null) { offsetStateChanged(this, new LongArgs((long)_ID)); }
+            if (offsetStateChanged != null) { offsetStateChanged(this, new LongArgs(_ID)); }
             _mode = Mode.OFFSETMINUS;
             _updateImageTimer.Start();
         }
@@ -196,7 +196,7 @@ namespace MotionBlitzWpf.ControlHeader {
         private void offsetPlusBtn_MouseDown(object sender, MouseButtonEventArgs e) {
             _currentOffset++;
             offsetTB.Text = _currentOffset.ToString();
-            if (offsetStateChanged != null) { offsetStateChanged(this, new LongArgs((long)_ID)); }
+            if (offsetStateChanged != null) { offsetStateChanged(this, new LongArgs(_ID)); }
             _mode = Mode.OFFSETPLUS;
             _updateImageTimer.Start();
         }
@@ -225,7 +225,7 @@ namespace MotionBlitzWpf.ControlHeader {
                 _currentOffset++;
             }
             updateOffset(_currentOffset);
-            if (offsetStateChanged != null) { offsetStateChanged(this, new LongArgs((long)_ID)); }
+            if (offsetStateChanged != null) { offsetStateChanged(this, new LongArgs(_ID)); }
         }
     }
 }
