@@ -128,10 +128,9 @@ namespace PeltaLor
                 IntPtr ptr = IntPtr.Zero;
                 try
                 {
-                    // One 1024-byte buffer holds both the outgoing command and the reply. The text
-                    // plus its terminating zero must fit, so input of 1024 or more characters
-                    // writes past the buffer end.
-                    ptr = Marshal.AllocCoTaskMem(0x400);
+                    // One buffer holds both the outgoing command and the reply: at least 1024 bytes,
+                    // and more when the text plus its terminating zero needs it.
+                    ptr = Marshal.AllocCoTaskMem(Math.Max(0x400, this.writeSerialTB.Text.Length + 1));
                     int index = 0;
                     while (index < this.writeSerialTB.Text.Length)
                     {
