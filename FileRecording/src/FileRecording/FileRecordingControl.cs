@@ -1860,12 +1860,13 @@ namespace FileRecording
                 p.StartInfo.CreateNoWindow = true;
                 p.StartInfo.RedirectStandardOutput = true;
                 p.Start();
+                // Standard output is read to its end before waiting, so a full pipe cannot stall
+                // the tool. The output is written to defrag.txt in the app data folder.
+                string output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 StreamWriter sw = File.CreateText(((String)Application.Current.Properties["AppDataPath"] + "\\defrag.txt"));
                 sw.WriteLine(DateTime.Now);
-                // Standard output is read only after the process exits. The output is written to
-                // defrag.txt in the app data folder.
-                sw.Write(p.StandardOutput.ReadToEnd());
+                sw.Write(output);
                 sw.Close();
 
             }
