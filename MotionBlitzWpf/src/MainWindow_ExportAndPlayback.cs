@@ -759,7 +759,7 @@ namespace MotionBlitzWpf
             {
                 return;
             }
-            if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE && _externalImageInfoList[_recordMasterStream].getNumberOfImages() == 0)//external file opened but no images in it
+            if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE && (_recordMasterStream >= _externalImageInfoList.Count || _externalImageInfoList[_recordMasterStream].getNumberOfImages() == 0))//external file opened but no images in it
             {
                 return;
             }
@@ -767,7 +767,7 @@ namespace MotionBlitzWpf
             {
                 return;
             }
-            if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE && _recInfo[_recordMasterStream].numberOfImages == 0)//Motion blitz files 
+            if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE && (_recordMasterStream >= _recInfo.Count || _recInfo[_recordMasterStream].numberOfImages == 0))//Motion blitz files 
             {
                 return;
             }
@@ -812,6 +812,7 @@ namespace MotionBlitzWpf
                     if ((long)_currentPlaybackImage >= _editList[_recordMasterStream][i] && (long)_currentPlaybackImage <= _editList[_recordMasterStream][i+1])
                     {
                         gotoCurrentPosition = true;
+                        _playbackIndex = i;
                         break;
                     }
                 }
@@ -835,7 +836,7 @@ namespace MotionBlitzWpf
             {
                 return;
             }
-            if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE && _externalImageInfoList[_recordMasterStream].getNumberOfImages() == 0)//external file opened but no images in it
+            if (_openedFileMode == PluginInterface.OpenFilesMode.EXTERNALFILE && (_recordMasterStream >= _externalImageInfoList.Count || _externalImageInfoList[_recordMasterStream].getNumberOfImages() == 0))//external file opened but no images in it
             {
                 return;
             }
@@ -843,7 +844,7 @@ namespace MotionBlitzWpf
             {
                 return;
             }
-            if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE && _recInfo[_recordMasterStream].numberOfImages == 0)//Motion blitz files 
+            if (_openedFileMode == PluginInterface.OpenFilesMode.INTERNALFILE && (_recordMasterStream >= _recInfo.Count || _recInfo[_recordMasterStream].numberOfImages == 0))//Motion blitz files 
             {
                 return;
             }
@@ -884,6 +885,7 @@ namespace MotionBlitzWpf
                     if ((long)_currentPlaybackImage >= _editList[_recordMasterStream][i] && (long)_currentPlaybackImage <= _editList[_recordMasterStream][i+1])
                     {
                         gotoCurrentPosition = true;
+                        _playbackIndex = i;
                         break;
                     }
                 }
