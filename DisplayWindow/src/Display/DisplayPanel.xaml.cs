@@ -1752,27 +1752,28 @@ namespace Display
             double threthold = 8;
 
             // Shapes 8 px wide or high or less have no room for both bands. These tests come first
-            // and choose a single edge handle from the shape's position. Reordering them would let
-            // the body and corner tests below catch thin shapes.
-            if (objWidth <= threthold && objLeft < (threthold * 2))
+            // and, with the pointer over the shape, choose a single edge handle from the shape's
+            // position. Reordering them would let the body and corner tests below catch thin shapes.
+            bool pointerOver = point.X >= 0 && point.X <= objWidth && point.Y >= 0 && point.Y <= objHeight;
+            if (pointerOver && objWidth <= threthold && objLeft < (threthold * 2))
             {
                 _roiMoveDirection = ROI_MOVE_DIRECTION.RIGHT;
                 this.Cursor = Cursors.SizeWE;
                 return 1;
             }
-            else if (objWidth <= threthold && objLeft >(objWidth - (threthold * 2)))
+            else if (pointerOver && objWidth <= threthold && objLeft >(objWidth - (threthold * 2)))
             {
                 _roiMoveDirection = ROI_MOVE_DIRECTION.LEFT;
                 this.Cursor = Cursors.SizeWE;
                 return 1;
             }
-            else if (objHeight <= threthold && objTop < (threthold * 2))
+            else if (pointerOver && objHeight <= threthold && objTop < (threthold * 2))
             {
                 _roiMoveDirection = ROI_MOVE_DIRECTION.BOTTOM;
                 this.Cursor = Cursors.SizeNS;
                 return 1;
             }
-            else if (objHeight <= threthold && objTop >(objHeight - (threthold * 2)))
+            else if (pointerOver && objHeight <= threthold && objTop >(objHeight - (threthold * 2)))
             {
                 _roiMoveDirection = ROI_MOVE_DIRECTION.TOP;
                 this.Cursor = Cursors.SizeNS;
