@@ -414,6 +414,13 @@ namespace PeltaLor
                 }
 
                 sw.Stop();
+                // A refused switch leaves the camera in its old mode, so the checkbox goes back and
+                // the user is told.
+                if (task.Result != 0)
+                {
+                    decimationModeCB.IsChecked = !decimationModeCB.IsChecked;
+                    MessageBox.Show((string)System.Windows.Application.Current.FindResource("Dict_GEV_MsgBox_CANT_SET_VALUE"), (string)System.Windows.Application.Current.FindResource("Dict_MsgBoxError"), MessageBoxButton.OK, MessageBoxImage.Error);
+                }
                 // Offset and size are read back from the camera, because it may have adjusted the
                 // requested values.
                 expGetOffset(ref _offsetX, ref _offsetY, _pluginID);
@@ -460,7 +467,7 @@ namespace PeltaLor
 
                 // The new geometry and timing are saved to the camera's user set, so they are
                 // still there after a restart.
-                expSaveUserSet(_pluginID);
+                if (task.Result == 0) expSaveUserSet(_pluginID);
 
                 updateDecimationModeInfo("");
 
