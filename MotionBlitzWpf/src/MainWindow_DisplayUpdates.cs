@@ -462,9 +462,9 @@ namespace MotionBlitzWpf
             string[] iosValues;
             string timeStampStr = string.Empty;
 
-            // Both enum values return early from these two branches, so the time computation
-            // further down runs only for mode values outside the declared enum.
-            if (mode == InfoStringMode.PLAYBACK)
+            // Live view and record preview pass no frame time or number and return early from
+            // these two branches, so the time computation further down runs only in playback.
+            if (mode == InfoStringMode.LIVE)
             {
                 // Start time
                 if ((_appSettings.infoLineParameters & 0x01) > 0)
